@@ -1,0 +1,8 @@
+// Named indexes of the guisprites sheet.
+public enum GUISprites
+{
+	TokenFrame,
+	SpiralStar,
+	CBIcon,
+	BoostBoard
+}

@@ -1,0 +1,5 @@
+// Column numbers of MainManager.itemdata.
+public static class ItemDataKeys
+{
+	public const int itemname = 0;
+}

@@ -1,0 +1,32 @@
+// Skill ids, one row of skilldata each; the code uses skill ids up to 27 by number.
+public enum Skills
+{
+	Skill0,
+	Skill1,
+	Skill2,
+	Skill3,
+	Skill4,
+	Skill5,
+	Skill6,
+	Skill7,
+	Skill8,
+	Skill9,
+	Skill10,
+	Skill11,
+	Skill12,
+	Skill13,
+	Skill14,
+	Skill15,
+	Skill16,
+	Skill17,
+	Skill18,
+	Skill19,
+	Skill20,
+	Skill21,
+	Skill22,
+	Skill23,
+	Skill24,
+	Skill25,
+	Skill26,
+	Skill27
+}
