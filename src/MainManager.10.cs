@@ -676,7 +676,7 @@ public partial class MainManager : MonoBehaviour
         return -1;
     }
 
-    public static EntityControl[] GetEntities(int[] ids)
+    public static EntityControl[] GetEntities(params int[] ids)
     {
         return GetEntities(ids, null);
     }

@@ -8,7 +8,7 @@ public partial class MainManager : MonoBehaviour {
     /// Stops any running fade before starting the new one so two SwitchMusic coroutines never fight
     /// over the same source.
     /// </summary>
-    public static void ChangeMusic(AudioClip musicclip, float fadespeed, int id, bool seamless) {
+    public static void ChangeMusic(AudioClip musicclip, float fadespeed, int id, bool seamless = false) {
         if (musiccoroutine != null) instance.StopCoroutine(musiccoroutine);
         musiccoroutine = instance.StartCoroutine(SwitchMusic(musicclip,fadespeed,id,seamless));
         if (musicclip != null) {

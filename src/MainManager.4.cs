@@ -10,7 +10,7 @@ public partial class MainManager : MonoBehaviour {
 	/// refreshmap also resets disguises, physics objects and trails, and onlyplayer limits the work
 	/// to party members.
 	/// </summary>
-	public static void RefreshEntities(bool forceanim, bool refreshmap, bool onlyplayer) {
+	public static void RefreshEntities(bool forceanim = false, bool refreshmap = false, bool onlyplayer = false) {
 		for (int i = 0; i < instance.playerdata.Length; i++) {
 			if (instance.playerdata[i].entity != null) {
 				instance.playerdata[i].entity.hitwall = false;
@@ -459,11 +459,11 @@ public partial class MainManager : MonoBehaviour {
 	/// Scales a per-frame amount by elapsed time so it matches a 60 fps step. For example, at 30
 	/// fps, 1 becomes about 2.
 	/// </summary>
-	public static float TieFramerate(float value) {
+	public static float TieFramerate(float value = 1) {
 		return value * Time.smoothDeltaTime * 60;
 	}
 
-	public static IEnumerator ShakeObject(Transform obj, Vector3 shake, float frametime, bool returntostart) {
+	public static IEnumerator ShakeObject(Transform obj, Vector3 shake, float frametime, bool returntostart = false) {
 		Vector3 r = obj.position;
 		float timer = 0;
 		do {

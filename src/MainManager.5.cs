@@ -69,12 +69,12 @@ public partial class MainManager : MonoBehaviour {
 		instance.StartCoroutine (SetText (text, 0, messagebreak, true, false, Vector3.zero, Vector3.zero, Vector2.one, parent, caller));
 		yield return null;
 	}
-	public static IEnumerator SetText(string text, bool dialogue, Vector3 position, Transform parent, NPCControl caller) {
+	public static IEnumerator SetText(string text, bool canskip = true, Vector3 position = default, Transform parent = null, NPCControl caller = null) {
 		float? ll = messagebreak;
-        if (!dialogue) {
+        if (!canskip) {
 			ll = null;
 		}
-		instance.StartCoroutine (SetText (text, 0, ll, dialogue, false, position, Vector3.zero, Vector2.one, parent, caller));
+		instance.StartCoroutine (SetText (text, 0, ll, canskip, false, position, Vector3.zero, Vector2.one, parent, caller));
 		yield return null;
 	}
 	public static IEnumerator InnSleep(NPCControl caller, Vector3? position, bool changemusic, bool nofadeout) {
@@ -209,7 +209,7 @@ public partial class MainManager : MonoBehaviour {
     #endregion
 
     #region Followers
-    public static EntityControl AddFollower(EntityControl caller, int id) {
+    public static EntityControl AddFollower(EntityControl caller, int id = -1) {
         // Default spawn point sits slightly ahead of the player along the camera's forward axis,
         // further with a bigger party.
         Vector3 targetpos = player.transform.position + instance.globalcamdir.forward.normalized * (instance.playerdata.Length * 0.05f);

@@ -298,7 +298,7 @@ public partial class MainManager : MonoBehaviour {
     {
         ShakeScreen(Vector3.one * ammount, time, dontreset);
     }
-    public static void ShakeScreen(Vector3 ammount, float time, bool dontreset)
+    public static void ShakeScreen(Vector3 ammount, float time, bool persist)
     {
 
         camposshake =  instance.camoffset;
@@ -306,7 +306,7 @@ public partial class MainManager : MonoBehaviour {
 
         if (time > 0)
         {
-            if (dontreset)
+            if (persist)
             {
                 instance.Invoke("StopScreenShake", time);
             }else
@@ -345,10 +345,10 @@ public partial class MainManager : MonoBehaviour {
         screenshake = Vector3.zero;
     }
 
-    public static void FadeMusic (float fadespeed)
+    public static void FadeMusic (float fadespeed = 0.05f)
 	{
 		
-		ChangeMusic (null, fadespeed);
+		ChangeMusic ((AudioClip)null, fadespeed);
 
 	}//changes the music service without a clip, thus just fading the volume
 
@@ -505,7 +505,7 @@ public partial class MainManager : MonoBehaviour {
 
 
 
-	public static Vector3 RandomItemBounce(float range, float height)
+	public static Vector3 RandomItemBounce(float range = 5f, float height = 12.5f)
 	{
 		return new Vector3(Random.Range(-range, range), height, Random.Range(-range, range));
 	}
@@ -772,7 +772,7 @@ public partial class MainManager : MonoBehaviour {
 		}
 		return indexes.ToArray();
 	}
-	public static Vector3[] GetPartyPos(bool inorder)
+	public static Vector3[] GetPartyPos(bool inorder = false)
 	{
 		List<Vector3> poss = new List<Vector3>();
 		if (inorder)

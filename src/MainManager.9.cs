@@ -298,7 +298,7 @@ public partial class MainManager : MonoBehaviour
 	 * if local is set. The longer overloads can also wait before moving, shrink
 	 * the object, destroy it after a time, play a sound and call back at the end.
 	 */
-	public static IEnumerator MoveTowards(Transform obj, Vector3 target, float frametime, bool smooth, bool local)
+	public static IEnumerator MoveTowards(Transform obj, Vector3 target, float frametime, bool smooth = false, bool local = false)
 	{
 		// Progress is t / frametime, with t advanced by TieFramerate(1.0f) each frame, so
 		// frametime counts frame-rate-adjusted frames, not seconds. No final snap to target is
@@ -392,7 +392,7 @@ public partial class MainManager : MonoBehaviour
 	 * Prepares a dialogue bubble to appear
 	 * Starts the Coroutine SetText in MainManager (Generates Dialogue)
 	 */
-	public static void DialogueText(string text, Transform tailtarget, NPCControl caller)
+	public static void DialogueText(string text, Transform tailtarget = null, NPCControl caller = null)
 	{
 		instance.StartCoroutine(SetText(text, true, Vector3.zero, tailtarget, caller));
 	}
