@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public partial class BattleControl : MonoBehaviour {
-	IEnumerator SwitchParty(bool fast) {
+	IEnumerator SwitchParty(bool fast = false) {
 		action = true;
 		currentturn = -1;
 		SetLastTurns();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using static MainManager;
-using Rewired;
 
 public partial class BattleControl : MonoBehaviour
 {
@@ -441,7 +440,7 @@ public partial class BattleControl : MonoBehaviour
     /// Block and luck (badge 76) sprites win over super. Otherwise combo is clamped to index 0 to
     /// 3.
     /// </summary>
-    IEnumerator ShowSuccessWord(EntityControl t, bool block, bool super = false) {
+    IEnumerator ShowSuccessWord(EntityControl t, bool block = false, bool super = false) {
         commandword = NewUIObject("word", battlemap.transform, t.transform.position + new Vector3(1f, 3.5f) + Vector3.up * t.height + Vector3.forward * 10).AddComponent<SpriteRenderer>();
         // A very high render queue keeps the word drawn above the scene.
         commandword.material.renderQueue = 50000;

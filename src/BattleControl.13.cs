@@ -5,7 +5,7 @@ using System.Linq;
 
 public partial class BattleControl : MonoBehaviour {
 
-	IEnumerator DoCommand(float timer, ActionCommands commandtype, float[] data){
+	IEnumerator DoCommand(float timer, ActionCommands commandtype, params float[] data){
 		// If always mashing is on, do special action for some commands
 		if(MainManager.mashcommandalt){
 			// If timer is 0, max it out

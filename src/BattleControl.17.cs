@@ -355,7 +355,7 @@ public partial class BattleControl : MonoBehaviour {
         return Random.Range(0, ammount + 1);
     }
 
-    public System.Collections.IEnumerator ReturnToOverworld(bool flee){
+    public System.Collections.IEnumerator ReturnToOverworld(bool flee = false){
         MainManager.instance.minipause = true;
         // Records whether the battle yielded no experience, which is later read after the battle
         // ends.
@@ -481,7 +481,7 @@ public partial class BattleControl : MonoBehaviour {
             MainManager.instance.minipause = false;
         }else{
             if (!keepmusic)
-                MainManager.ChangeMusic(null, 0.075f);
+                MainManager.ChangeMusic((AudioClip)null, 0.075f);
             MainManager.ResetEntitySpeed(true);
         }
         Destroy(actiontext.gameObject);

@@ -323,7 +323,7 @@ public partial class BattleControl : MonoBehaviour
 		}
 	}
 
-	private IEnumerator ChompyOption()
+	private IEnumerator Chompy()
 	{
 		action = true;
 		yield return null;

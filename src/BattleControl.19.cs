@@ -13,7 +13,11 @@ public partial class BattleControl : MonoBehaviour
         ItemList,
         StrategyList,
         Relay,
-        Chompy
+        Chompy,
+        Action = BaseAction,
+        MainOptions = BaseAction,
+        TPMenu = BaseAction,
+        NONE = BaseAction
     }
 
     private enum Actions
@@ -31,7 +35,8 @@ public partial class BattleControl : MonoBehaviour
         Flying,
         OutOfReach,
         Random,
-        Underground
+        Underground,
+        Normal = Ground
     }
 
     /// <summary>
@@ -83,7 +88,8 @@ public partial class BattleControl : MonoBehaviour
         Fire,
         MultiHitDefense,
         DefDownOnBlock,
-        DefDownOnFlyHard
+        DefDownOnFlyHard,
+        Electric
     }
 
     public enum AttackArea
@@ -119,7 +125,8 @@ public partial class BattleControl : MonoBehaviour
         LongRandomBar,
         SequentialKeys,
         Crosshairs,
-        PressKeyTimer
+        PressKeyTimer,
+        Tap = TappingKey
     }
 
     private enum CounterSprite
@@ -133,7 +140,8 @@ public partial class BattleControl : MonoBehaviour
     {
         Appear,
         Seed,
-        SeedMini
+        SeedMini,
+        None
     }
 
     private enum Charm
@@ -167,18 +175,6 @@ public partial class BattleControl : MonoBehaviour
         NoIceBreak,
         FakeAnim,
         DontAwake
-    }
-
-    private enum SummonType
-    {
-        FromGround,
-        Offscreen,
-        OffscreenNoAnim,
-        None,
-        FromGroundInstant,
-        Raise,
-        FromGroundKeepScale,
-        Tablet
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using InControl;
 
 public partial class BattleControl : MonoBehaviour {
 
@@ -15,7 +14,7 @@ public partial class BattleControl : MonoBehaviour {
     /// rolls badge 55 effects. It yields between phases so spawned entities get a frame to
     /// initialise before later steps read them.
     /// </summary>
-    public static IEnumerator StartBattle(int[] enemyids, int stageid, int adv, string music, NPCControl calledfrom, bool canescape)
+    public static IEnumerator StartBattle(int[] enemyids, int stageid = -1, int adv = -1, string music = null, NPCControl calledfrom = null, bool canescape = false)
     {
         MainManager.screenshake = Vector3.zero;
 

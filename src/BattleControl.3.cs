@@ -199,9 +199,9 @@ public partial class BattleControl : MonoBehaviour
 	/// world x. When order is false, it keeps array order and only drops enemies with no hp and
 	/// enemies that fled.
 	/// </summary>
-	private void ReorganizeEnemies(bool order)
+	private void ReorganizeEnemies(bool swap)
 	{
-		if (order)
+		if (swap)
 		{
 			List<MainManager.BattleData> list = new List<MainManager.BattleData>();
 			for (int i = 0; i < this.enemydata.Length; i++)

@@ -554,9 +554,9 @@ public partial class BattleControl : MonoBehaviour
 	#region BattleControlMain Support
 
 	//Sets the battle camera to the default
-	public static void SetDefaultCamera(bool reset)
+	public static void SetDefaultCamera(bool snap)
 	{
-		if(reset)
+		if(snap)
 		{
 			MainManager.instance.camspeed = .1f;
 			MainManager.instance.camoffset = MainManager.battlecampos;

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 
 public partial class BattleControl : MonoBehaviour
 {
-	bool [] receivedrelay;
 
 
 	private void LateUpdate()
@@ -156,7 +155,7 @@ public partial class BattleControl : MonoBehaviour
 		return pos != BattlePosition.Underground || (attackid == -3|| attackid == 21 || attackid == 6 || attackid == 27 || attackid == 18);
     }
 
-	void GetAvaliableTargets(bool onlyground,bool onlyfront,int attackid)
+	void GetAvaliableTargets(bool onlyground = false,bool onlyfront = false,int attackid = -1)
     {
 		List<MainManager.BattleData> temp = new List<MainManager.BattleData>();
 		AttackArea atkarea = AttackArea.All;

@@ -211,7 +211,7 @@ public partial class BattleControl : MonoBehaviour
         }
 
         // set spit party member position
-        this.SetDefaultCamera();
+        SetDefaultCamera();
         MainManager.instance.playerdata[playerid].battleentity.spin = new Vector3(0f, 20f);
         MainManager.instance.playerdata[playerid].battleentity.sprite.gameObject.SetActive(true);
         MainManager.instance.playerdata[playerid].battleentity.shadow.gameObject.SetActive(true);

@@ -5,35 +5,6 @@ using UnityEngine.SceneManagement;
 public partial class BattleControl : MonoBehaviour
 {
     #region Data
-    enum AttackArea
-    {
-        ap,
-        tp
-    }
-
-    public enum Pick
-    {
-        attack,
-        nojump,
-        friendlyattack,
-        item,
-        analyse,
-        star,
-        apple,
-        skill,
-        confound,
-        spare,
-        hold
-    }
-
-    enum Actions
-    {
-        main,
-        skills,
-        items,
-        colors
-    }
-
     Vector3 defaultcounteroffset = new Vector3(0, 1.25f);
     Vector3 camoffset = MainManager.battlecampos;
     Vector3 campos = Vector3.zero;
@@ -178,38 +149,9 @@ public partial class BattleControl : MonoBehaviour
     const float movespeedmultiplier = 2;
     const float defaultpresstime = 30;
     Material tskybox;
-    [System.Serializable]
-    public class DelayedProjectileData
-    {
-        public GameObject projectileobject;
-        public int attackid;
-        public int delay;
-        public int indexoffset;
-    }
     public DelayedProjectileData[] delprojs;
     bool saveddata;
     public int[] partypointer;
-    [System.Serializable]
-    public struct StartUpData
-    {
-        public NPCControl called;
-        public int[] enemies;
-        public int stage;
-        public int encounter;
-        public string music;
-        public int tp;
-        public int[] flagvar;
-        public bool[] flags;
-        public int[] items;
-        public int[] hp;
-        public int[] atk;
-        public int[] def;
-        public bool[] partyitemuse;
-        public List<int[][]> psc;
-        public List<int[][]> esc;
-        public List<AttackProperty[]> enemyweakness;
-        public int adv;
-    }
     StartUpData sdata;
     Transform lvicon;
     int[] lastturns;
