@@ -195,8 +195,8 @@ public partial class BattleControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// When order is true, drops enemies that are not alive and sorts the rest left to right by
-	/// world x. When order is false, it keeps array order and only drops enemies with no hp and
+	/// When swap is true, drops enemies that are not alive and sorts the rest left to right by
+	/// world x. When swap is false, it keeps array order and only drops enemies with no hp and
 	/// enemies that fled.
 	/// </summary>
 	private void ReorganizeEnemies(bool swap)
