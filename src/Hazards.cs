@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Holder of a map's hazards: its colliders only work outside events, unless alwaysactive.
+/// </summary>
+public class Hazards : MonoBehaviour
+{
+	public bool alwaysactive;
+
+	void Update()
+	{
+		bool active = alwaysactive || !MainManager.instance.inevent;
+		Collider[] c = GetComponentsInChildren<Collider>();
+		for (int i = 0; i < c.Length; i++)
+		{
+			c[i].enabled = active;
+		}
+	}
+}
