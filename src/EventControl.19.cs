@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public class EventControl : MonoBehaviour
+public partial class EventControl : MonoBehaviour
 {
-    private static NPCControl call;
-    public static readonly WaitForSeconds halfsec = new WaitForSeconds(0.5f);
-    public static Coroutine temproutine;
-    public static readonly WaitForSeconds sec = new WaitForSeconds(1f);
 
     private IEnumerator Event204()
     {

@@ -10,9 +10,6 @@ public partial class EventControl : MonoBehaviour
 {
 	static NPCControl call;
 	public static Coroutine temproutine;
-	public static readonly WaitForSeconds halfsec = new WaitForSeconds(0.5f);
-	public static readonly WaitForSeconds sec = new WaitForSeconds(1);
-	public static readonly WaitForSeconds quartersec = new WaitForSeconds(0.25f);
 	
 	IEnumerator Event145()
 	{

@@ -117,7 +117,7 @@ public partial class EventControl : MonoBehaviour
         // the last member's target.
         MoveChompy(pos[pos.Length-1]);
     }
-    void MoveParty(Vector3[] pos)
+    void MoveParty(params Vector3[] pos)
     {
         MoveParty(pos,false);
     }
