@@ -1,0 +1,565 @@
+// A stand-in for the game engine's API (UnityEngine.Physics2D, Rigidbody2D, Collider2D, BoxCollider2D,
+// CircleCollider2D, Collision2D): the 2D counterpart of the stand-in's Physics, in the XY plane. On each fixed step
+// (Physics.Step) a dynamic Rigidbody2D gets velocity += gravity x gravityScale, drag, constraints, moves, and is
+// pushed out of the solid shapes it sinks into; then overlapping pairs (one with a Rigidbody2D) get
+// OnTriggerEnter2D/Stay2D/Exit2D(Collider2D) or, with a dynamic body, OnCollisionEnter2D/Stay2D/Exit2D(Collision2D).
+// A BoxCollider2D whose size was never set takes its sprite's size, as the engine fits a new one.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	[Flags]
+	public enum RigidbodyConstraints2D
+	{
+		None = 0,
+		FreezePositionX = 1,
+		FreezePositionY = 2,
+		FreezePosition = 3,
+		FreezeRotation = 4,
+		FreezeAll = 7
+	}
+
+	public enum RigidbodyType2D
+	{
+		Dynamic = 0,
+		Kinematic = 1,
+		Static = 2
+	}
+
+	public enum ForceMode2D
+	{
+		Force = 0,
+		Impulse = 1
+	}
+
+	public class Rigidbody2D : Component
+	{
+		public Vector2 velocity;
+		// degrees per second
+		public float angularVelocity;
+		public float mass = 1f;
+		public float drag;
+		public float angularDrag = 0.05f;
+		public float gravityScale = 1f;
+		public RigidbodyConstraints2D constraints = RigidbodyConstraints2D.None;
+		public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
+		public bool simulated = true;
+
+		internal Vector2 m_accel;
+		internal Vector2 m_dv;
+		internal float m_angAccel;
+		internal float m_dw;
+
+		public bool isKinematic
+		{
+			get { return bodyType == RigidbodyType2D.Kinematic; }
+			set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+		}
+
+		public bool freezeRotation
+		{
+			get { return (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; }
+			set
+			{
+				if (value) constraints |= RigidbodyConstraints2D.FreezeRotation;
+				else constraints &= ~RigidbodyConstraints2D.FreezeRotation;
+			}
+		}
+
+		public Vector2 position
+		{
+			get { return transform.position; }
+			set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
+		}
+
+		public float rotation
+		{
+			get { return transform.eulerAngles.z; }
+			set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
+		}
+
+		public void MovePosition(Vector2 position) { this.position = position; }
+		public void MoveRotation(float angle) { rotation = angle; }
+
+		public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
+
+		public void AddForce(Vector2 force, ForceMode2D mode)
+		{
+			float m = mass > 0f ? mass : 1f;
+			if (mode == ForceMode2D.Force) m_accel += force / m;
+			else m_dv += force / m;
+		}
+
+		// the body's turning inertia: that of its boxes (mass spread over them), else of a unit square
+		internal float Inertia
+		{
+			get
+			{
+				float m = mass > 0f ? mass : 1f;
+				float sum = 0f;
+				foreach (BoxCollider2D b in GetComponentsInChildren<BoxCollider2D>())
+				{
+					Vector2 s = Vector2.Scale(b.size, b.transform.lossyScale);
+					sum += (s.x * s.x + s.y * s.y) / 12f;
+				}
+				if (sum <= 0f) sum = 1f / 6f;
+				return m * sum;
+			}
+		}
+
+		public void AddTorque(float torque) => AddTorque(torque, ForceMode2D.Force);
+
+		public void AddTorque(float torque, ForceMode2D mode)
+		{
+			float change = torque / Inertia * Mathf.Rad2Deg;
+			if (mode == ForceMode2D.Force) m_angAccel += change;
+			else m_dw += change;
+		}
+	}
+
+	public class Collider2D : Behaviour
+	{
+		Vector2 m_offset;
+
+		public bool isTrigger;
+		public bool usedByEffector;
+
+		public Vector2 offset { get { return m_offset; } set { m_offset = value; } }
+
+		public Rigidbody2D attachedRigidbody => gameObject != null ? GetComponentInParent<Rigidbody2D>() : null;
+
+		internal virtual Shape2D WorldShape
+		{
+			get
+			{
+				Transform t = transform;
+				return Shape2D.Box(t, m_offset, Vector2.one);
+			}
+		}
+
+		public Bounds bounds
+		{
+			get
+			{
+				Shape2D s = WorldShape;
+				return new Bounds(new Vector3(s.c.x, s.c.y, transform.position.z), new Vector3(s.Extent.x * 2f, s.Extent.y * 2f, 0f));
+			}
+		}
+
+		public bool OverlapPoint(Vector2 point) => WorldShape.Contains(point);
+	}
+
+	public class BoxCollider2D : Collider2D
+	{
+		Vector2 m_size = Vector2.one;
+		bool m_fitted;
+
+		void Fit()
+		{
+			if (m_fitted) return;
+			m_fitted = true;
+			SpriteRenderer r = gameObject != null ? GetComponent<SpriteRenderer>() : null;
+			if (r != null && r.sprite != null)
+			{
+				Bounds b = r.LocalBounds;
+				m_size = new Vector2(b.size.x, b.size.y);
+				offset = new Vector2(b.center.x, b.center.y);
+			}
+		}
+
+		public Vector2 size
+		{
+			get { Fit(); return m_size; }
+			set { Fit(); m_size = value; }
+		}
+
+		public float edgeRadius;
+
+		internal override Shape2D WorldShape
+		{
+			get
+			{
+				Fit();
+				return Shape2D.Box(transform, offset, m_size);
+			}
+		}
+	}
+
+	public class CircleCollider2D : Collider2D
+	{
+		public float radius = 0.5f;
+
+		internal override Shape2D WorldShape
+		{
+			get
+			{
+				Transform t = transform;
+				Vector3 s = t.lossyScale;
+				return Shape2D.Circle(t.TransformPoint(offset), radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
+			}
+		}
+	}
+
+	public struct ContactPoint2D
+	{
+		internal Vector2 m_Point;
+		internal Vector2 m_Normal;
+		internal Collider2D m_Collider;
+		internal Collider2D m_OtherCollider;
+		internal float m_Separation;
+
+		public Vector2 point => m_Point;
+		public Vector2 normal => m_Normal;
+		public Collider2D collider => m_Collider;
+		public Collider2D otherCollider => m_OtherCollider;
+		public float separation => m_Separation;
+	}
+
+	public class Collision2D
+	{
+		internal Collider2D m_Collider;
+		internal Collider2D m_OtherCollider;
+		internal Vector2 m_RelativeVelocity;
+		internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
+
+		public Collider2D collider => m_Collider;
+		public Collider2D otherCollider => m_OtherCollider;
+		public GameObject gameObject => m_Collider != null ? m_Collider.gameObject : null;
+		public Transform transform => m_Collider != null ? m_Collider.transform : null;
+		public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
+		public Rigidbody2D otherRigidbody => m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null;
+		public Vector2 relativeVelocity => m_RelativeVelocity;
+		public ContactPoint2D[] contacts => m_Contacts;
+		public int contactCount => m_Contacts.Length;
+		public ContactPoint2D GetContact(int index) => m_Contacts[index];
+		public bool enabled => true;
+	}
+
+	// a 2D shape in world XY: an oriented box or a circle (not an engine type)
+	internal struct Shape2D
+	{
+		public bool circle;
+		public Vector2 c, ax, ay, h;
+		public float r;
+
+		public static Shape2D Box(Transform t, Vector2 offset, Vector2 size)
+		{
+			Shape2D s = new Shape2D();
+			Vector3 world = t.TransformPoint(new Vector3(offset.x, offset.y, 0f));
+			Vector3 scale = t.lossyScale;
+			Vector3 x = t.rotation * Vector3.right, y = t.rotation * Vector3.up;
+			s.c = new Vector2(world.x, world.y);
+			s.ax = new Vector2(x.x, x.y).normalized;
+			s.ay = new Vector2(y.x, y.y).normalized;
+			if (s.ax.sqrMagnitude == 0f) s.ax = Vector2.right;
+			if (s.ay.sqrMagnitude == 0f) s.ay = Vector2.up;
+			s.h = new Vector2(Math.Abs(size.x * scale.x), Math.Abs(size.y * scale.y)) * 0.5f;
+			return s;
+		}
+
+		public static Shape2D Circle(Vector3 center, float radius)
+		{
+			Shape2D s = new Shape2D();
+			s.circle = true;
+			s.c = new Vector2(center.x, center.y);
+			s.r = Math.Abs(radius);
+			return s;
+		}
+
+		public Vector2 Extent
+		{
+			get
+			{
+				if (circle) return new Vector2(r, r);
+				return new Vector2(Math.Abs(ax.x) * h.x + Math.Abs(ay.x) * h.y, Math.Abs(ax.y) * h.x + Math.Abs(ay.y) * h.y);
+			}
+		}
+
+		public bool Contains(Vector2 p)
+		{
+			Vector2 d = p - c;
+			if (circle) return d.sqrMagnitude <= r * r;
+			return Math.Abs(Vector2.Dot(d, ax)) <= h.x && Math.Abs(Vector2.Dot(d, ay)) <= h.y;
+		}
+
+		Vector2 Closest(Vector2 p)
+		{
+			Vector2 d = p - c;
+			float lx = Mathf.Clamp(Vector2.Dot(d, ax), -h.x, h.x), ly = Mathf.Clamp(Vector2.Dot(d, ay), -h.y, h.y);
+			return c + ax * lx + ay * ly;
+		}
+
+		// how far a reaches into b; n pushes a out of b
+		public static float Depth(Shape2D a, Shape2D b, out Vector2 n)
+		{
+			if (a.circle && b.circle)
+			{
+				Vector2 d = a.c - b.c;
+				float m = d.magnitude;
+				n = m > 1e-6f ? d / m : Vector2.up;
+				return a.r + b.r - m;
+			}
+			if (a.circle || b.circle)
+			{
+				Shape2D circ = a.circle ? a : b, box = a.circle ? b : a;
+				Vector2 q = box.Closest(circ.c);
+				Vector2 d = circ.c - q;
+				float m = d.magnitude;
+				Vector2 nn;
+				float depth;
+				if (m > 1e-6f)
+				{
+					nn = d / m;
+					depth = circ.r - m;
+				}
+				else
+				{
+					Vector2 l = new Vector2(Vector2.Dot(circ.c - box.c, box.ax), Vector2.Dot(circ.c - box.c, box.ay));
+					float px = box.h.x - Math.Abs(l.x), py = box.h.y - Math.Abs(l.y);
+					if (px < py) { nn = box.ax * (l.x >= 0f ? 1f : -1f); depth = px + circ.r; }
+					else { nn = box.ay * (l.y >= 0f ? 1f : -1f); depth = py + circ.r; }
+				}
+				n = a.circle ? nn : -nn;
+				return depth;
+			}
+			Vector2 t = a.c - b.c;
+			Vector2[] axes = { a.ax, a.ay, b.ax, b.ay };
+			float best = float.PositiveInfinity;
+			n = Vector2.up;
+			foreach (Vector2 L in axes)
+			{
+				float ra = a.h.x * Math.Abs(Vector2.Dot(a.ax, L)) + a.h.y * Math.Abs(Vector2.Dot(a.ay, L));
+				float rb = b.h.x * Math.Abs(Vector2.Dot(b.ax, L)) + b.h.y * Math.Abs(Vector2.Dot(b.ay, L));
+				float dist = Vector2.Dot(t, L);
+				float overlap = ra + rb - Math.Abs(dist);
+				if (overlap < best)
+				{
+					best = overlap;
+					n = dist >= 0f ? L : -L;
+				}
+			}
+			return best;
+		}
+	}
+
+	public static class Physics2D
+	{
+		public const int DefaultRaycastLayers = -5;
+		public const int AllLayers = -1;
+
+		public static Vector2 gravity = new Vector2(0f, -9.81f);
+		public static bool queriesHitTriggers = true;
+
+		static readonly HashSet<long> s_ignored = new HashSet<long>();
+		static Dictionary<long, Pair> s_contacts = new Dictionary<long, Pair>();
+
+		struct Pair
+		{
+			public Collider2D a, b;
+			public bool trigger;
+		}
+
+		static long PairKey(Object a, Object b)
+		{
+			int x = a.GetInstanceID(), y = b.GetInstanceID();
+			if (x > y) { int t = x; x = y; y = t; }
+			return ((long)x << 32) | (uint)y;
+		}
+
+		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2) => IgnoreCollision(collider1, collider2, true);
+
+		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore)
+		{
+			if (collider1 == null || collider2 == null) return;
+			long k = PairKey(collider1, collider2);
+			if (ignore) s_ignored.Add(k);
+			else s_ignored.Remove(k);
+		}
+
+		public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
+		{
+			return collider1 != null && collider2 != null && s_ignored.Contains(PairKey(collider1, collider2));
+		}
+
+		static bool Live(Collider2D c) => c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy;
+
+		static bool Dynamic(Rigidbody2D r) => r != null && r.bodyType == RigidbodyType2D.Dynamic;
+
+		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+		{
+			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
+			{
+				if (!Live(c) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				if (c.isTrigger && !queriesHitTriggers) continue;
+				if (c.WorldShape.Contains(point)) return c;
+			}
+			return null;
+		}
+
+		static bool CanTouch(Collider2D a, Collider2D b, Rigidbody2D ra, Rigidbody2D rb)
+		{
+			if (ReferenceEquals(a, b)) return false;
+			if (ra == null && rb == null) return false;
+			if (ra != null && ReferenceEquals(ra, rb)) return false;
+			if ((ra != null && !ra.simulated) || (rb != null && !rb.simulated)) return false;
+			if (Physics.GetIgnoreLayerCollision(a.gameObject.layer & 31, b.gameObject.layer & 31)) return false;
+			return !s_ignored.Contains(PairKey(a, b));
+		}
+
+		internal static void Step(float dt)
+		{
+			var moved = new List<Rigidbody2D>();
+			foreach (Rigidbody2D r in Object.FindObjectsOfType<Rigidbody2D>())
+			{
+				if (r == null || r.gameObject == null || !r.gameObject.activeInHierarchy) continue;
+				Vector2 accel = r.m_accel, dv = r.m_dv;
+				float wa = r.m_angAccel, dw = r.m_dw;
+				r.m_accel = r.m_dv = Vector2.zero;
+				r.m_angAccel = r.m_dw = 0f;
+				if (r.bodyType == RigidbodyType2D.Static || !r.simulated) continue;
+				Vector2 v = r.velocity;
+				float w = r.angularVelocity;
+				if (r.bodyType == RigidbodyType2D.Dynamic)
+				{
+					v += gravity * r.gravityScale * dt + accel * dt + dv;
+					if (r.drag > 0f) v *= 1f / (1f + dt * r.drag);
+					w += wa * dt + dw;
+					if (r.angularDrag > 0f) w *= 1f / (1f + dt * r.angularDrag);
+				}
+				if ((r.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0f;
+				if ((r.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
+				if ((r.constraints & RigidbodyConstraints2D.FreezeRotation) != 0) w = 0f;
+				r.velocity = v;
+				r.angularVelocity = w;
+				Transform t = r.transform;
+				if (v.sqrMagnitude > 0f) t.position = t.position + new Vector3(v.x, v.y, 0f) * dt;
+				if (w != 0f) t.rotation = Quaternion.AngleAxis(w * dt, Vector3.forward) * t.rotation;
+				if (r.bodyType == RigidbodyType2D.Dynamic) moved.Add(r);
+			}
+
+			var live = new List<Collider2D>();
+			var bodies = new Dictionary<Collider2D, Rigidbody2D>();
+			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
+			{
+				if (!Live(c)) continue;
+				live.Add(c);
+				bodies[c] = c.attachedRigidbody;
+			}
+			if (live.Count == 0 && s_contacts.Count == 0) return;
+
+			var shapes = new Dictionary<Collider2D, Shape2D>();
+			foreach (Collider2D c in live) shapes[c] = c.WorldShape;
+
+			// push dynamic bodies out of solid shapes
+			foreach (Rigidbody2D r in moved)
+			{
+				foreach (Collider2D a in live)
+				{
+					if (a.isTrigger || !ReferenceEquals(bodies[a], r)) continue;
+					foreach (Collider2D b in live)
+					{
+						if (b.isTrigger || !CanTouch(a, b, r, bodies[b])) continue;
+						float depth = Shape2D.Depth(shapes[a], shapes[b], out Vector2 n);
+						if (depth <= 0f) continue;
+						Vector2 push = n * (Dynamic(bodies[b]) ? depth / 2f : depth);
+						if ((r.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) push.x = 0f;
+						if ((r.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) push.y = 0f;
+						r.transform.position = r.transform.position + new Vector3(push.x, push.y, 0f);
+						float vn = Vector2.Dot(r.velocity, n);
+						if (vn < 0f) r.velocity = r.velocity - n * vn;
+						foreach (Collider2D own in live)
+							if (ReferenceEquals(bodies[own], r)) shapes[own] = own.WorldShape;
+					}
+				}
+			}
+
+			var now = new Dictionary<long, Pair>();
+			var order = new List<long>();
+			for (int i = 0; i < live.Count; i++)
+			{
+				Collider2D a = live[i];
+				for (int j = i + 1; j < live.Count; j++)
+				{
+					Collider2D b = live[j];
+					Rigidbody2D ra = bodies[a], rb = bodies[b];
+					if (!CanTouch(a, b, ra, rb)) continue;
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (!trigger && !Dynamic(ra) && !Dynamic(rb)) continue;
+					float depth = Shape2D.Depth(shapes[a], shapes[b], out Vector2 _);
+					if (trigger ? depth <= 0f : depth <= -0.01f) continue;
+					long k = PairKey(a, b);
+					now[k] = new Pair { a = a, b = b, trigger = trigger };
+					order.Add(k);
+				}
+			}
+
+			var before = s_contacts;
+			s_contacts = now;
+			foreach (long k in order)
+			{
+				Pair p = now[k];
+				bool had = before.TryGetValue(k, out Pair old) && old.trigger == p.trigger;
+				Send(p, had ? "Stay2D" : "Enter2D", shapes);
+			}
+			foreach (var kv in before)
+			{
+				if (now.ContainsKey(kv.Key)) continue;
+				if (!Live(kv.Value.a) || !Live(kv.Value.b)) continue;
+				Send(kv.Value, "Exit2D", shapes);
+			}
+		}
+
+		static void Send(Pair p, string phase, Dictionary<Collider2D, Shape2D> shapes)
+		{
+			if (!Live(p.a) || !Live(p.b)) return;
+			if (p.trigger)
+			{
+				Deliver(p.a, "OnTrigger" + phase, p.b);
+				if (Live(p.a) && Live(p.b)) Deliver(p.b, "OnTrigger" + phase, p.a);
+			}
+			else
+			{
+				Deliver(p.a, "OnCollision" + phase, MakeCollision(p.a, p.b, shapes));
+				if (Live(p.a) && Live(p.b)) Deliver(p.b, "OnCollision" + phase, MakeCollision(p.b, p.a, shapes));
+			}
+		}
+
+		static Collision2D MakeCollision(Collider2D self, Collider2D other, Dictionary<Collider2D, Shape2D> shapes)
+		{
+			Collision2D c = new Collision2D();
+			c.m_Collider = other;
+			c.m_OtherCollider = self;
+			Rigidbody2D rs = self.attachedRigidbody, ro = other.attachedRigidbody;
+			c.m_RelativeVelocity = (ro != null ? ro.velocity : Vector2.zero) - (rs != null ? rs.velocity : Vector2.zero);
+			Shape2D ss = shapes.TryGetValue(self, out Shape2D s1) ? s1 : self.WorldShape;
+			Shape2D so = shapes.TryGetValue(other, out Shape2D s2) ? s2 : other.WorldShape;
+			float depth = Shape2D.Depth(ss, so, out Vector2 n);
+			ContactPoint2D cp = new ContactPoint2D();
+			cp.m_Normal = n;
+			cp.m_Point = ss.c - n * (ss.circle ? ss.r : 0f);
+			cp.m_Collider = other;
+			cp.m_OtherCollider = self;
+			cp.m_Separation = -depth;
+			c.m_Contacts = new[] { cp };
+			return c;
+		}
+
+		static void Deliver(Collider2D self, string message, object arg)
+		{
+			GameObject go = self.gameObject;
+			go.SendMessage(message, arg);
+			Rigidbody2D r = self.attachedRigidbody;
+			if (r != null && r.gameObject != null && !ReferenceEquals(r.gameObject, go)) r.gameObject.SendMessage(message, arg);
+		}
+
+		// back to the engine's defaults (EngineHost.Reset)
+		internal static void ResetState()
+		{
+			gravity = new Vector2(0f, -9.81f);
+			queriesHitTriggers = true;
+			s_ignored.Clear();
+			s_contacts = new Dictionary<long, Pair>();
+		}
+	}
+}
