@@ -14,7 +14,7 @@ public partial class MainManager : MonoBehaviour
 	/// ends, waits for input and restores control. When dialogue is false it only draws the text
 	/// and returns.
 	/// </summary>
-	public static IEnumerator SetText (string text, int fonttype, float? linebreak, bool dialogue, bool tridimensional, Vector3 position, Vector3 cameraoffset, Vector2 size, Transform parent, NPCControl caller)
+	public static IEnumerator SetText (string text, int fonttype, float? linebreak, bool dialogue, bool tridimensional, Vector3 position, Vector3 cameraoffset, Vector2 size, Transform parent, NPCControl caller = null)
 	{
 		float speed = 0;
 		float xextra = 0;
@@ -807,7 +807,7 @@ public partial class MainManager : MonoBehaviour
 										containerholder.GetComponent<DialogueAnim>().shrink = true;
 										// Hides the box and waits until the party mover clears
 										// temproutine.
-										EventControl.temproutine = instance.StartCoroutine(EventControl.PartyMover());
+										EventControl.temproutine = instance.StartCoroutine(events.PartyMover());
 
 										while (EventControl.temproutine != null)
 										{
@@ -2276,22 +2276,22 @@ public partial class MainManager : MonoBehaviour
 								Vector3[] oldlimits = new Vector3[] { map.camlimitneg, map.camlimitpos };
 								map.camlimitneg = Vector3.one * -999;
 								map.camlimitpos = Vector3.one * 999;
-								Transform thingy = null;
+								Transform thingy2 = null;
 
 								if (command == Commands.DungeonGame)
 								{
 									// flagvar[6] records which game was started. PartyGame builds
 									// nothing, so thingy stays null and the next use throws.
-									thingy = new GameObject().AddComponent<MazeGame>().transform;
+									thingy2 = new GameObject().AddComponent<MazeGame>().transform;
 									instance.flagvar[6] = 1;
 								}
 								else if (command == Commands.BeeGame)
 								{
-									thingy = new GameObject().AddComponent<FlappyBee>().transform;
+									thingy2 = new GameObject().AddComponent<FlappyBee>().transform;
 									instance.flagvar[6] = 0;
 								}
 
-								thingy.position = new Vector3(0, 70);
+								thingy2.position = new Vector3(0, 70);
 								instance.camspeed = 1f;
 								yield return null;
 								instance.camspeed = 0.1f;
@@ -2300,7 +2300,7 @@ public partial class MainManager : MonoBehaviour
 								while (true)
 								{
 									// The minigame destroys itself when it is over.
-									if (thingy != null)
+									if (thingy2 != null)
 									{
 										yield return null;
 									}

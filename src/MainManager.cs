@@ -204,11 +204,8 @@ public partial class MainManager : MonoBehaviour
     public const float defaultsounddistance = 25f;
     public static Coroutine chaptername;
     private static List<string[]> define;
-    public static int languageid;
-    public static float musicresume;
     private static Vector3 camposshake;
     public static bool monoaudio;
-    public static float[] downsamples;
 
     /// <summary>
     /// basicload is false on a fresh start, so input is only started up the first time. timeScale
