@@ -8,7 +8,7 @@ using InputIOManager;
 /// MainManager.Update starts Intro; otherwise it starts Intro itself. Intro shows the title and its
 /// options: a new game (fresh variables, then map 0) or loading a save slot (each slot's summary
 /// from MainManager.Load(slot, true); loading goes through event 22, which loads the slot and its
-/// map), or quitting.
+/// map), the settings (the pause menu's settings window, opened from here), or quitting.
 /// </summary>
 public class StartMenu : MonoBehaviour
 {
@@ -16,9 +16,9 @@ public class StartMenu : MonoBehaviour
     // shows one per mark reached, and the story quests 11 to 17 show the mark they belong to.
     public static int[] psprite = new int[] { 196, 197, 198, 199, 200, 201, 202 };
 
-    enum State { Waiting, Language, Intro, Title, Slots, Starting }
+    enum State { Waiting, Language, Intro, Title, Slots, Settings, Starting }
 
-    static readonly string[] options = new string[] { "New Game", "Load Game", "Quit" };
+    static readonly string[] options = new string[] { "New Game", "Load Game", "Settings", "Quit" };
 
     State state;
     Transform holder, languagehelp, cursor;
@@ -64,10 +64,21 @@ public class StartMenu : MonoBehaviour
                             ShowSlots();
                             break;
                         case 2:
+                            OpenSettings();
+                            break;
+                        case 3:
                             state = State.Starting;
                             Application.Quit();
                             break;
                     }
+                }
+                break;
+
+            case State.Settings:
+                // The pause menu runs the settings; leaving them closes it and the options return.
+                if (MainManager.pausemenu == null)
+                {
+                    ShowOptions();
                 }
                 break;
 
@@ -174,6 +185,20 @@ public class StartMenu : MonoBehaviour
         }
         option = 0;
         state = State.Title;
+    }
+
+    /// <summary>
+    /// The settings window of the pause menu, marked as opened from the start menu: cancel closes
+    /// it, and its exit option quits the game.
+    /// </summary>
+    void OpenSettings()
+    {
+        Clear();
+        Destroy(cursor.gameObject);
+        state = State.Settings;
+        MainManager.pausemenu = new GameObject("PauseMenu").AddComponent<PauseMenu>();
+        MainManager.pausemenu.calledfrommain = true;
+        MainManager.pausemenu.ChangeWindow(4);
     }
 
     /// <summary>

@@ -16,6 +16,11 @@ namespace Start
     {
         public static void Build()
         {
+            // The project's layer settings: layer 9 (party followers, and NPCs the party is made to
+            // walk through) collides neither with itself nor with the leader's default layer 0.
+            Physics.IgnoreLayerCollision(9, 9);
+            Physics.IgnoreLayerCollision(9, 0);
+
             // The main camera sits in a rig (its parent) that the camera follow moves. Child 0
             // holds the listener, child 1 is the camera that draws with it into the render texture.
             GameObject rig = new GameObject("CameraRig");
@@ -55,7 +60,8 @@ namespace Start
 
     /// <summary>
     /// Stands in for the engine host: builds the boot scene, runs frames at 60 per second until the
-    /// game quits, turns typed keys into key presses and prints the text on screen when it changes.
+    /// game quits, turns typed keys into key presses and prints the text on screen when it changes,
+    /// and the map when one is loaded.
     /// With stdin redirected it reads a script instead of the keyboard: whitespace-separated key
     /// names (KeyCode names such as Z, X, Return, UpArrow, or up/down/left/right/enter) each pressed
     /// once, and "wait N" to let N frames pass; it then runs as fast as it can.
@@ -99,6 +105,7 @@ namespace Start
 
             Stopwatch clock = Stopwatch.StartNew();
             string shown = null;
+            MapControl shownmap = null;
             KeyCode held = KeyCode.None;
             int keytimer = 0, wait = 0;
             while (!EngineHost.QuitRequested && (maxframes < 0 || EngineHost.FrameCount < maxframes))
@@ -153,6 +160,15 @@ namespace Start
                     shown = text;
                     Console.WriteLine("---- frame " + EngineHost.FrameCount + " ----");
                     Console.WriteLine(text);
+                }
+                // A map has no text of its own: its loading is told in the same way.
+                if (MainManager.map != shownmap)
+                {
+                    shownmap = MainManager.map;
+                    if (shownmap != null)
+                    {
+                        Console.WriteLine("---- frame " + EngineHost.FrameCount + ": map " + shownmap.name + " (" + (MainManager.Maps)Convert.ToInt32(shownmap.name) + ") ----");
+                    }
                 }
 
                 if (!scripted)
