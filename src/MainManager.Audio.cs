@@ -112,6 +112,9 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     static IEnumerator SwitchMusic(AudioClip musicclip, float fadespeed, int id, bool seamless)
     {
+        // The first step runs inside StartCoroutine, before ChangeMusic stores the returned
+        // Coroutine in musiccoroutine; a null set there would be overwritten, so wait a frame.
+        yield return null;
         AudioSource source = music[id];
         bool same = musicclip != null && source.clip != null && source.isPlaying && source.clip.name == musicclip.name;
 

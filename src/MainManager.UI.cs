@@ -154,8 +154,10 @@ public partial class MainManager : MonoBehaviour
     #endregion
 
     #region HUD
-    // Where each HUD panel rests when shown; taken from the panels the first time.
+    // Where each HUD panel rests when shown; taken from the panels of each new HUD (hudof) the
+    // first time.
     private static Vector3[] hudrest;
+    private static Transform[] hudof;
 
     /// <summary>
     /// Every frame while there is a party. The shown values (hpt, tpt, moneyt) count one step a
@@ -186,8 +188,9 @@ public partial class MainManager : MonoBehaviour
         {
             return;
         }
-        if (hudrest == null || hudrest.Length != hud.Length)
+        if (hudof != hud)
         {
+            hudof = hud;
             hudrest = new Vector3[hud.Length];
             for (int i = 0; i < hud.Length; i++)
             {

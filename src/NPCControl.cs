@@ -29,8 +29,7 @@ public class NPCControl : MonoBehaviour
 		Talk,
 		Event,
 		Shop,
-		CaravanBadge,
-		DoorOtherMap
+		CaravanBadge
 	}
 
 	public enum NPCType
@@ -239,12 +238,6 @@ public class NPCControl : MonoBehaviour
 				if (data.Length > 0)
 				{
 					MainManager.events.StartEvent(data[0], this);
-				}
-				break;
-			case Interaction.DoorOtherMap:
-				if (data.Length > 0 && vectordata.Length > 2)
-				{
-					MainManager.instance.StartCoroutine(MainManager.TransferMap(data[0], vectordata[0], vectordata[1], vectordata[2], this));
 				}
 				break;
 		}

@@ -72,6 +72,8 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return m_transform;
+			// As in the engine, a TextMesh requires a MeshRenderer and brings one along.
+			if (componentType == typeof(TextMesh) && GetComponent(typeof(MeshRenderer)) == null) AddComponent(typeof(MeshRenderer));
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_gameObject = this;
 			m_components.Add(c);

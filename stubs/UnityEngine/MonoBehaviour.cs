@@ -44,7 +44,8 @@ namespace UnityEngine
 			m_coroutines.Add(c);
 			EngineHost.s_coroutines.Add(c);
 			c.Advance();
-			return c;
+			// as in the engine: a coroutine that ends in its first step gives no Coroutine
+			return c.m_done ? null : c;
 		}
 
 		public void StopCoroutine(Coroutine routine)
