@@ -420,8 +420,9 @@ public partial class BattleControl : MonoBehaviour
     #region Enemy actions
     /// <summary>
     /// The move of enemy slot id, chosen by what the enemy is, through the enemy helpers; any
-    /// other enemy walks up and strikes (BasicAttack) with its own attack. The helpers clear
-    /// checkingdead when they are done.
+    /// other enemy walks up and strikes (BasicAttack). An enemy has no attack stat of its own (its
+    /// data gives only the hard-mode bonus, hardatk, which CalculateBaseDamage adds): the damage is
+    /// the move's own. The helpers clear checkingdead when they are done.
     /// </summary>
     IEnumerator EnemyAction(int id)
     {
@@ -437,7 +438,7 @@ public partial class BattleControl : MonoBehaviour
         enemy = true;
         EntityControl entity = enemydata[id].battleentity;
         Vector3 startp = entity.transform.position;
-        int damage = enemydata[id].atk;
+        int damage = 2;
         bool hardmode = HardMode();
         commandsuccess = false;
         blockcooldown = 0;

@@ -361,7 +361,7 @@ public class EntityControl : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		if (rigid == null || rigid.isKinematic || !rigid.useGravity || overrridejump && battle)
+		if (rigid == null || rigid.isKinematic || !rigid.useGravity)
 		{
 			return;
 		}
@@ -387,7 +387,8 @@ public class EntityControl : MonoBehaviour
 	void ForceMoveStep()
 	{
 		Vector3 target = forcetarget;
-		if (ignorey)
+		// A body under gravity walks on the floor: its height is left to gravity and jumps.
+		if (ignorey || (rigid != null && !rigid.isKinematic && rigid.useGravity))
 		{
 			target.y = transform.position.y;
 		}
