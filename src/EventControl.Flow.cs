@@ -10,6 +10,10 @@ public partial class EventControl : MonoBehaviour
     /// state (inevent and minipause set, followers held by the event) and the coroutine EventNNN of
     /// that number runs. The event hands control back itself through EndEvent. A number with no
     /// EventNNN has no scene: it only waits for an open message to close and ends.
+    /// An event started while another runs takes the event state over (call is replaced, the
+    /// state stays on): the event handing over ends without EndEvent (Event205 to the credits),
+    /// and ReloadSave stops the running one first, so the state is given back once, when the
+    /// last one ends.
     /// </summary>
     public void StartEvent(int id, NPCControl caller = null)
     {

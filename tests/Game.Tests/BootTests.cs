@@ -189,6 +189,28 @@ namespace Game.Tests
 			Harness.NoErrors();
 		}
 
+		// Map 0's save point, from keys: walk up to it, confirm, pick yes; the slot is written with
+		// the point's save position (loading it back is SaveThenLoadRoundTrips).
+		[Fact]
+		public void SavePointSavesFromKeys()
+		{
+			Harness.Boot();
+			StartMenu menu = Object.FindObjectOfType<StartMenu>();
+			Title();
+			Harness.Press(4);
+			Harness.Until(() => !menu.enabled);
+			Harness.Frames(30);
+			Harness.Until(() => { Harness.Hold(2, 5); return MainManager.player.npc.Count > 0; }, 100);
+			Harness.Press(4);
+			Harness.Until(() => MainManager.instance.prompt);
+			Harness.Frames(10);
+			Harness.Press(4);
+			Harness.Until(() => InputIO.SaveExists(0));
+			LoadData save = (LoadData)MainManager.Load(0, false);
+			Assert.Equal(new Vector3(-4, 0, -1), save.loadpos);
+			Harness.NoErrors();
+		}
+
 		// The slot list shows a slot with no file, and one whose file does not read, as empty;
 		// confirming it starts nothing.
 		[Fact]

@@ -84,22 +84,55 @@ namespace Game.Tests
 			MainManager.instance.StartCoroutine(MainManager.TransferMap((int)MainManager.Maps.CaveOfTrials, Vector3.zero));
 			Harness.Until(() => MainManager.map.mapid == MainManager.Maps.CaveOfTrials && MainManager.transition == null && !MainManager.instance.inevent, 600);
 			Harness.Frames(60);
-			// The trial master, as the cave's map holds it: an event NPC starting 156 on confirm.
-			EntityControl master = EntityControl.CreateNewEntity("TrialMaster", 0, MainManager.player.transform.position + Vector3.right);
-			master.transform.parent = MainManager.map.transform;
-			NPCControl npc = master.gameObject.AddComponent<NPCControl>();
-			npc.interacttype = NPCControl.Interaction.Event;
-			npc.data = new int[] { 156 };
 			MainManager.instance.flags[412] = true;
 			MainManager.instance.items[0].Add(5);
 			string bag = MainManager.GetItemString();
-			Harness.Frames(5);
+			// The cave's trial master stands to the right: walk up to it and confirm.
+			Harness.Until(() => { Harness.Hold(3, 5); return MainManager.player.npc.Count > 0; }, 100);
 			Harness.Press(4);
 			Harness.Until(() => MainManager.instance.inevent, 60);
 			Assert.Equal(2, Drive(true));
 			Assert.Equal(1, MainManager.instance.flagvar[43]);
 			Assert.False(MainManager.instance.flags[162]);
 			Assert.Equal(bag, MainManager.GetItemString());
+		}
+
+		// |event,204| with no NPC is the story's credits: key 8 skips the roll to its end (a full
+		// roll lasts over 35000 frames), then the ending on map 9 talks through its save point.
+		[Fact]
+		public void CreditsRollAndKeyEightSkipsThem()
+		{
+			NewGame();
+			MainManager.DialogueText("|event,204|");
+			Harness.Until(() => GameObject.FindGameObjectWithTag("Tent") != null, 600);
+			Harness.Frames(150);
+			Harness.Press(8);
+			Harness.Until(() => GameObject.FindGameObjectWithTag("Tent") == null, 1500);
+			Drive();
+			Assert.Equal(MainManager.Maps.Map9, MainManager.map.mapid);
+			Assert.True(InputIOManager.InputIO.SaveExists(MainManager.saveslot));
+			Assert.Contains(60, MainManager.instance.boardquests[1]);
+			AssertFreeMovement();
+		}
+
+		// An event started while another runs takes the event state over: ReloadSave (a lost
+		// battle's load) stops the running scene and starts 22; the state ends only when 22 ends,
+		// and the stopped scene never finishes.
+		[Fact]
+		public void AnEventStartedWhileAnotherRunsTakesOver()
+		{
+			NewGame();
+			Assert.True(MainManager.Save(new Vector3(2, 0, 3)));
+			MainManager.DialogueText("|event,213|");
+			Harness.Until(() => MainManager.instance.inevent, 60);
+			Harness.Frames(30);
+			MainManager.ReloadSave();
+			Harness.Frames(30);
+			Assert.True(MainManager.instance.inevent);
+			Drive();
+			Harness.Frames(300);
+			Assert.True((MainManager.player.transform.position - new Vector3(2, 0, 3)).magnitude < 0.05f);
+			AssertFreeMovement();
 		}
 
 		[Fact]
