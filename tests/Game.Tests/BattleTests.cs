@@ -56,6 +56,23 @@ namespace Game.Tests
 			}
 		}
 
+		// Each member in turn strikes the first enemy (the vine turned back to the attack), until
+		// the enemies' turn.
+		static void ToEnemyTurn(BattleControl b)
+		{
+			Harness.Until(() => { if (b.currentturn >= 0 && b.currentturn < 3 && !b.action) Harness.Press(F<int>(b, "option") == 0 || F<object>(b, "currentaction").ToString() != "BaseAction" ? 4 : 3); return b.enemy; }, 900);
+		}
+
+		static int PartyHP()
+		{
+			int hp = 0;
+			foreach (MainManager.BattleData p in MainManager.instance.playerdata)
+			{
+				hp += p.hp;
+			}
+			return hp;
+		}
+
 		[Fact]
 		public void BattleWithTwoEnemiesStarts()
 		{
@@ -122,17 +139,12 @@ namespace Game.Tests
 		{
 			NewGame();
 			BattleControl b = Fight(new[] { 0, 1 });
-			int[] before = Array.ConvertAll(MainManager.instance.playerdata, p => p.hp);
+			int hp = PartyHP();
 			// each member strikes the first enemy (5 hp) once: 2 + 1 + 1 leaves it standing
-			Harness.Until(() => { if (b.currentturn >= 0 && b.currentturn < 3 && !b.action) Harness.Press(4); return b.enemy; }, 900);
+			ToEnemyTurn(b);
 			Assert.Equal(1, b.enemydata[0].hp);
 			Harness.Until(() => !b.enemy && b.currentturn == 0, 1800);
-			int lost = 0;
-			for (int i = 0; i < before.Length; i++)
-			{
-				lost += before[i] - MainManager.instance.playerdata[i].hp;
-			}
-			Assert.Equal(4, lost);
+			Assert.Equal(hp - 4, PartyHP());
 			Harness.NoErrors();
 		}
 
@@ -191,6 +203,140 @@ namespace Game.Tests
 			Harness.Until(() => MainManager.battle == null, 1800);
 			Assert.True(MainManager.battleresult);
 			Assert.Equal(exp, MainManager.instance.partyexp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void WinningAtTheThresholdLevelsUpWithTheChosenStat()
+		{
+			NewGame();
+			MainManager.instance.playerdata[0].atk = 9;
+			int level = MainManager.instance.partylevel;
+			MainManager.instance.partyexp = MainManager.instance.neededexp - 1;
+			BattleControl b = Fight(new[] { 0 });
+			PressUntil(4, () => F<object>(b, "currentaction").ToString() == "SelectEnemy");
+			StrikeFirstEnemy(b, true);
+			Harness.Until(() => GameObject.Find("medalhud") != null, 1800);
+			int maxtp = MainManager.instance.maxtp;
+			Harness.Frames(60);
+			// past the level-up notice, then the second stat (max TP)
+			Harness.Press(4);
+			PressUntil(1, () => MainManager.instance.option == 1);
+			Harness.Frames(3);
+			Harness.Press(4);
+			// the level's news (a new skill) is read on by confirm
+			Harness.Until(() => { if (MainManager.instance.message) Harness.Press(4); return MainManager.battle == null; }, 1800);
+			Assert.Equal(level + 1, MainManager.instance.partylevel);
+			Assert.Equal(maxtp + 3, MainManager.instance.maxtp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void PoisonLastsItsTurnsAndWearsOff()
+		{
+			NewGame();
+			MainManager.instance.items[0].Clear();
+			MainManager.instance.items[0].Add((int)MainManager.Items.PoisonDart);
+			BattleControl b = Fight(new[] { 0 });
+			// a foe with 40 max HP loses 2 a turn to poison
+			b.enemydata[0].hp = b.enemydata[0].maxhp = 40;
+			PressUntil(2, () => F<int>(b, "option") == 2);
+			PressUntil(4, () => MainManager.instance.itemlist != null);
+			PressUntil(4, () => b.action);
+			Harness.Until(() => !b.action, 600);
+			Assert.True(MainManager.HasCondition(MainManager.BattleCondition.Poison, b.enemydata[0]) > -1);
+			for (int turn = 0; turn < 2; turn++)
+			{
+				ToEnemyTurn(b);
+				int hp = b.enemydata[0].hp;
+				Harness.Until(() => !b.enemy && b.currentturn == 0, 1800);
+				Assert.Equal(hp - 2, b.enemydata[0].hp);
+				Assert.Equal(turn == 0, MainManager.HasCondition(MainManager.BattleCondition.Poison, b.enemydata[0]) > -1);
+			}
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void LosingReachesTheGameOverAndItsRetry()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 }, false);
+			int hp = PartyHP();
+			for (int i = 0; i < MainManager.instance.playerdata.Length; i++)
+			{
+				MainManager.instance.playerdata[i].hp = 1;
+			}
+			b.enemydata[0].hp = b.enemydata[0].maxhp = 99;
+			Harness.Until(() => { if (F<Coroutine>(b, "gameover") == null && b.currentturn >= 0 && b.currentturn < 3 && !b.action && !b.enemy) Harness.Press(4); return MainManager.instance.prompt && MainManager.instance.inputcooldown <= 0; }, 6000);
+			Assert.NotNull(F<Coroutine>(b, "gameover"));
+			// the first choice retries the battle from its start, with new foes
+			Assert.Equal(0, MainManager.instance.option);
+			EntityControl foe = b.enemydata[0].battleentity;
+			Harness.Press(4);
+			Harness.Until(() => b.enemydata[0].battleentity != foe && b.currentturn == 0 && !b.action, 1800);
+			Assert.Same(b, MainManager.battle);
+			Assert.Equal(hp, PartyHP());
+			Assert.Equal(2, b.enemydata.Length);
+			Assert.Equal(5, b.enemydata[0].hp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void BlockInTimeTakesOneOffTheHit()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0 });
+			ToEnemyTurn(b);
+			int hp = PartyHP();
+			// guard once the foe has walked up to its target and winds up
+			EntityControl foe = b.enemydata[0].battleentity;
+			Harness.Until(() => foe.forcemove, 600);
+			Harness.Until(() => !foe.forcemove, 600);
+			Harness.Press(4);
+			Harness.Until(() => !b.enemy && b.currentturn == 0, 1800);
+			Assert.Equal(hp - 1, PartyHP());
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void DamageWeighsDefensePierceAndWeakness()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 });
+			MethodInfo dodamage = typeof(BattleControl).GetMethod("DoDamage", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MainManager.BattleData?), typeof(MainManager.BattleData).MakeByRefType(), typeof(int), typeof(BattleControl.AttackProperty?), typeof(BattleControl).GetNestedType("DamageOverride", BindingFlags.NonPublic).MakeArrayType(), typeof(bool) }, null);
+			b.enemydata[0].hp = b.enemydata[0].maxhp = 99;
+			b.enemydata[0].def = 2;
+			// enemy 1 hits enemy 0 for 5, as enemy moves call it
+			Func<BattleControl.AttackProperty?, int> hit = p =>
+			{
+				object[] args = { b.enemydata[1], b.enemydata[0], 5, p, null, false };
+				int done = (int)dodamage.Invoke(b, args);
+				b.enemydata[0] = (MainManager.BattleData)args[1];
+				return done;
+			};
+			Assert.Equal(3, hit(null));
+			Assert.Equal(96, b.enemydata[0].hp);
+			Assert.Equal(5, hit(BattleControl.AttackProperty.Pierce));
+			Assert.Equal(3, hit(BattleControl.AttackProperty.Magic));
+			b.enemydata[0].weakness = new System.Collections.Generic.List<BattleControl.AttackProperty> { BattleControl.AttackProperty.Magic };
+			Assert.Equal(4, hit(BattleControl.AttackProperty.Magic));
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void NoLevelBeyondTheCap()
+		{
+			NewGame();
+			MainManager.instance.playerdata[0].atk = 9;
+			MainManager.instance.partylevel = MainManager.levelcap;
+			MainManager.instance.partyexp = MainManager.instance.neededexp - 1;
+			BattleControl b = Fight(new[] { 0 });
+			Assert.Equal(0, b.enemydata[0].exp);
+			PressUntil(4, () => F<object>(b, "currentaction").ToString() == "SelectEnemy");
+			StrikeFirstEnemy(b, true);
+			Harness.Until(() => MainManager.battle == null, 1800);
+			Assert.True(MainManager.battleresult);
+			Assert.Equal(MainManager.levelcap, MainManager.instance.partylevel);
 			Harness.NoErrors();
 		}
 	}
