@@ -6,7 +6,7 @@ using UnityEngine;
 public partial class MainManager : MonoBehaviour
 {
     public static string[] languagehelp;
-    public Color[] textcolors = { Color.black, Color.red, Color.green, Color.blue, Color.white, Color.gray, Color.yellow };
+    public Color[] textcolors = { Color.black, Color.red, Color.green, Color.blue, Color.white, Color.gray, Color.yellow, new Color(0.35f, 0.35f, 0.35f) };
     public Color[] charcolor = new Color[]{Color.yellow,Color.green,new Color(0,0.75f,0.9f,1)};
     public Color[] questcolors = { Color.green, Color.yellow, Color.red };
 	public static MainManager instance;

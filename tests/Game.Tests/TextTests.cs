@@ -73,6 +73,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SwitchKeyStepsBackThroughEarlierPages()
+		{
+			Harness.Boot();
+			Talk("One|next|Two|next|Three");
+			Key(4);
+			Harness.Until(() => M.waitinput && Box() == "Two", 600);
+			Key(4);
+			Harness.Until(() => M.waitinput && Box() == "Three", 600);
+			Key(6);
+			Assert.Equal("Two", Box());
+			Key(6);
+			Assert.Equal("One", Box());
+			// Confirm pages forward again through the replayed pages.
+			Key(4);
+			Assert.Equal("Two", Box());
+			Harness.NoErrors();
+		}
+
+		[Fact]
 		public void UnknownCommandStopsTheText()
 		{
 			Harness.Boot();
