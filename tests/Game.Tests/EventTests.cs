@@ -16,7 +16,7 @@ namespace Game.Tests
 		}
 
 		// Steps the game until the running event ends, confirming every message it opens (and, with
-		// fight, every battle prompt); counts the battles started on the way.
+		// fight, every battle prompt and card match); counts the battles started on the way.
 		static int Drive(bool fight = false, int max = 4000)
 		{
 			int battles = 0;
@@ -33,7 +33,7 @@ namespace Game.Tests
 					// Items spent in the battle: the trial gives them back afterwards.
 					MainManager.instance.items[0].Clear();
 				}
-				if (MainManager.instance.message || (fight && inbattle))
+				if (MainManager.instance.message || (fight && (inbattle || MainManager.instance.cardgame != null)))
 				{
 					Harness.Press(4);
 				}
@@ -45,6 +45,22 @@ namespace Game.Tests
 			Harness.NoErrors();
 			Assert.False(MainManager.instance.inevent, "the event did not end");
 			return battles;
+		}
+
+		// Takes the party to a map, as a door would, and waits until it stands there.
+		static void ToMap(MainManager.Maps map)
+		{
+			MainManager.instance.StartCoroutine(MainManager.TransferMap((int)map, Vector3.zero));
+			Harness.Until(() => MainManager.map.mapid == map && MainManager.transition == null && !MainManager.instance.inevent, 600);
+			Harness.Frames(60);
+		}
+
+		// Walks right up to the map's counter and confirms, which starts its event.
+		static void TalkRight()
+		{
+			Harness.Until(() => { Harness.Hold(3, 5); return MainManager.player.npc.Count > 0; }, 100);
+			Harness.Press(4);
+			Harness.Until(() => MainManager.instance.inevent, 60);
 		}
 
 		// The player walks again once the event gives control back.
@@ -175,6 +191,81 @@ namespace Game.Tests
 			Assert.Equal(MainManager.Maps.Map0, MainManager.map.mapid);
 			Assert.True((MainManager.player.transform.position - new Vector3(2, 0, 3)).magnitude < 0.05f);
 			Harness.NoErrors();
+		}
+
+		// Event163 on a rematch (flag 409): three staged fights in the arena (map 179), then
+		// ColiseumEnd with the win takes the party back to the reception (map 178) and heals it.
+		[Fact]
+		public void ArenaRematchFightsThreeBattlesAndColiseumEndHealsAtTheReception()
+		{
+			NewGame();
+			ToMap(MainManager.Maps.Map178);
+			MainManager.instance.flags[409] = true;
+			MainManager.instance.playerdata[0].hp = MainManager.instance.playerdata[0].maxhp - 1;
+			MainManager.DialogueText("|event,163|");
+			Harness.Until(() => MainManager.instance.inevent, 60);
+			Assert.Equal(3, Drive(true, 8000));
+			Assert.Equal(MainManager.Maps.Map178, MainManager.map.mapid);
+			Assert.Equal(MainManager.instance.playerdata[0].maxhp, MainManager.instance.playerdata[0].hp);
+			Assert.False(MainManager.battlelossevent);
+			AssertFreeMovement();
+		}
+
+		// Event208: the paid rank-up takes 30 berries at level 1, and Data/LevelData's row for
+		// level 2 (type 3, amount 5) widens the bag.
+		[Fact]
+		public void RankUpCounterRaisesTheLevelForMoneyAndGivesTheTableReward()
+		{
+			NewGame();
+			ToMap(MainManager.Maps.Map100);
+			MainManager.instance.flags[629] = true;
+			MainManager.instance.money = 100;
+			int bag = MainManager.instance.maxitems;
+			TalkRight();
+			Drive();
+			Assert.Equal(2, MainManager.instance.partylevel);
+			Assert.Equal(70, MainManager.instance.money);
+			Assert.Equal(bag + 5, MainManager.instance.maxitems);
+		}
+
+		// Event210: three card matches on the bracket, each won with confirm; the champion gets the
+		// prizes and the host's map is built again around the party.
+		[Fact]
+		public void CardTournamentWinsThreeRoundsAndGivesThePrizes()
+		{
+			NewGame();
+			ToMap(MainManager.Maps.Map101);
+			int money = MainManager.instance.money;
+			TalkRight();
+			Drive(true, 8000);
+			Assert.True(MainManager.instance.flags[647]);
+			Assert.False(MainManager.instance.flags[400]);
+			Assert.Contains(184, MainManager.instance.items[1]);
+			Assert.True(MainManager.instance.crystalbflags[11]);
+			Assert.Equal(money + 150, MainManager.instance.money);
+			Assert.Equal(MainManager.Maps.Map101, MainManager.map.mapid);
+		}
+
+		// Events 155 and 214: counters that sell one thing per talk; buying (option 0) takes the
+		// price and gives the thing.
+		[Fact]
+		public void CounterShopsSellForMoney()
+		{
+			NewGame();
+			ToMap(MainManager.Maps.Map102);
+			MainManager.instance.flags[152] = true;
+			MainManager.instance.money = 150;
+			TalkRight();
+			Drive();
+			Assert.True(MainManager.instance.flags[153]);
+			Assert.Contains(83, MainManager.instance.items[1]);
+			Assert.Equal(50, MainManager.instance.money);
+			ToMap(MainManager.Maps.Map103);
+			TalkRight();
+			Drive();
+			Assert.Equal(1, MainManager.instance.flagvar[62]);
+			Assert.Contains(88, MainManager.instance.items[0]);
+			Assert.Equal(40, MainManager.instance.money);
 		}
 	}
 }
