@@ -1136,13 +1136,17 @@ public class EntityControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Items show their sprite from itemsprites[type, id] (npcdata.data[0..1]).
+	/// Items show their sprite from itemsprites by their type and id (npcdata.data[0..1]): type 0 is
+	/// money (coin sprites, as the money drops use ids 6 and 7), 2 a badge, the others items and
+	/// crystal berries (item sprites).
 	/// </summary>
 	public void UpdateItem()
 	{
 		if (npcdata != null && npcdata.data != null && npcdata.data.Length > 1 && MainManager.itemsprites != null)
 		{
-			sprite.sprite = MainManager.itemsprites[npcdata.data[0], npcdata.data[1]];
+			int type = npcdata.data[0];
+			MainManager.ItemType row = type == 0 ? MainManager.ItemType.Coin : type == 2 ? MainManager.ItemType.Badge : MainManager.ItemType.Item;
+			sprite.sprite = MainManager.itemsprites[(int)row, npcdata.data[1]];
 		}
 	}
 
