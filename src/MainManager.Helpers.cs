@@ -121,7 +121,7 @@ public partial class MainManager : MonoBehaviour
 
     public static bool HasFollower(AnimIDs id)
     {
-        return instance.extrafollowers.Contains((int)id);
+        return instance.extrafollowers.Contains((int)id - 1);
     }
 
     /// <summary>

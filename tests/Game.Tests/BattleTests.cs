@@ -339,5 +339,187 @@ namespace Game.Tests
 			Assert.Equal(MainManager.levelcap, MainManager.instance.partylevel);
 			Harness.NoErrors();
 		}
+		[Fact]
+		public void SwitchPassAndTheEXPCounterOnTheVine()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 });
+			int[] order = (int[])b.partypointer.Clone();
+			Assert.Equal(order[0], b.currentturn);
+			// 6 rotates the party order: the new front member takes the turn
+			Harness.Press(6);
+			Harness.Until(() => !b.action && b.currentturn >= 0, 300);
+			Assert.Equal(order[1], b.partypointer[0]);
+			Assert.Equal(order[1], b.currentturn);
+			// 5 passes the turn to the next member in the new order
+			Harness.Until(() => F<float>(b, "caninputcooldown") <= 0, 60);
+			Harness.Press(5);
+			Harness.Until(() => b.currentturn >= 0 && b.currentturn != order[1], 300);
+			Assert.Equal(b.partypointer[1], b.currentturn);
+			// 7 raises the EXP counter at once
+			Transform counter = GameObject.Find("expcounter").transform;
+			Harness.Press(7);
+			Harness.Frames(40);
+			Assert.True(counter.localPosition.y > -5f, counter.localPosition.ToString());
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void RelayGivesTheTurnToAnother()
+		{
+			NewGame();
+			MainManager.instance.flags[16] = true;
+			MainManager.instance.flags[24] = true;
+			BattleControl b = Fight(new[] { 0, 1 });
+			int giver = b.currentturn;
+			// vine option 4, then the other member
+			PressUntil(3, () => F<int>(b, "option") == 4);
+			Harness.Press(4);
+			Assert.Equal(BattleControl.Pick.SelectPlayer, F<BattleControl.Pick>(b, "currentaction"));
+			int receiver = F<int>(b, "option");
+			Assert.NotEqual(giver, receiver);
+			Harness.Press(4);
+			Harness.Until(() => !b.action && b.currentturn >= 0, 600);
+			Assert.True(MainManager.instance.playerdata[giver].haspassed);
+			Assert.Equal(receiver, b.currentturn);
+			Assert.Equal(-1, MainManager.instance.playerdata[receiver].cantmove);
+			Harness.NoErrors();
+		}
+
+		// Opens the strategy list and confirms its row.
+		static void ChooseStrategy(BattleControl b, MainManager.Strategies row)
+		{
+			PressUntil(3, () => F<int>(b, "option") == 3);
+			PressUntil(4, () => MainManager.instance.itemlist != null);
+			PressUntil(1, () => MainManager.instance.option == (int)row);
+			Harness.Press(4);
+		}
+
+		[Fact]
+		public void TattleAimedInTimeReadsTheFoeIntoTheBestiary()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 });
+			int member = b.currentturn;
+			int foe = b.enemydata[0].animid;
+			ChooseStrategy(b, MainManager.Strategies.Tattle);
+			PressUntil(4, () => F<bool>(b, "doingaction"));
+			// three presses while the crosshair sits on the foe
+			Harness.Until(() =>
+			{
+				SpriteRenderer[] cross = F<SpriteRenderer[]>(b, "commandsprites");
+				if (F<float>(b, "caninputcooldown") <= 0 && Vector3.Distance(cross[0].transform.position, cross[1].transform.position) < 0.5f)
+				{
+					Harness.Press(4);
+				}
+				return !F<bool>(b, "doingaction");
+			}, 900);
+			Assert.True(F<bool>(b, "commandsuccess"));
+			Harness.Until(() => { if (MainManager.instance.message) Harness.Press(4); return !b.action; }, 1200);
+			Assert.True(MainManager.instance.librarystuff[(int)MainManager.Library.Bestiary, foe]);
+			Assert.NotEqual(member, b.currentturn);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void DoingNothingWithLonelyBadgesGivesTPAndHP()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 });
+			int member = b.currentturn;
+			int trueid = MainManager.instance.playerdata[member].trueid;
+			MainManager.instance.badges.Add(new[] { (int)BadgeList.Badges.Lonely, trueid });
+			MainManager.instance.badges.Add(new[] { (int)BadgeList.Badges.LonelyHP, trueid });
+			MainManager.instance.tp = 0;
+			MainManager.instance.playerdata[member].hp = 1;
+			ChooseStrategy(b, MainManager.Strategies.DoNothing);
+			Harness.Until(() => !b.action && b.currentturn != member, 300);
+			Assert.Equal(1, MainManager.instance.tp);
+			Assert.Equal(3, MainManager.instance.playerdata[member].hp);
+			Assert.True(MainManager.instance.playerdata[member].didnothing);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void TheFirstBattleDemonstratesBothAttacks()
+		{
+			NewGame();
+			MainManager.instance.flags[15] = false;
+			MainManager.instance.flagvar[11] = 0;
+			MainManager.instance.StartCoroutine(BattleControl.StartBattle(new[] { 0 }, 0, -1, null, null, true));
+			Harness.Until(() => MainManager.battle != null && MainManager.instance.inbattle, 900);
+			BattleControl b = MainManager.battle;
+			int hp = b.enemydata[0].hp;
+			Harness.Until(() => { if (MainManager.instance.message) Harness.Press(4); return MainManager.instance.flagvar[11] == 1 && !F<bool>(b, "inevent"); }, 3000);
+			Assert.True(b.enemydata[0].hp < hp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void AllyHelpersTakeTheirTurnAfterTheParty()
+		{
+			NewGame();
+			MainManager.instance.flags[594] = true;
+			MainManager.instance.flags[402] = true;
+			BattleControl b = Fight(new[] { 0, 1 });
+			b.enemydata[0].hp = b.enemydata[0].maxhp = 40;
+			// the party strikes, then the chomper's vine opens: its second option lets it rest
+			Harness.Until(() => { if (b.currentturn >= 0 && b.currentturn < 3 && !b.action) Harness.Press(F<int>(b, "option") == 0 || F<object>(b, "currentaction").ToString() != "BaseAction" ? 4 : 3); return F<BattleControl.Pick>(b, "currentaction") == BattleControl.Pick.Chompy; }, 900);
+			int hp = b.enemydata[0].hp;
+			PressUntil(2, () => F<int>(b, "option") == 1);
+			Harness.Press(4);
+			// the helper stomps the front foe for 6 before the enemies' turn
+			Harness.Until(() => b.enemy, 1800);
+			Assert.True(F<bool>(b, "chompyattacked"));
+			Assert.Equal(hp - 6, b.enemydata[0].hp);
+			Harness.NoErrors();
+		}
+			[Fact]
+		public void TheLastEXPCharmRaisesTheRewardByHalf()
+		{
+			NewGame();
+			MainManager.instance.playerdata[0].atk = 9;
+			MainManager.instance.flagvar[22] = 1;
+			BattleControl b = Fight(new[] { 0 });
+			int exp = b.enemydata[0].exp;
+			// a generator state whose next roll of 100 is within the charm's 6 chances
+			int seed = 0;
+			do
+			{
+				UnityEngine.Random.InitState(++seed);
+			}
+			while (UnityEngine.Random.Range(0, 100) > 5);
+			UnityEngine.Random.InitState(seed);
+			UnityEngine.Random.State lucky = UnityEngine.Random.state;
+			PressUntil(4, () => F<object>(b, "currentaction").ToString() == "SelectEnemy");
+			StrikeFirstEnemy(b, true);
+			// the roll comes once the foe is down; the last charm's notice is read on
+			Harness.Until(() =>
+			{
+				if ((b.enemydata.Length == 0 || b.enemydata[0].hp <= 0) && MainManager.instance.flagvar[22] > 0) UnityEngine.Random.state = lucky;
+				if (MainManager.instance.message) Harness.Press(4);
+				return MainManager.battle == null;
+			}, 2400);
+			Assert.Equal(0, MainManager.instance.flagvar[22]);
+			Assert.Equal(Mathf.FloorToInt(exp * 1.5f), MainManager.instance.partyexp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void AnEnemyRowRedirectTakesTheOtherRowsStats()
+		{
+			NewGame();
+			// row 1 points at row 3 (column 25): stats and look from row 3, moves from its own row
+			MainManager.enemydata[1, 25] = "3";
+			MainManager.enemydata[3, 0] = "7";
+			MainManager.enemydata[3, 1] = "17";
+			MainManager.enemydata[1, 27] = "2";
+			BattleControl b = Fight(new[] { 1 });
+			Assert.Equal(3, b.enemydata[0].animid);
+			Assert.Equal(17, b.enemydata[0].hp);
+			Assert.Equal(7, b.enemydata[0].battleentity.animid);
+			Assert.Equal(2, b.enemydata[0].moves);
+			Harness.NoErrors();
+		}
 	}
 }
