@@ -48,7 +48,7 @@ namespace Game.Tests
 		[Fact]
 		public void ShakeScreenReturnsToRest()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			Harness.Frames(60);
 			Vector3 rest = MainManager.MainCamera.transform.localPosition;
 			MainManager.ShakeScreen(0.5f, 0.2f);
@@ -65,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void CameraFollowsItsTargetWithinTheMapLimits()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			Transform rig = MainManager.MainCamera.transform.parent;
 			MainManager.map.camlimitneg = new Vector3(-5, -5, -5);
 			MainManager.map.camlimitpos = new Vector3(5, 5, 5);

@@ -19,13 +19,7 @@ namespace Game.Tests
 		// A new game from the title, past the opening battle (flag 15).
 		static void NewGame()
 		{
-			Harness.Boot();
-			StartMenu menu = UnityEngine.Object.FindObjectOfType<StartMenu>();
-			for (int i = 0; i < 40 && menu.enabled; i++)
-			{
-				Harness.Press(4);
-				Harness.Frames(30);
-			}
+			Harness.NewGame();
 			MainManager.instance.flags[15] = true;
 		}
 

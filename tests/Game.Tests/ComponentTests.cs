@@ -78,7 +78,7 @@ namespace Game.Tests
 		[Fact]
 		public void ABrokenRockScattersUnderTheMapThenFadesAway()
 		{
-			WorldTests.NewGame();
+			Harness.NewGame();
 			GameObject rock = new GameObject("Rock");
 			rock.transform.position = new Vector3(1f, 0f, 1f);
 			MainManager.CrackRock(rock.transform, true);
@@ -97,7 +97,7 @@ namespace Game.Tests
 		[Fact]
 		public void DeadLanderZonesMarkThePlayersZoneAndTurnTheWatcherToARock()
 		{
-			WorldTests.NewGame();
+			Harness.NewGame();
 			DeadLanderOmega.activeid = -1;
 			DeadLanderOmega omega = new GameObject("Omega").AddComponent<DeadLanderOmega>();
 			omega.id = 3;
@@ -231,7 +231,7 @@ namespace Game.Tests
 		[Fact]
 		public void RayDetectorFlagsAWallInFrontOfTheLeader()
 		{
-			WorldTests.NewGame();
+			Harness.NewGame();
 			EntityControl leader = MainManager.player.entity;
 			GameObject detector = new GameObject("RayDetector");
 			detector.transform.parent = leader.transform;
@@ -314,7 +314,7 @@ namespace Game.Tests
 		[Fact]
 		public void SpriteParticleCallerSpawnsOneParticlePerSwitchToItsSprite()
 		{
-			WorldTests.NewGame();
+			Harness.NewGame();
 			EntityControl npc = EntityControl.CreateNewEntity("Torch", -1, new Vector3(3f, 0f, 3f));
 			MainManager.map.entities = new EntityControl[] { npc };
 			Sprite lit = new Sprite();

@@ -5,16 +5,6 @@ namespace Game.Tests
 {
 	public class EventTests
 	{
-		// Boots and starts a new game from the title, as a player does: the party stands on map 0.
-		static void NewGame()
-		{
-			Harness.Boot();
-			Harness.Frames(200);
-			Harness.Press(4);
-			Harness.Until(() => MainManager.map != null && MainManager.player != null && !Object.FindObjectOfType<StartMenu>().enabled, 1200);
-			Harness.Frames(30);
-		}
-
 		// Steps the game until the running event ends, confirming every message it opens (and, with
 		// fight, every battle prompt and card match); counts the battles started on the way.
 		static int Drive(bool fight = false, int max = 4000)
@@ -74,7 +64,7 @@ namespace Game.Tests
 		[Fact]
 		public void EventCommandRunsTheSceneAndGivesControlBack()
 		{
-			NewGame();
+			Harness.NewGame();
 			// 213: fade, map reload, two lines and the party walk back; 157: the party walks to a
 			// spot and talks; 185: the party is placed, talks and is walked back by PartyMover.
 			MainManager.DialogueText("|event,213|");
@@ -96,7 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void TrialGauntletFightsEachLineOfTheTableAndGivesTheBagBack()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager.instance.StartCoroutine(MainManager.TransferMap((int)MainManager.Maps.CaveOfTrials, Vector3.zero));
 			Harness.Until(() => MainManager.map.mapid == MainManager.Maps.CaveOfTrials && MainManager.transition == null && !MainManager.instance.inevent, 600);
 			Harness.Frames(60);
@@ -118,7 +108,7 @@ namespace Game.Tests
 		[Fact]
 		public void CreditsRollAndKeyEightSkipsThem()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager.DialogueText("|event,204|");
 			Harness.Until(() => GameObject.FindGameObjectWithTag("Tent") != null, 600);
 			Harness.Frames(150);
@@ -137,7 +127,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnEventStartedWhileAnotherRunsTakesOver()
 		{
-			NewGame();
+			Harness.NewGame();
 			Assert.True(MainManager.Save(new Vector3(2, 0, 3)));
 			MainManager.DialogueText("|event,213|");
 			Harness.Until(() => MainManager.instance.inevent, 60);
@@ -154,7 +144,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnEventWithNoSceneEndsWhenTheOpenMessageCloses()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager.DialogueText(MainManager.map.dialogues[0]);
 			Harness.Until(() => MainManager.instance.message, 60);
 			MainManager.events.StartEvent(9999);
@@ -181,7 +171,7 @@ namespace Game.Tests
 		[Fact]
 		public void ReloadSaveReturnsToTheSavedMap()
 		{
-			NewGame();
+			Harness.NewGame();
 			Assert.True(MainManager.Save(new Vector3(2, 0, 3)));
 			MainManager.instance.StartCoroutine(MainManager.TransferMap((int)MainManager.Maps.CaveOfTrials, Vector3.zero));
 			Harness.Until(() => MainManager.map.mapid == MainManager.Maps.CaveOfTrials && MainManager.transition == null && !MainManager.instance.inevent, 600);
@@ -198,7 +188,7 @@ namespace Game.Tests
 		[Fact]
 		public void ArenaRematchFightsThreeBattlesAndColiseumEndHealsAtTheReception()
 		{
-			NewGame();
+			Harness.NewGame();
 			ToMap(MainManager.Maps.Map178);
 			MainManager.instance.flags[409] = true;
 			MainManager.instance.playerdata[0].hp = MainManager.instance.playerdata[0].maxhp - 1;
@@ -216,7 +206,7 @@ namespace Game.Tests
 		[Fact]
 		public void RankUpCounterRaisesTheLevelForMoneyAndGivesTheTableReward()
 		{
-			NewGame();
+			Harness.NewGame();
 			ToMap(MainManager.Maps.Map100);
 			MainManager.instance.flags[629] = true;
 			MainManager.instance.money = 100;
@@ -233,7 +223,7 @@ namespace Game.Tests
 		[Fact]
 		public void CardTournamentWinsThreeRoundsAndGivesThePrizes()
 		{
-			NewGame();
+			Harness.NewGame();
 			ToMap(MainManager.Maps.Map101);
 			int money = MainManager.instance.money;
 			TalkRight();
@@ -251,7 +241,7 @@ namespace Game.Tests
 		[Fact]
 		public void CounterShopsSellForMoney()
 		{
-			NewGame();
+			Harness.NewGame();
 			ToMap(MainManager.Maps.Map102);
 			MainManager.instance.flags[152] = true;
 			MainManager.instance.money = 150;

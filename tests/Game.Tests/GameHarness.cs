@@ -29,6 +29,20 @@ namespace Game.Tests
 			Until(() => MainManager.basicload, 600);
 		}
 
+		/// <summary>Boots and picks New Game on the title, as a player does; returns once the leader
+		/// can act on map 0 and the screen has uncovered.</summary>
+		public static void NewGame()
+		{
+			Boot();
+			StartMenu menu = UnityEngine.Object.FindObjectOfType<StartMenu>();
+			for (int i = 0; i < 40 && menu.enabled; i++)
+			{
+				Press(4);
+				Frames(30);
+			}
+			Until(() => !menu.enabled && MainManager.player != null && MainManager.player.CanAct() && MainManager.transition == null, 1200);
+		}
+
 		public static void Frames(int n)
 		{
 			EngineHost.Step(n);

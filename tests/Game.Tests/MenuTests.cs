@@ -10,16 +10,6 @@ namespace Game.Tests
 	/// </summary>
 	public class MenuTests
 	{
-		/// <summary>Boots, picks New Game on the title and waits until the leader takes input.</summary>
-		internal static void NewGame()
-		{
-			Harness.Boot();
-			Harness.Frames(120);
-			Harness.Press(4);
-			StartMenu menu = UnityEngine.Object.FindObjectOfType<StartMenu>();
-			Harness.Until(() => !menu.enabled && MainManager.player != null && MainManager.player.CanAct(), 1200);
-		}
-
 		/// <summary>Opens the pause menu with its key and waits out its opening cooldown.</summary>
 		static PauseMenu OpenPause()
 		{
@@ -33,7 +23,7 @@ namespace Game.Tests
 		[Fact]
 		public void PauseKeyOpensTheMenuAndAnItemUsedThereHeals()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.items[0].Add((int)MainManager.Items.TangyBerry);
 			m.playerdata[0].hp = 1;
@@ -58,7 +48,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASettingChangedAppliesAndSurvivesARestart()
 		{
-			NewGame();
+			Harness.NewGame();
 			PauseMenu menu = OpenPause();
 			Harness.Press(0);
 			Harness.Press(4);
@@ -94,7 +84,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheSaveWindowWritesASlot()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.money = 123;
 			Assert.False(InputIO.SaveExists(MainManager.saveslot));
@@ -112,7 +102,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePauseKeyWaitsWhileTextIsUp()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.StartCoroutine(MainManager.SetText("Hello", true, Vector3.zero, null, null));
 			Harness.Until(() => m.message, 60);
@@ -124,7 +114,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnItemUseRefusesAnItemWithNoUseAndADownedMember()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.items[0].Add((int)MainManager.Items.BlackSoap);
 			m.items[0].Add((int)MainManager.Items.TangyBerry);
@@ -147,7 +137,7 @@ namespace Game.Tests
 		[Fact]
 		public void BadgesEquipOnlyWithinTheBPLeft()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.badges.Add(new int[] { 1, -2 });
 			m.badges.Add(new int[] { 2, -2 });
@@ -176,7 +166,7 @@ namespace Game.Tests
 		[Fact]
 		public void AKeyBoundInTheSettingsIsSaved()
 		{
-			NewGame();
+			Harness.NewGame();
 			PauseMenu menu = OpenPause();
 			Harness.Press(0);
 			Harness.Press(4);

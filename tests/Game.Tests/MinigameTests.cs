@@ -11,7 +11,7 @@ namespace Game.Tests
 		/// <summary>A new game on a map that plays music, as the arcade's map does.</summary>
 		internal static MainManager OnAMapWithMusic()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.ChangeMusic("Battle0");
 			Harness.Until(() => MainManager.musiccoroutine == null, 300);
 			return MainManager.instance;
@@ -20,7 +20,7 @@ namespace Game.Tests
 		[Fact]
 		public void ACardBattleEndsInAWinThenALossAndTheTextGoesOn()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			foreach (int key in new int[] { 4, 5 })
 			{
@@ -110,7 +110,7 @@ namespace Game.Tests
 		[Fact]
 		public void TokensFollowTheResultAndTheGameWithATwoTokenFloor()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			// flagvar[6]: 0 the flappy game, 1 the maze.
 			int[][] cases = new int[][] { new int[] { 0, 0, 950, 4 }, new int[] { 1, 0, 950, 10 }, new int[] { 1, 1, 950, 6 }, new int[] { 1, 0, 100, 2 } };

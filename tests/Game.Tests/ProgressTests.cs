@@ -67,7 +67,7 @@ namespace Game.Tests
 		[Fact]
 		public void ABookShakenLooseFallsToItsSpot()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			// The map's art: the book is the first child of the map's first child, with its dust.
 			Transform book = new GameObject("book").transform;
 			book.parent = MainManager.map.transform.GetChild(0);
@@ -86,7 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void LevelUpMessageGivesTheLevelsRewards()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			int items = M.maxitems;
 			M.partylevel = 2;
 			M.flagvar[2] = 0;
@@ -101,7 +101,7 @@ namespace Game.Tests
 		[Fact]
 		public void AStatRowRaisesOnlyItsMemberAndATPRowRaisesTPOnce()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			// Data/LevelData: 3,1,0,0,2 (member 0 attack +2) and 3,2,0,3 (TP +3).
 			int[] atk = M.playerdata.Select(p => p.atk).ToArray();
 			int maxtp = M.maxtp;
@@ -144,7 +144,7 @@ namespace Game.Tests
 		[Fact]
 		public void AShopSellsToThePlayerAndBuysFromTheItemList()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.map.dialogues = shop;
 			M.money = 25;
 			M.items[0].Clear();
@@ -183,7 +183,7 @@ namespace Game.Tests
 		[Fact]
 		public void APrizeIsBoughtWithTokens()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.map.dialogues = prizes;
 			M.flagvar[27] = 12;
 			M.flagvar[2] = -1;
@@ -202,7 +202,7 @@ namespace Game.Tests
 		[Fact]
 		public void TooLittleMoneyOrTooFewTokensBuyNothing()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.map.dialogues = shop;
 			M.money = 9;
 			M.items[0].Clear();

@@ -216,7 +216,7 @@ namespace Game.Tests
 		[Fact]
 		public void QuestBoardOpensPagesAndCloses()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.ChangeBoardQuest(5, 1);
 			M.StartCoroutine(MainManager.OpenQuestBoard(null, null));
 			Harness.Until(() => M.itemlist != null, 300);
@@ -239,7 +239,7 @@ namespace Game.Tests
 		[Fact]
 		public void JournalEntryIsMarked()
 		{
-			MenuTests.NewGame();
+			Harness.NewGame();
 			MainManager.UpdateJounal(MainManager.Library.Discovery, 3);
 			Assert.True(M.librarystuff[(int)MainManager.Library.Discovery, 3]);
 			Assert.Equal(350, M.discoveryhud);

@@ -10,16 +10,6 @@ namespace Game.Tests
 	/// </summary>
 	public class WorldTests
 	{
-		/// <summary>Boots and picks New Game on the title; returns once the leader can act and the
-		/// screen has uncovered.</summary>
-		internal static void NewGame()
-		{
-			Harness.Boot();
-			Harness.Frames(120);
-			Harness.Press(4);
-			Harness.Until(() => MainManager.player != null && MainManager.player.CanAct() && !Object.FindObjectOfType<StartMenu>().enabled && MainManager.transition == null, 1200);
-		}
-
 		static EntityControl Party(int i)
 		{
 			return MainManager.instance.playerdata[i].entity;
@@ -28,7 +18,7 @@ namespace Game.Tests
 		[Fact]
 		public void ANewGameLoadsMapZeroWithTheParty()
 		{
-			NewGame();
+			Harness.NewGame();
 			Assert.Equal("0", MainManager.map.name);
 			Assert.Equal(MainManager.Maps.Map0, MainManager.map.mapid);
 			Assert.Single(Object.FindObjectsOfType<MapControl>());
@@ -46,7 +36,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheLeaderWalksOnAHeldKeyAndTheFollowersFollowInOrder()
 		{
-			NewGame();
+			Harness.NewGame();
 			Vector3 start = Party(0).transform.position;
 			Harness.Hold(3, 60);
 			Harness.Frames(30);
@@ -65,7 +55,7 @@ namespace Game.Tests
 		[Fact]
 		public void TransferMapWalksOutAndCarriesThePartyToTheOtherMap()
 		{
-			NewGame();
+			Harness.NewGame();
 			MapControl old = MainManager.map;
 			EntityControl leader = Party(0);
 			MainManager.instance.StartCoroutine(MainManager.TransferMap(1, new Vector3(2f, 0f, 0f), new Vector3(5f, 0f, 5f), new Vector3(6f, 0f, 5f), null));
@@ -88,7 +78,7 @@ namespace Game.Tests
 		{
 			// |transfer| walks the leader to where it stands, places it at the target and walks it
 			// to that same point: each move must end at once for the transfer to finish.
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			m.StartCoroutine(MainManager.SetText("|transfer,1,3,0,4|", true, Vector3.zero, null, null));
 			Harness.Until(() => MainManager.map.name == "1" && !m.minipause && !m.message, 900);
@@ -101,7 +91,7 @@ namespace Game.Tests
 		[Fact]
 		public void InnSleepHealsTheParty()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			for (int i = 0; i < m.playerdata.Length; i++)
 			{
@@ -118,7 +108,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheSwitchKeyRotatesThePartyAndTheChainKeepsItsOrder()
 		{
-			NewGame();
+			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			int[] before = new int[m.playerdata.Length];
 			EntityControl[] bodies = new EntityControl[m.playerdata.Length];
@@ -146,7 +136,7 @@ namespace Game.Tests
 		[Fact]
 		public void PlayParticleAndDeathSmokeMakeTheirEffects()
 		{
-			NewGame();
+			Harness.NewGame();
 			GameObject p = MainManager.PlayParticle("Heal", new Vector3(1f, 2f, 3f));
 			Assert.Equal("Heal(Clone)", p.name);
 			Assert.Equal(new Vector3(1f, 2f, 3f), p.transform.position);
