@@ -1,16 +1,12 @@
-// A stand-in for the game engine's API (UnityEngine.Animator): no clips are sampled. Play/PlayInFixedTime/CrossFade
-// record the state now playing on a layer and when it started; the parameters (triggers, bools, ints, floats) are
-// stored. GetCurrentAnimatorStateInfo reports the recorded state; a state lasts 1 second at speed 1 and loops.
+// A stand-in for the game engine's API (UnityEngine.Animator): no clips are sampled. Play/PlayInFixedTime
+// record the state now playing on a layer and when it started. GetCurrentAnimatorStateInfo reports the recorded
+// state; a state lasts 1 second at speed 1 and loops.
 using System;
 using System.Collections.Generic;
 using System.Text;
 
 namespace UnityEngine
 {
-	public class RuntimeAnimatorController : Object
-	{
-	}
-
 	public struct AnimatorStateInfo
 	{
 		internal string m_name;
@@ -24,16 +20,6 @@ namespace UnityEngine
 			int h = Animator.StringToHash(name);
 			return h == m_hash || h == Animator.StringToHash("Base Layer." + m_name);
 		}
-
-		public int shortNameHash => m_hash;
-		public int fullPathHash => Animator.StringToHash("Base Layer." + m_name);
-		public int nameHash => fullPathHash;
-		public float normalizedTime => m_normalizedTime;
-		public float length => m_length;
-		public float speed => m_speed;
-		public float speedMultiplier => 1f;
-		public bool loop => true;
-		public int tagHash => 0;
 	}
 
 	public class Animator : Behaviour
@@ -44,19 +30,11 @@ namespace UnityEngine
 		Dictionary<int, string> m_state = new Dictionary<int, string>();
 		Dictionary<int, int> m_stateHash = new Dictionary<int, int>();
 		Dictionary<int, float> m_stateStart = new Dictionary<int, float>();
-		Dictionary<string, float> m_floats = new Dictionary<string, float>();
-		Dictionary<string, int> m_ints = new Dictionary<string, int>();
-		Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
-		HashSet<string> m_triggers = new HashSet<string>();
 
 		float m_speed = 1f;
 		// animator-local clock, advanced by Time.time x speed between reads
 		float m_clock;
 		float m_clockRead = float.NaN;
-
-		public RuntimeAnimatorController runtimeAnimatorController;
-		public bool applyRootMotion;
-		public int layerCount => 1;
 
 		public float speed
 		{
@@ -80,10 +58,6 @@ namespace UnityEngine
 			m_state = new Dictionary<int, string>(m_state);
 			m_stateHash = new Dictionary<int, int>(m_stateHash);
 			m_stateStart = new Dictionary<int, float>(m_stateStart);
-			m_floats = new Dictionary<string, float>(m_floats);
-			m_ints = new Dictionary<string, int>(m_ints);
-			m_bools = new Dictionary<string, bool>(m_bools);
-			m_triggers = new HashSet<string>(m_triggers);
 		}
 
 		Animator m_owner;
@@ -106,36 +80,9 @@ namespace UnityEngine
 			Record(stateName, StringToHash(stateName), layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * StateLength, !float.IsNegativeInfinity(normalizedTime));
 		}
 
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-		{
-			Record(NameOf(stateNameHash), stateNameHash, layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * StateLength, !float.IsNegativeInfinity(normalizedTime));
-		}
-
 		public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
 		{
 			Record(stateName, StringToHash(stateName), layer, float.IsNegativeInfinity(fixedTime) ? 0f : fixedTime, !float.IsNegativeInfinity(fixedTime));
-		}
-
-		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
-		{
-			Record(NameOf(stateNameHash), stateNameHash, layer, float.IsNegativeInfinity(fixedTime) ? 0f : fixedTime, !float.IsNegativeInfinity(fixedTime));
-		}
-
-		// no blending in the stand-in: the new state starts at once
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-		{
-			Play(stateName, layer, normalizedTimeOffset);
-		}
-
-		public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-		{
-			PlayInFixedTime(stateName, layer, fixedTimeOffset);
-		}
-
-		string NameOf(int hash)
-		{
-			foreach (var kv in m_stateHash) if (kv.Value == hash && m_state.TryGetValue(kv.Key, out string n)) return n;
-			return string.Empty;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -158,29 +105,7 @@ namespace UnityEngine
 			return info;
 		}
 
-		// the name of the state last played on the layer (stand-in helper for tests and hosts)
-		public string currentStateName => m_state.TryGetValue(0, out string n) ? n : string.Empty;
-
-		public void SetTrigger(string name) { Unshare(); m_triggers.Add(name); }
-		public void SetTrigger(int id) { SetTrigger(IdName(id)); }
-		public void ResetTrigger(string name) { Unshare(); m_triggers.Remove(name); }
-		public void ResetTrigger(int id) { ResetTrigger(IdName(id)); }
-		public void SetBool(string name, bool value) { Unshare(); m_bools[name] = value; }
-		public void SetBool(int id, bool value) { SetBool(IdName(id), value); }
-		public bool GetBool(string name) => m_bools.TryGetValue(name, out bool v) ? v : m_triggers.Contains(name);
-		public bool GetBool(int id) => GetBool(IdName(id));
-		public void SetInteger(string name, int value) { Unshare(); m_ints[name] = value; }
-		public void SetInteger(int id, int value) { SetInteger(IdName(id), value); }
-		public int GetInteger(string name) => m_ints.TryGetValue(name, out int v) ? v : 0;
-		public int GetInteger(int id) => GetInteger(IdName(id));
-		public void SetFloat(string name, float value) { Unshare(); m_floats[name] = value; }
-		public void SetFloat(int id, float value) { SetFloat(IdName(id), value); }
-		public float GetFloat(string name) => m_floats.TryGetValue(name, out float v) ? v : 0f;
-		public float GetFloat(int id) => GetFloat(IdName(id));
-
 		static Dictionary<int, string> s_hashNames = new Dictionary<int, string>();
-
-		static string IdName(int id) => s_hashNames.TryGetValue(id, out string n) ? n : "#" + id;
 
 		// CRC-32 of the name, as the engine hashes state and parameter names
 		public static int StringToHash(string name)

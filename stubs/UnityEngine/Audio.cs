@@ -8,57 +8,22 @@ namespace UnityEngine
 {
 	public enum AudioSpeakerMode
 	{
-		Raw = 0,
 		Mono = 1,
-		Stereo = 2,
-		Quad = 3,
-		Surround = 4,
-		Mode5point1 = 5,
-		Mode7point1 = 6,
-		Prologic = 7
-	}
-
-	public enum AudioRolloffMode
-	{
-		Logarithmic = 0,
-		Linear = 1,
-		Custom = 2
-	}
-
-	public enum AudioDataLoadState
-	{
-		Unloaded = 0,
-		Loading = 1,
-		Loaded = 2,
-		Failed = 3
+		Stereo = 2
 	}
 
 	public class AudioClip : Object
 	{
 		// seconds; a placeholder clip lasts 1 second
 		public float length = 1f;
-		public int frequency = 44100;
-		public int channels = 2;
 
 		public AudioClip() { }
-
-		public AudioClip(string name, float length)
-		{
-			this.name = name;
-			this.length = length;
-		}
-
-		public int samples => (int)Math.Round(length * frequency);
-		public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
 	}
 
 	public static class AudioSettings
 	{
 		public static AudioSpeakerMode speakerMode = AudioSpeakerMode.Stereo;
 		public static int outputSampleRate = 48000;
-
-		// seconds of audio time, which runs with unscaled time
-		public static double dspTime => Time.unscaledTime;
 
 		internal static void ResetState()
 		{
@@ -86,18 +51,8 @@ namespace UnityEngine
 		float[] m_oneShotEnds = new float[0];
 
 		public float volume = 1f;
-		public bool mute;
-		public int priority = 128;
 		public float spatialBlend;
-		public float panStereo;
-		public float dopplerLevel = 1f;
-		public float spread;
-		public float minDistance = 1f;
-		public float maxDistance = 500f;
-		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 		public bool playOnAwake = true;
-		public bool ignoreListenerPause;
-		public bool ignoreListenerVolume;
 
 		static float Now => Time.unscaledTime;
 
@@ -204,12 +159,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int timeSamples
-		{
-			get { return m_clip != null ? (int)(time * m_clip.frequency) : 0; }
-			set { if (m_clip != null) time = (float)value / m_clip.frequency; }
-		}
-
 		public void Play()
 		{
 			if (m_clip == null) return;
@@ -221,12 +170,6 @@ namespace UnityEngine
 			m_anchor = Now;
 		}
 
-		public void PlayDelayed(float delay)
-		{
-			Play();
-			if (m_playing) m_anchor = Now + Math.Max(0f, delay);
-		}
-
 		public void Stop()
 		{
 			m_playing = false;
@@ -234,40 +177,6 @@ namespace UnityEngine
 			m_offset = 0f;
 			m_oneShotEnds = new float[0];
 		}
-
-		public void Pause()
-		{
-			if (!m_playing || m_paused) return;
-			m_offset = Position();
-			if (m_playing) m_paused = true;
-		}
-
-		public void UnPause()
-		{
-			if (!m_paused) return;
-			m_paused = false;
-			m_anchor = Now;
-		}
-
-		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (clip == null) return;
-			float now = Now;
-			float p = Math.Abs(m_pitch);
-			float end = p > 0f ? now + clip.length / p : float.PositiveInfinity;
-			int n = 0;
-			foreach (float e in m_oneShotEnds) if (e > now) n++;
-			float[] ends = new float[n + 1];
-			int i = 0;
-			foreach (float e in m_oneShotEnds) if (e > now) ends[i++] = e;
-			ends[n] = end;
-			m_oneShotEnds = ends;
-		}
-
-		// a temporary object "One shot audio" at the point, playing the clip, destroyed when it ends
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
 		{

@@ -9,19 +9,14 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		Depth = 3
 	}
 
 	[Flags]
 	public enum DepthTextureMode
 	{
 		None = 0,
-		Depth = 1,
-		DepthNormals = 2,
-		MotionVectors = 4
+		Depth = 1
 	}
 
 	public class Camera : Behaviour
@@ -36,7 +31,6 @@ namespace UnityEngine
 		public RenderTexture targetTexture;
 		public DepthTextureMode depthTextureMode = DepthTextureMode.None;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
 		public int cullingMask = -1;
 
 		public static Camera main
@@ -48,19 +42,6 @@ namespace UnityEngine
 					if (cam.enabled && cam.gameObject.activeInHierarchy && cam.gameObject.CompareTag("MainCamera")) return cam;
 				}
 				return null;
-			}
-		}
-
-		public static Camera[] allCameras
-		{
-			get
-			{
-				var list = new System.Collections.Generic.List<Camera>();
-				foreach (Camera cam in Object.FindObjectsOfType<Camera>())
-				{
-					if (cam.enabled && cam.gameObject.activeInHierarchy) list.Add(cam);
-				}
-				return list.ToArray();
 			}
 		}
 
@@ -81,9 +62,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth => (int)Math.Round(pixelRect.width);
-		public int pixelHeight => (int)Math.Round(pixelRect.height);
-
 		float m_aspect = -1f;
 
 		public float aspect
@@ -97,20 +75,11 @@ namespace UnityEngine
 			set { m_aspect = value; }
 		}
 
-		public void ResetAspect() { m_aspect = -1f; }
-
 		// world point -> camera space (x right, y up, z forward)
 		Vector3 ToCamera(Vector3 world)
 		{
 			return Quaternion.Inverse(transform.rotation) * (world - transform.position);
 		}
-
-		Vector3 FromCamera(Vector3 local)
-		{
-			return transform.position + transform.rotation * local;
-		}
-
-		float HalfHeightAt(float z) => orthographic ? orthographicSize : z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
@@ -121,42 +90,6 @@ namespace UnityEngine
 			float vy = hh == 0f ? 0.5f : 0.5f + c.y / hh * 0.5f;
 			return new Vector3(vx, vy, c.z);
 		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float hh = HalfHeightAt(position.z);
-			float hw = hh * aspect;
-			return FromCamera(new Vector3((position.x - 0.5f) * 2f * hw, (position.y - 0.5f) * 2f * hh, position.z));
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			Rect p = pixelRect;
-			return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			Rect p = pixelRect;
-			return new Vector3(p.width == 0f ? 0f : (position.x - p.x) / p.width, p.height == 0f ? 0f : (position.y - p.y) / p.height, position.z);
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			if (orthographic)
-			{
-				Vector3 o = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-				return new Ray(o, transform.rotation * Vector3.forward);
-			}
-			Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
-			Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			return new Ray(near, far - transform.position);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
 		// true when some part of the box lies inside the view (between the clip planes, within the viewport)
 		internal bool Sees(Bounds b)

@@ -12,38 +12,10 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public bool isTrigger;
-		public float contactOffset = 0.01f;
-		public PhysicMaterial sharedMaterial;
-
-		public PhysicMaterial material
-		{
-			get
-			{
-				if (sharedMaterial == null) sharedMaterial = new PhysicMaterial("Default (Instance)");
-				return sharedMaterial;
-			}
-			set { sharedMaterial = value; }
-		}
 
 		public Rigidbody attachedRigidbody => gameObject != null ? GetComponentInParent<Rigidbody>() : null;
 
 		internal virtual PhysicsShape WorldShape => PhysicsShape.FromBox(transform, Vector3.zero, Vector3.one);
-
-		// the world box around the shape
-		public Bounds bounds => WorldShape.Box;
-
-		public Vector3 ClosestPoint(Vector3 position) => WorldShape.ClosestPoint(position);
-
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = new RaycastHit();
-			if (!WorldShape.Raycast(ray.origin, ray.direction, out float t, out Vector3 n) || t > maxDistance) return false;
-			hitInfo.m_Collider = this;
-			hitInfo.m_Distance = t;
-			hitInfo.m_Point = ray.origin + ray.direction * t;
-			hitInfo.m_Normal = n;
-			return true;
-		}
 	}
 
 	public class BoxCollider : Collider
@@ -105,8 +77,6 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public bool convex;
-
 		internal override PhysicsShape WorldShape
 		{
 			get

@@ -22,7 +22,6 @@ namespace UnityEngine
 	public sealed class WaitForSecondsRealtime : YieldInstruction
 	{
 		public float waitTime;
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -32,13 +31,11 @@ namespace UnityEngine
 	public sealed class WaitUntil : YieldInstruction
 	{
 		internal Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
 	}
 
 	public sealed class WaitWhile : YieldInstruction
 	{
 		internal Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
 	}
 
 	public sealed class Coroutine : YieldInstruction

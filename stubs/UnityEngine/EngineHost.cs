@@ -83,9 +83,6 @@ namespace UnityEngine
 		/// A key pressed and let go between two frames still reads as down for one frame.</summary>
 		public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
 
-		/// <summary>Sets the value Input.GetAxis / GetAxisRaw return for that axis name.</summary>
-		public static void SetAxis(string axisName, float value) => Input.SetAxis(axisName, value);
-
 		public static void Step(int frames)
 		{
 			for (int i = 0; i < frames; i++) Step();

@@ -10,10 +10,7 @@ namespace UnityEngine
 {
 	public enum FontStyle
 	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
+		Normal = 0
 	}
 
 	public struct CharacterInfo
@@ -36,10 +33,8 @@ namespace UnityEngine
 		HashSet<long> m_requested = new HashSet<long>();
 
 		public int fontSize = 16;
-		public Material material;
 
 		public Font() { }
-		public Font(string name) { this.name = name; }
 
 		internal int SizeOf(int size) => size > 0 ? size : fontSize;
 		internal static int Advance(int size) => (int)Math.Round(size * 0.6f);
@@ -89,21 +84,8 @@ namespace UnityEngine
 	public enum TextAnchor
 	{
 		UpperLeft = 0,
-		UpperCenter = 1,
-		UpperRight = 2,
-		MiddleLeft = 3,
 		MiddleCenter = 4,
-		MiddleRight = 5,
-		LowerLeft = 6,
-		LowerCenter = 7,
-		LowerRight = 8
-	}
-
-	public enum TextAlignment
-	{
-		Left = 0,
-		Center = 1,
-		Right = 2
+		LowerLeft = 6
 	}
 
 	public class TextMesh : Component
@@ -111,12 +93,9 @@ namespace UnityEngine
 		public string text = "Hello World";
 		public Font font;
 		public int fontSize;
-		public FontStyle fontStyle = FontStyle.Normal;
 		public float characterSize = 1f;
 		public float lineSpacing = 1f;
-		public float offsetZ;
 		public TextAnchor anchor = TextAnchor.UpperLeft;
-		public TextAlignment alignment = TextAlignment.Left;
 		public float tabSize = 4f;
 		public bool richText = true;
 		public Color color = Color.white;

@@ -22,11 +22,6 @@ namespace UnityEngine
 
 		public GameObject(string name) : this(name, true) { }
 
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-
 		// inScene false: a prefab template that Resources holds (no messages, not found by the Find calls)
 		internal GameObject(string name, bool inScene)
 		{
@@ -149,8 +144,6 @@ namespace UnityEngine
 		}
 
 		// calls the method named methodName on every MonoBehaviour of this object
-		public void SendMessage(string methodName) => SendMessage(methodName, null);
-
 		public void SendMessage(string methodName, object value)
 		{
 			foreach (Component c in m_components.ToArray())
@@ -182,8 +175,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{

@@ -53,18 +53,6 @@ namespace UnityEngine
 			if (routine != null && routine.m_owner == this) routine.Stop();
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in m_coroutines.ToArray())
-				if (c.m_root == routine) c.Stop();
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in m_coroutines.ToArray())
-				if (c.m_methodName == methodName) c.Stop();
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in m_coroutines.ToArray()) c.Stop();
@@ -72,9 +60,6 @@ namespace UnityEngine
 
 		// calls the method of that name (any access) after time (scaled) seconds
 		public void Invoke(string methodName, float time) => EngineHost.ScheduleInvoke(this, methodName, time);
-
-		public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
-		public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
 
 		public static void print(object message) => Debug.Log(message);
 	}

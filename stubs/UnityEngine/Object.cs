@@ -51,14 +51,9 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original) => EngineHost.Instantiate(original, null, false, null, null);
 		public static Object Instantiate(Object original, Transform parent) => EngineHost.Instantiate(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => EngineHost.Instantiate(original, parent, instantiateInWorldSpace, null, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => EngineHost.Instantiate(original, null, true, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => EngineHost.Instantiate(original, parent, true, position, rotation);
 		public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.Instantiate(original, null, false, null, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineHost.Instantiate(original, parent, false, null, null);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)EngineHost.Instantiate(original, parent, worldPositionStays, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)EngineHost.Instantiate(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)EngineHost.Instantiate(original, parent, true, position, rotation);
 
 		// destroyed at the end of the current frame
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -78,13 +73,6 @@ namespace UnityEngine
 		{
 			var list = new List<T>();
 			foreach (Object o in EngineHost.FindAll(typeof(T))) list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			var list = new List<Object>();
-			foreach (Object o in EngineHost.FindAll(type)) list.Add(o);
 			return list.ToArray();
 		}
 	}

@@ -7,9 +7,9 @@
 //  2. pushes each moved body's solid colliders out of the solid colliders they sink into and takes away the
 //     velocity into the surface (so bodies rest on floors);
 //  3. finds the overlapping collider pairs (one of them with a Rigidbody; not ignored; not of the same body) and
-//     sends OnTriggerEnter/Stay/Exit(Collider) when one is a trigger, else OnCollisionEnter/Stay/Exit(Collision)
-//     when one body is non-kinematic, through GameObject.SendMessage to the collider's object and to its body's
-//     object, pairs being tracked across steps. Then the same for the 2D kinds (Physics2D).
+//     sends OnTriggerEnter/Stay/Exit(Collider) when one is a trigger (no game script takes the 3D collision
+//     messages), through GameObject.SendMessage to the collider's object and to its body's object, pairs being
+//     tracked across steps. Then the same for the 2D kinds (Physics2D), with OnCollision*2D as well.
 using System;
 using System.Collections.Generic;
 
@@ -17,13 +17,9 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-		public static bool queriesHitTriggers = true;
-		public static float defaultContactOffset = 0.01f;
+		static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		static readonly HashSet<long> s_ignored = new HashSet<long>();
 		static readonly bool[,] s_ignoredLayers = new bool[32, 32];
@@ -32,27 +28,13 @@ namespace UnityEngine
 		struct ContactState
 		{
 			public Collider a, b;
-			public bool trigger;
 		}
 
-		static long PairKey(Object a, Object b)
+		internal static long PairKey(Object a, Object b)
 		{
 			int x = a.GetInstanceID(), y = b.GetInstanceID();
 			if (x > y) { int t = x; x = y; y = t; }
 			return ((long)x << 32) | (uint)y;
-		}
-
-		// the box, in world space, around a box given in a transform's own space
-		internal static Bounds WorldBox(Transform t, Bounds local)
-		{
-			Matrix4x4 m = t.localToWorldMatrix;
-			Vector3 c = m.MultiplyPoint3x4(local.center);
-			Vector3 e = local.extents;
-			Vector3 ex = m.MultiplyVector(new Vector3(e.x, 0f, 0f));
-			Vector3 ey = m.MultiplyVector(new Vector3(0f, e.y, 0f));
-			Vector3 ez = m.MultiplyVector(new Vector3(0f, 0f, e.z));
-			Vector3 w = new Vector3(Math.Abs(ex.x) + Math.Abs(ey.x) + Math.Abs(ez.x), Math.Abs(ex.y) + Math.Abs(ey.y) + Math.Abs(ez.y), Math.Abs(ex.z) + Math.Abs(ey.z) + Math.Abs(ez.z));
-			return new Bounds(c, w * 2f);
 		}
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2) => IgnoreCollision(collider1, collider2, true);
@@ -63,11 +45,6 @@ namespace UnityEngine
 			long k = PairKey(collider1, collider2);
 			if (ignore) s_ignored.Add(k);
 			else s_ignored.Remove(k);
-		}
-
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-		{
-			return collider1 != null && collider2 != null && s_ignored.Contains(PairKey(collider1, collider2));
 		}
 
 		public static void IgnoreLayerCollision(int layer1, int layer2) => IgnoreLayerCollision(layer1, layer2, true);
@@ -88,12 +65,7 @@ namespace UnityEngine
 		{
 			if (!Live(c)) return false;
 			if ((layerMask & (1 << c.gameObject.layer)) == 0) return false;
-			if (c.isTrigger)
-			{
-				if (q == QueryTriggerInteraction.Ignore) return false;
-				if (q == QueryTriggerInteraction.UseGlobal && !queriesHitTriggers) return false;
-			}
-			return true;
+			return !(c.isTrigger && q == QueryTriggerInteraction.Ignore);
 		}
 
 		static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -128,62 +100,6 @@ namespace UnityEngine
 				}
 			}
 			return found;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Raycast(origin, direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-		}
-
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Raycast(ray.origin, ray.direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
-		}
-
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-		}
-
-		static Collider[] Overlap(PhysicsShape probe, int layerMask, QueryTriggerInteraction q)
-		{
-			var list = new List<Collider>();
-			foreach (Collider c in Object.FindObjectsOfType<Collider>())
-			{
-				if (!Accepts(c, layerMask, q)) continue;
-				if (PhysicsShape.Depth(probe, c.WorldShape, out Vector3 _) >= 0f) list.Add(c);
-			}
-			return list.ToArray();
-		}
-
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Overlap(PhysicsShape.FromSphere(position, radius), layerMask, queryTriggerInteraction);
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-		{
-			return OverlapBox(center, halfExtents, Quaternion.identity, AllLayers, QueryTriggerInteraction.UseGlobal);
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Overlap(PhysicsShape.FromAxisBox(center, halfExtents, orientation), layerMask, queryTriggerInteraction);
-		}
-
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Overlap(PhysicsShape.FromSphere(position, radius), layerMask, queryTriggerInteraction).Length > 0;
 		}
 
 		// ---- simulation ----
@@ -319,16 +235,11 @@ namespace UnityEngine
 					if (rank.TryGetValue(b, out int rb2) && rb2 <= i) continue;
 					Rigidbody rb = bodies[b];
 					if (!CanTouch(a, b, ra, rb)) continue;
-					bool trigger = a.isTrigger || b.isTrigger;
-					if (!trigger && !Moving(ra) && !Moving(rb)) continue;
-					float margin = trigger ? 0f : Math.Max(a.contactOffset, b.contactOffset);
-					Bounds ba = boxes[a];
-					ba.Expand(margin * 2f);
-					if (!ba.Intersects(boxes[b])) continue;
-					float depth = PhysicsShape.Depth(shapes[a], shapes[b], out Vector3 _);
-					if (trigger ? depth <= 0f : depth <= -margin) continue;
+					if (!a.isTrigger && !b.isTrigger) continue;
+					if (!boxes[a].Intersects(boxes[b])) continue;
+					if (PhysicsShape.Depth(shapes[a], shapes[b], out Vector3 _) <= 0f) continue;
 					long k = PairKey(a, b);
-					now[k] = new ContactState { a = a, b = b, trigger = trigger };
+					now[k] = new ContactState { a = a, b = b };
 					order.Add(k);
 				}
 			}
@@ -338,8 +249,7 @@ namespace UnityEngine
 			foreach (long k in order)
 			{
 				ContactState st = now[k];
-				bool had = before.TryGetValue(k, out ContactState old) && old.trigger == st.trigger;
-				Send(st, had ? "Stay" : "Enter", shapes);
+				Send(st, before.ContainsKey(k) ? "Stay" : "Enter");
 			}
 			foreach (var kv in before)
 			{
@@ -347,42 +257,15 @@ namespace UnityEngine
 				ContactState st = kv.Value;
 				// a destroyed or switched-off collider leaves without a message, as in the engine
 				if (!Live(st.a) || !Live(st.b)) continue;
-				Send(st, "Exit", shapes);
+				Send(st, "Exit");
 			}
 		}
 
-		static void Send(ContactState st, string phase, Dictionary<Collider, PhysicsShape> shapes)
+		static void Send(ContactState st, string phase)
 		{
 			if (!Live(st.a) || !Live(st.b)) return;
-			if (st.trigger)
-			{
-				Deliver(st.a, "OnTrigger" + phase, st.b);
-				if (Live(st.a) && Live(st.b)) Deliver(st.b, "OnTrigger" + phase, st.a);
-			}
-			else
-			{
-				Deliver(st.a, "OnCollision" + phase, MakeCollision(st.a, st.b, shapes));
-				if (Live(st.a) && Live(st.b)) Deliver(st.b, "OnCollision" + phase, MakeCollision(st.b, st.a, shapes));
-			}
-		}
-
-		static Collision MakeCollision(Collider self, Collider other, Dictionary<Collider, PhysicsShape> shapes)
-		{
-			Collision c = new Collision();
-			c.m_Collider = other;
-			Rigidbody rs = self.attachedRigidbody, ro = other.attachedRigidbody;
-			c.m_RelativeVelocity = (ro != null ? ro.velocity : Vector3.zero) - (rs != null ? rs.velocity : Vector3.zero);
-			PhysicsShape ss = shapes.TryGetValue(self, out PhysicsShape s1) ? s1 : self.WorldShape;
-			PhysicsShape so = shapes.TryGetValue(other, out PhysicsShape s2) ? s2 : other.WorldShape;
-			float depth = PhysicsShape.Depth(ss, so, out Vector3 n);
-			ContactPoint p = new ContactPoint();
-			p.m_Normal = n;
-			p.m_Point = so.ClosestPoint(ss.isBox ? ss.c : (ss.p0 + ss.p1) * 0.5f);
-			p.m_This = self;
-			p.m_Other = other;
-			p.m_Separation = -depth;
-			c.m_Contacts = new[] { p };
-			return c;
+			Deliver(st.a, "OnTrigger" + phase, st.b);
+			if (Live(st.a) && Live(st.b)) Deliver(st.b, "OnTrigger" + phase, st.a);
 		}
 
 		// to the collider's object, and to its body's object when that is another one
@@ -397,8 +280,6 @@ namespace UnityEngine
 		// back to the engine's defaults (EngineHost.Reset)
 		internal static void ResetState()
 		{
-			gravity = new Vector3(0f, -9.81f, 0f);
-			queriesHitTriggers = true;
 			s_ignored.Clear();
 			Array.Clear(s_ignoredLayers, 0, s_ignoredLayers.Length);
 			s_contacts = new Dictionary<long, ContactState>();

@@ -15,9 +15,7 @@ namespace UnityEngine
 		None = 0,
 		FreezePositionX = 1,
 		FreezePositionY = 2,
-		FreezePosition = 3,
-		FreezeRotation = 4,
-		FreezeAll = 7
+		FreezeRotation = 4
 	}
 
 	public enum RigidbodyType2D
@@ -29,8 +27,7 @@ namespace UnityEngine
 
 	public enum ForceMode2D
 	{
-		Force = 0,
-		Impulse = 1
+		Force = 0
 	}
 
 	public class Rigidbody2D : Component
@@ -55,40 +52,6 @@ namespace UnityEngine
 		{
 			get { return bodyType == RigidbodyType2D.Kinematic; }
 			set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-		}
-
-		public bool freezeRotation
-		{
-			get { return (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; }
-			set
-			{
-				if (value) constraints |= RigidbodyConstraints2D.FreezeRotation;
-				else constraints &= ~RigidbodyConstraints2D.FreezeRotation;
-			}
-		}
-
-		public Vector2 position
-		{
-			get { return transform.position; }
-			set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-		}
-
-		public float rotation
-		{
-			get { return transform.eulerAngles.z; }
-			set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
-		}
-
-		public void MovePosition(Vector2 position) { this.position = position; }
-		public void MoveRotation(float angle) { rotation = angle; }
-
-		public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
-
-		public void AddForce(Vector2 force, ForceMode2D mode)
-		{
-			float m = mass > 0f ? mass : 1f;
-			if (mode == ForceMode2D.Force) m_accel += force / m;
-			else m_dv += force / m;
 		}
 
 		// the body's turning inertia: that of its boxes (mass spread over them), else of a unit square
@@ -123,7 +86,6 @@ namespace UnityEngine
 		Vector2 m_offset;
 
 		public bool isTrigger;
-		public bool usedByEffector;
 
 		public Vector2 offset { get { return m_offset; } set { m_offset = value; } }
 
@@ -137,17 +99,6 @@ namespace UnityEngine
 				return Shape2D.Box(t, m_offset, Vector2.one);
 			}
 		}
-
-		public Bounds bounds
-		{
-			get
-			{
-				Shape2D s = WorldShape;
-				return new Bounds(new Vector3(s.c.x, s.c.y, transform.position.z), new Vector3(s.Extent.x * 2f, s.Extent.y * 2f, 0f));
-			}
-		}
-
-		public bool OverlapPoint(Vector2 point) => WorldShape.Contains(point);
 	}
 
 	public class BoxCollider2D : Collider2D
@@ -174,8 +125,6 @@ namespace UnityEngine
 			set { Fit(); m_size = value; }
 		}
 
-		public float edgeRadius;
-
 		internal override Shape2D WorldShape
 		{
 			get
@@ -201,39 +150,10 @@ namespace UnityEngine
 		}
 	}
 
-	public struct ContactPoint2D
-	{
-		internal Vector2 m_Point;
-		internal Vector2 m_Normal;
-		internal Collider2D m_Collider;
-		internal Collider2D m_OtherCollider;
-		internal float m_Separation;
-
-		public Vector2 point => m_Point;
-		public Vector2 normal => m_Normal;
-		public Collider2D collider => m_Collider;
-		public Collider2D otherCollider => m_OtherCollider;
-		public float separation => m_Separation;
-	}
-
 	public class Collision2D
 	{
 		internal Collider2D m_Collider;
-		internal Collider2D m_OtherCollider;
-		internal Vector2 m_RelativeVelocity;
-		internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
-
-		public Collider2D collider => m_Collider;
-		public Collider2D otherCollider => m_OtherCollider;
-		public GameObject gameObject => m_Collider != null ? m_Collider.gameObject : null;
 		public Transform transform => m_Collider != null ? m_Collider.transform : null;
-		public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-		public Rigidbody2D otherRigidbody => m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null;
-		public Vector2 relativeVelocity => m_RelativeVelocity;
-		public ContactPoint2D[] contacts => m_Contacts;
-		public int contactCount => m_Contacts.Length;
-		public ContactPoint2D GetContact(int index) => m_Contacts[index];
-		public bool enabled => true;
 	}
 
 	// a 2D shape in world XY: an oriented box or a circle (not an engine type)
@@ -265,22 +185,6 @@ namespace UnityEngine
 			s.c = new Vector2(center.x, center.y);
 			s.r = Math.Abs(radius);
 			return s;
-		}
-
-		public Vector2 Extent
-		{
-			get
-			{
-				if (circle) return new Vector2(r, r);
-				return new Vector2(Math.Abs(ax.x) * h.x + Math.Abs(ay.x) * h.y, Math.Abs(ax.y) * h.x + Math.Abs(ay.y) * h.y);
-			}
-		}
-
-		public bool Contains(Vector2 p)
-		{
-			Vector2 d = p - c;
-			if (circle) return d.sqrMagnitude <= r * r;
-			return Math.Abs(Vector2.Dot(d, ax)) <= h.x && Math.Abs(Vector2.Dot(d, ay)) <= h.y;
 		}
 
 		Vector2 Closest(Vector2 p)
@@ -345,13 +249,8 @@ namespace UnityEngine
 
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
+		static readonly Vector2 gravity = new Vector2(0f, -9.81f);
 
-		public static Vector2 gravity = new Vector2(0f, -9.81f);
-		public static bool queriesHitTriggers = true;
-
-		static readonly HashSet<long> s_ignored = new HashSet<long>();
 		static Dictionary<long, Pair> s_contacts = new Dictionary<long, Pair>();
 
 		struct Pair
@@ -360,42 +259,9 @@ namespace UnityEngine
 			public bool trigger;
 		}
 
-		static long PairKey(Object a, Object b)
-		{
-			int x = a.GetInstanceID(), y = b.GetInstanceID();
-			if (x > y) { int t = x; x = y; y = t; }
-			return ((long)x << 32) | (uint)y;
-		}
-
-		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2) => IgnoreCollision(collider1, collider2, true);
-
-		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore)
-		{
-			if (collider1 == null || collider2 == null) return;
-			long k = PairKey(collider1, collider2);
-			if (ignore) s_ignored.Add(k);
-			else s_ignored.Remove(k);
-		}
-
-		public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
-		{
-			return collider1 != null && collider2 != null && s_ignored.Contains(PairKey(collider1, collider2));
-		}
-
 		static bool Live(Collider2D c) => c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy;
 
 		static bool Dynamic(Rigidbody2D r) => r != null && r.bodyType == RigidbodyType2D.Dynamic;
-
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-		{
-			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
-			{
-				if (!Live(c) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-				if (c.isTrigger && !queriesHitTriggers) continue;
-				if (c.WorldShape.Contains(point)) return c;
-			}
-			return null;
-		}
 
 		static bool CanTouch(Collider2D a, Collider2D b, Rigidbody2D ra, Rigidbody2D rb)
 		{
@@ -403,8 +269,7 @@ namespace UnityEngine
 			if (ra == null && rb == null) return false;
 			if (ra != null && ReferenceEquals(ra, rb)) return false;
 			if ((ra != null && !ra.simulated) || (rb != null && !rb.simulated)) return false;
-			if (Physics.GetIgnoreLayerCollision(a.gameObject.layer & 31, b.gameObject.layer & 31)) return false;
-			return !s_ignored.Contains(PairKey(a, b));
+			return !Physics.GetIgnoreLayerCollision(a.gameObject.layer & 31, b.gameObject.layer & 31);
 		}
 
 		internal static void Step(float dt)
@@ -488,7 +353,7 @@ namespace UnityEngine
 					if (!trigger && !Dynamic(ra) && !Dynamic(rb)) continue;
 					float depth = Shape2D.Depth(shapes[a], shapes[b], out Vector2 _);
 					if (trigger ? depth <= 0f : depth <= -0.01f) continue;
-					long k = PairKey(a, b);
+					long k = Physics.PairKey(a, b);
 					now[k] = new Pair { a = a, b = b, trigger = trigger };
 					order.Add(k);
 				}
@@ -500,17 +365,17 @@ namespace UnityEngine
 			{
 				Pair p = now[k];
 				bool had = before.TryGetValue(k, out Pair old) && old.trigger == p.trigger;
-				Send(p, had ? "Stay2D" : "Enter2D", shapes);
+				Send(p, had ? "Stay2D" : "Enter2D");
 			}
 			foreach (var kv in before)
 			{
 				if (now.ContainsKey(kv.Key)) continue;
 				if (!Live(kv.Value.a) || !Live(kv.Value.b)) continue;
-				Send(kv.Value, "Exit2D", shapes);
+				Send(kv.Value, "Exit2D");
 			}
 		}
 
-		static void Send(Pair p, string phase, Dictionary<Collider2D, Shape2D> shapes)
+		static void Send(Pair p, string phase)
 		{
 			if (!Live(p.a) || !Live(p.b)) return;
 			if (p.trigger)
@@ -520,29 +385,9 @@ namespace UnityEngine
 			}
 			else
 			{
-				Deliver(p.a, "OnCollision" + phase, MakeCollision(p.a, p.b, shapes));
-				if (Live(p.a) && Live(p.b)) Deliver(p.b, "OnCollision" + phase, MakeCollision(p.b, p.a, shapes));
+				Deliver(p.a, "OnCollision" + phase, new Collision2D { m_Collider = p.b });
+				if (Live(p.a) && Live(p.b)) Deliver(p.b, "OnCollision" + phase, new Collision2D { m_Collider = p.a });
 			}
-		}
-
-		static Collision2D MakeCollision(Collider2D self, Collider2D other, Dictionary<Collider2D, Shape2D> shapes)
-		{
-			Collision2D c = new Collision2D();
-			c.m_Collider = other;
-			c.m_OtherCollider = self;
-			Rigidbody2D rs = self.attachedRigidbody, ro = other.attachedRigidbody;
-			c.m_RelativeVelocity = (ro != null ? ro.velocity : Vector2.zero) - (rs != null ? rs.velocity : Vector2.zero);
-			Shape2D ss = shapes.TryGetValue(self, out Shape2D s1) ? s1 : self.WorldShape;
-			Shape2D so = shapes.TryGetValue(other, out Shape2D s2) ? s2 : other.WorldShape;
-			float depth = Shape2D.Depth(ss, so, out Vector2 n);
-			ContactPoint2D cp = new ContactPoint2D();
-			cp.m_Normal = n;
-			cp.m_Point = ss.c - n * (ss.circle ? ss.r : 0f);
-			cp.m_Collider = other;
-			cp.m_OtherCollider = self;
-			cp.m_Separation = -depth;
-			c.m_Contacts = new[] { cp };
-			return c;
 		}
 
 		static void Deliver(Collider2D self, string message, object arg)
@@ -556,9 +401,6 @@ namespace UnityEngine
 		// back to the engine's defaults (EngineHost.Reset)
 		internal static void ResetState()
 		{
-			gravity = new Vector2(0f, -9.81f);
-			queriesHitTriggers = true;
-			s_ignored.Clear();
 			s_contacts = new Dictionary<long, Pair>();
 		}
 	}

@@ -32,28 +32,6 @@ namespace UnityEngine
 			return b;
 		}
 
-		public static PhysicsShape FromAxisBox(Vector3 center, Vector3 halfExtents, Quaternion rot)
-		{
-			PhysicsShape b = new PhysicsShape();
-			b.isBox = true;
-			b.c = center;
-			b.ax = rot * Vector3.right;
-			b.ay = rot * Vector3.up;
-			b.az = rot * Vector3.forward;
-			b.h = Abs(halfExtents);
-			return b;
-		}
-
-		public static PhysicsShape FromSphere(Vector3 center, float radius)
-		{
-			PhysicsShape s = new PhysicsShape();
-			s.p0 = center;
-			s.p1 = center;
-			s.r = radius;
-			s.c = center;
-			return s;
-		}
-
 		public static PhysicsShape FromCapsule(Transform t, Vector3 center, float radius, float height, int direction)
 		{
 			Vector3 s = Abs(t.lossyScale);

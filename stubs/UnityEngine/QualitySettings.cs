@@ -21,6 +21,5 @@ namespace UnityEngine
 		Low = 0,
 		Medium = 1,
 		High = 2,
-		VeryHigh = 3,
 	}
 }

@@ -61,45 +61,5 @@ namespace UnityEngine
 				return (int)(minInclusive + (long)(NextUInt() % (uint)((long)maxExclusive - minInclusive)));
 			return (int)(minInclusive - (long)(NextUInt() % (uint)((long)minInclusive - maxExclusive)));
 		}
-
-		public static Vector3 insideUnitSphere
-		{
-			get
-			{
-				Vector3 dir = onUnitSphere;
-				float r = (float)Math.Pow(value, 1.0 / 3.0);
-				return dir * r;
-			}
-		}
-
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f);
-				float a = Range(0f, Mathf.PI * 2f);
-				float r = (float)Math.Sqrt(Math.Max(0f, 1f - z * z));
-				return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), z);
-			}
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float a = Range(0f, Mathf.PI * 2f);
-				float r = (float)Math.Sqrt(value);
-				return new Vector2(r * (float)Math.Cos(a), r * (float)Math.Sin(a));
-			}
-		}
-
-		public static Quaternion rotation
-		{
-			get
-			{
-				Vector3 axis = onUnitSphere;
-				return Quaternion.AngleAxis(Range(0f, 360f), axis);
-			}
-		}
 	}
 }

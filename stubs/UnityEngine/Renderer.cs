@@ -14,10 +14,7 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public int sortingOrder;
-		public int sortingLayerID;
-		public string sortingLayerName = "Default";
 		public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-		public bool receiveShadows = true;
 
 		internal virtual string DefaultMaterialName => "Default-Material";
 
@@ -95,10 +92,8 @@ namespace UnityEngine
 
 		public Bounds bounds
 		{
-			get { return Physics.WorldBox(transform, LocalBounds); }
+			get { Bounds b = LocalBounds; return PhysicsShape.FromBox(transform, b.center, b.size).Box; }
 		}
-
-		public Bounds localBounds => LocalBounds;
 
 		public bool isVisible
 		{
@@ -132,14 +127,11 @@ namespace UnityEngine
 
 	public class SkinnedMeshRenderer : Renderer
 	{
-		public Transform rootBone;
-		public bool updateWhenOffscreen;
 	}
 
 	public enum SpriteDrawMode
 	{
 		Simple = 0,
-		Sliced = 1,
 		Tiled = 2
 	}
 
@@ -147,13 +139,6 @@ namespace UnityEngine
 	{
 		Continuous = 0,
 		Adaptive = 1
-	}
-
-	public enum SpriteMaskInteraction
-	{
-		None = 0,
-		VisibleInsideMask = 1,
-		VisibleOutsideMask = 2
 	}
 
 	public class SpriteRenderer : Renderer
@@ -166,8 +151,6 @@ namespace UnityEngine
 		public bool flipY;
 		public SpriteDrawMode drawMode = SpriteDrawMode.Simple;
 		public SpriteTileMode tileMode = SpriteTileMode.Continuous;
-		public float adaptiveModeThreshold = 0.5f;
-		public SpriteMaskInteraction maskInteraction = SpriteMaskInteraction.None;
 
 		internal override string DefaultMaterialName => "Sprites-Default";
 
@@ -209,39 +192,13 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LineAlignment
-	{
-		View = 0,
-		TransformZ = 1
-	}
-
 	public class TrailRenderer : Renderer
 	{
 		// replaced, never changed in place, so a copied renderer keeps its own trail
 		Vector3[] m_positions = new Vector3[0];
 
 		public float time = 5f;
-		public float minVertexDistance = 0.1f;
-		public bool autodestruct;
-		public bool emitting = true;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public float widthMultiplier = 1f;
-		public Color startColor = Color.white;
-		public Color endColor = Color.white;
 		public Gradient colorGradient = new Gradient();
-		public LineAlignment alignment = LineAlignment.View;
-
-		public int positionCount => m_positions.Length;
-		public Vector3 GetPosition(int index) => m_positions[index];
-
-		public void AddPosition(Vector3 position)
-		{
-			Vector3[] p = new Vector3[m_positions.Length + 1];
-			Array.Copy(m_positions, p, m_positions.Length);
-			p[m_positions.Length] = position;
-			m_positions = p;
-		}
 
 		// removes every point of the trail
 		public void Clear() { m_positions = new Vector3[0]; }
@@ -252,9 +209,7 @@ namespace UnityEngine.Rendering
 {
 	public enum ShadowCastingMode
 	{
-		Off = 0,
 		On = 1,
-		TwoSided = 2,
 		ShadowsOnly = 3
 	}
 }

@@ -60,8 +60,6 @@ namespace UnityEngine
 {
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone => true;
-		public float progress => 1f;
 	}
 
 	public static class Resources
@@ -127,8 +125,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 
 		public static T[] LoadAll<T>(string path) where T : Object => (T[])LoadAll(path, typeof(T));
 

@@ -18,8 +18,6 @@ namespace UnityEngine
 		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
-		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-
 		// the display's modes, smallest first
 		public static Resolution[] resolutions => new[]
 		{

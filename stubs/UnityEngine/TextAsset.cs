@@ -24,7 +24,6 @@ namespace UnityEngine
 		}
 
 		public string text => m_text;
-		public byte[] bytes => m_bytes;
 
 		public override string ToString() => m_text;
 	}

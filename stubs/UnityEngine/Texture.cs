@@ -7,17 +7,7 @@ namespace UnityEngine
 {
 	public enum FilterMode
 	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1,
-		Mirror = 2,
-		MirrorOnce = 3
+		Bilinear = 1
 	}
 
 	public class Texture : Object
@@ -26,9 +16,6 @@ namespace UnityEngine
 		internal int m_height = 100;
 
 		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-		public int anisoLevel = 1;
-		public float mipMapBias;
 
 		public virtual int width { get { return m_width; } set { m_width = value; } }
 		public virtual int height { get { return m_height; } set { m_height = value; } }
@@ -61,13 +48,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, m_width - 1);
-			y = Mathf.Clamp(y, 0, m_height - 1);
-			return Pixels[y * m_width + x];
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
@@ -78,8 +58,6 @@ namespace UnityEngine
 
 		// hands the set pixels to the (absent) GPU copy
 		public void Apply() { m_applied = (Color[])Pixels.Clone(); }
-
-		internal Color[] appliedPixels => m_applied;
 	}
 
 	public class RenderTexture : Texture
@@ -102,10 +80,7 @@ namespace UnityEngine
 		Rect m_rect = new Rect(0f, 0f, 100f, 100f);
 		Vector2 m_pivot = new Vector2(50f, 50f);
 		float m_pixelsPerUnit = 100f;
-
-		public Texture2D texture => m_texture;
 		public Rect rect => m_rect;
-		public Rect textureRect => m_rect;
 		// in pixels, from the rect's lower left corner
 		public Vector2 pivot => m_pivot;
 		public float pixelsPerUnit => m_pixelsPerUnit;

@@ -16,14 +16,11 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
 		public static float deltaTime => s_inFixed ? fixedDeltaTime : s_deltaTime;
-		public static float unscaledDeltaTime => FrameSeconds;
 		// the frame time never varies here, so its smoothed value is the frame time itself
 		public static float smoothDeltaTime => s_deltaTime;
 
 		public static float time => (float)(s_inFixed ? s_fixedTime : s_time);
 		public static float unscaledTime => (float)s_unscaledTime;
-		public static float realtimeSinceStartup => (float)s_unscaledTime;
-		public static int frameCount => s_frameCount;
 
 		internal static void BeginFrame()
 		{

@@ -24,8 +24,6 @@ namespace UnityEngine
 			set => SetParent(value, true);
 		}
 
-		public void SetParent(Transform p) => SetParent(p, true);
-
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == m_parent) return;
@@ -112,15 +110,6 @@ namespace UnityEngine
 
 		// ---- world values ----
 
-		public Matrix4x4 localToWorldMatrix
-		{
-			get
-			{
-				Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
-				return m_parent == null ? local : m_parent.localToWorldMatrix * local;
-			}
-		}
-
 		public Vector3 position
 		{
 			get => m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition);
@@ -156,7 +145,6 @@ namespace UnityEngine
 
 		public Vector3 forward => rotation * new Vector3(0f, 0f, 1f);
 		public Vector3 right => rotation * new Vector3(1f, 0f, 0f);
-		public Vector3 up => rotation * new Vector3(0f, 1f, 0f);
 
 		// local point -> world: scale, rotate, move, then the same for each parent
 		public Vector3 TransformPoint(Vector3 p)
@@ -175,14 +163,6 @@ namespace UnityEngine
 
 		static float Div0(float a, float b) => b == 0f ? 0f : a / b;
 
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-		// ---- moves ----
-
-		// moves along the object's own axes
-		public void Translate(Vector3 translation) => position += TransformDirection(translation);
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-
 		// turns by Euler angles about the object's own axes
 		public void Rotate(Vector3 eulers) => localRotation = m_localRotation * Quaternion.Euler(eulers);
 		public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
@@ -196,7 +176,5 @@ namespace UnityEngine
 			if (dir.sqrMagnitude < 1e-12f) return;
 			rotation = Quaternion.LookRotation(dir, worldUp);
 		}
-
-		public void LookAt(Transform target) => LookAt(target.position);
 	}
 }
