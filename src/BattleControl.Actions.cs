@@ -79,7 +79,7 @@ public partial class BattleControl : MonoBehaviour
         {
             yield return PartySkill(slot, id, fromitem);
         }
-        MainManager.instance.playerdata[slot].battleentity.overrideflip = false;
+        entity.overrideflip = false;
         if (Vector3.Distance(entity.transform.position, startp) > 0.1f)
         {
             entity.MoveTowards(startp, 2f);
@@ -402,14 +402,7 @@ public partial class BattleControl : MonoBehaviour
                 continue;
             }
             Transform obj = ProjectileObject(entity.transform.position + Vector3.up, Vector3.zero, Vector3.one, MainManager.itemsprites[0, selecteditem]);
-            Vector3 start = obj.position;
-            Vector3 end = CenterPos(enemydata[hit[h]], true);
-            for (float t = 0; t < defaultpresstime + 1; t += MainManager.TieFramerate(1))
-            {
-                obj.position = MainManager.BeizierCurve3(start, end, 5f, t / defaultpresstime);
-                yield return null;
-            }
-            Destroy(obj.gameObject);
+            yield return MainManager.ArcMovement(obj.gameObject, obj.position, CenterPos(enemydata[hit[h]], true), Vector3.zero, 5f, defaultpresstime, true);
             DoDamage(MainManager.instance.playerdata[slot], ref enemydata[hit[h]], damage, property, null, false);
         }
         yield return EventControl.halfsec;

@@ -7,12 +7,10 @@ using UnityEngine;
 public class ButtonSprite : MonoBehaviour
 {
 	public SpriteRenderer basesprite;
-	public TextMesh keytext;
-	public TextMesh extratext;
 	public int button;
-	public int controltype;
 	public bool shrunkkey;
 	public bool tridimentional;
+	TextMesh keytext;
 
 	public ButtonSprite SetUp(int button, int controltype, string text, Vector3 position, Vector3 scale, int sort, Transform parent)
 	{
@@ -22,7 +20,6 @@ public class ButtonSprite : MonoBehaviour
 	public ButtonSprite SetUp(int button, int controltype, string text, Vector3 position, Vector3 scale, int sort, Transform parent, Color color)
 	{
 		this.button = button;
-		this.controltype = controltype;
 		if (parent != null)
 		{
 			transform.parent = parent;
@@ -46,7 +43,7 @@ public class ButtonSprite : MonoBehaviour
 		keytext.gameObject.layer = gameObject.layer;
 		if (!string.IsNullOrEmpty(text))
 		{
-			extratext = new GameObject("Text").AddComponent<TextMesh>();
+			TextMesh extratext = new GameObject("Text").AddComponent<TextMesh>();
 			extratext.transform.parent = transform;
 			extratext.transform.localPosition = new Vector3(0.6f, 0f, 0f);
 			extratext.transform.localEulerAngles = Vector3.zero;
@@ -56,6 +53,9 @@ public class ButtonSprite : MonoBehaviour
 		return this;
 	}
 
+	/// <summary>
+	/// A shrunk key (a long key name) draws its name smaller.
+	/// </summary>
 	void LateUpdate()
 	{
 		if (keytext != null)

@@ -51,12 +51,7 @@ public class DeadLanderOmega : MonoBehaviour
 		}
 		if (target != null)
 		{
-			Vector3 d = target.Value - transform.position;
-			d.y = 0f;
-			if (d.sqrMagnitude > 0.01f)
-			{
-				transform.eulerAngles = new Vector3(0f, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg, 0f);
-			}
+			MainManager.FaceTowardsY(transform, target.Value);
 		}
 	}
 }

@@ -26,7 +26,6 @@ public class DynamicFont : MonoBehaviour
 		d.transform.localPosition = position;
 		d.transform.localEulerAngles = Vector3.zero;
 		d.transform.localScale = new Vector3(size.x, size.y, 1f);
-		d.gameObject.layer = tridimentional ? 0 : 5;
 		d.mesh = d.gameObject.AddComponent<TextMesh>();
 		if (MainManager.fonts != null && fontid >= 0 && fontid < MainManager.fonts.Length)
 		{
@@ -52,8 +51,12 @@ public class DynamicFont : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Shows text; the label sits on the world layer when tridimentional, else on the UI layer.
+	/// </summary>
 	void Refresh()
 	{
+		gameObject.layer = tridimentional ? 0 : 5;
 		shown = text;
 		mesh.text = text;
 		if (dropshadow)

@@ -16,7 +16,6 @@ public class EntityControl : MonoBehaviour
 	public static class AnimState
 	{
 		public const int Idle = 0;
-		public const int Walk = 1;
 		public const int Jump = 3;
 		public const int Hurt = 11;
 		public const int Spin = 14;
@@ -54,10 +53,7 @@ public class EntityControl : MonoBehaviour
 
 	public enum WalkType
 	{
-		Normal,
-		Hop,
-		Fly,
-		Slither
+		Normal
 	}
 
 	// Sprite, body and parts
@@ -98,7 +94,6 @@ public class EntityControl : MonoBehaviour
 	public Vector3 freezesize = Vector3.one;
 	public Vector3 freezeoffset;
 	public Color spritebasecolor = Color.white;
-	public WalkType walktype;
 	public bool flip, backsprite;
 	public bool overrideanim, overrideflip, overrridejump, overridefly, overrideheight, overrideanimspeed, overrideonlyflip, overridemovesmoke;
 	public bool flyinganim, oldfly;
@@ -119,7 +114,7 @@ public class EntityControl : MonoBehaviour
 	public bool forcemove, forcejump, onground, hitwall, ignorey;
 	public bool alwaysactive, activeonpause, battle, mainparty, tempfollower, digging;
 	public bool inice, shakeice, forcefire;
-	public Vector3 forcetarget, lastpos, latepos, campos;
+	public Vector3 forcetarget, lastpos, latepos;
 	public Vector3? startpos;
 	public Vector3 spin;
 	public EntityControl following;
@@ -140,17 +135,7 @@ public class EntityControl : MonoBehaviour
 	/// <summary>
 	/// Builds a new entity object with its sprite, shadow, emoticon, body and collider.
 	/// </summary>
-	public static EntityControl CreateNewEntity(string name)
-	{
-		return CreateNewEntity(name, -1, Vector3.zero, null);
-	}
-
-	public static EntityControl CreateNewEntity(string name, int id, Vector3 position)
-	{
-		return CreateNewEntity(name, id, position, null);
-	}
-
-	public static EntityControl CreateNewEntity(string name, int id, Vector3 position, EntityControl follow)
+	public static EntityControl CreateNewEntity(string name, int id = -1, Vector3 position = default, EntityControl follow = null)
 	{
 		GameObject obj = new GameObject(name);
 		obj.transform.position = position;
@@ -297,7 +282,6 @@ public class EntityControl : MonoBehaviour
 		bleeppitch = d.bleeppitch;
 		dialoguebleepid = d.bleepid;
 		basestate = d.basestate;
-		walktype = d.walktype;
 		minheight = d.minheight;
 		startbs = d.startbobspd;
 		startbf = d.startbobfreq;
@@ -342,12 +326,7 @@ public class EntityControl : MonoBehaviour
 		}
 		UpdateHeight();
 		UpdateEmoticon();
-		if (MainManager.MainCamera != null)
-		{
-			Transform cam = MainManager.MainCamera.transform;
-			Vector3 d = transform.position - cam.position;
-			campos = new Vector3(Vector3.Dot(d, cam.right), d.y, Vector3.Dot(d, cam.forward));
-		}
+		UpdateDig();
 		if (icooldown > 0f)
 		{
 			icooldown -= MainManager.TieFramerate(1f);
@@ -382,6 +361,19 @@ public class EntityControl : MonoBehaviour
 	void LateUpdate()
 	{
 		latepos = transform.position;
+	}
+
+	/// <summary>
+	/// The position seen from the main camera: x along its right, z along its forward.
+	/// </summary>
+	public Vector3 campos
+	{
+		get
+		{
+			Transform cam = MainManager.MainCamera.transform;
+			Vector3 d = transform.position - cam.position;
+			return new Vector3(Vector3.Dot(d, cam.right), d.y, Vector3.Dot(d, cam.forward));
+		}
 	}
 
 	void ForceMoveStep()
@@ -509,6 +501,24 @@ public class EntityControl : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Digging counts digtime up to 30 frames (the dig-in, hidden once under) and back down to 0
+	/// when it stops (the dig-out); battles wait on it.
+	/// </summary>
+	void UpdateDig()
+	{
+		if (digging ? digtime >= 30f : digtime <= 0f)
+		{
+			return;
+		}
+		digtime = Mathf.Clamp(digtime + MainManager.TieFramerate(digging ? 1f : -1f), 0f, 30f);
+		sprite.enabled = digtime < 30f;
+		if (shadow != null)
+		{
+			shadow.enabled = digtime < 30f;
+		}
+	}
+
+	/// <summary>
 	/// Walks to target at speed * multiplier. animation is the walking state, stopanimation the
 	/// state set on arrival; with ignorey the current height is kept; lookat is faced on arrival.
 	/// A target the entity already stands on ends the move at once.
@@ -584,43 +594,39 @@ public class EntityControl : MonoBehaviour
 	/// </summary>
 	public void ForceMove(Vector3 target, float frametime, bool check = false)
 	{
-		ForceMove(target, frametime, check, forcewalkstate, forcestopstate, false);
+		ForceMove(target, frametime, check, -1, -1);
 	}
 
 	public void ForceMove(Vector3 target, float frametime, int walkstate, int stopstate)
 	{
-		ForceMove(target, frametime, true, walkstate, stopstate, true);
+		ForceMove(target, frametime, true, walkstate, stopstate);
 	}
 
-	void ForceMove(Vector3 target, float frametime, bool check, int walkstate, int stopstate, bool states)
+	/// <summary>
+	/// walkstate/stopstate -1 leave animstate as it is.
+	/// </summary>
+	void ForceMove(Vector3 target, float frametime, bool check, int walkstate, int stopstate)
 	{
 		if (forcemoving != null)
 		{
 			StopCoroutine(forcemoving);
 		}
-		forcemoving = StartCoroutine(ForceMoving(target, frametime, check, walkstate, stopstate, states));
+		forcemoving = StartCoroutine(ForceMoving(target, frametime, check, walkstate, stopstate));
 	}
 
-	IEnumerator ForceMoving(Vector3 target, float frametime, bool check, int walkstate, int stopstate, bool states)
+	IEnumerator ForceMoving(Vector3 target, float frametime, bool check, int walkstate, int stopstate)
 	{
-		Vector3 start = transform.position;
-		if (check && Mathf.Abs(target.x - start.x) > 0.05f)
+		if (check)
 		{
-			flip = target.x > start.x;
+			FaceTowards(target);
 		}
-		if (states)
+		if (walkstate > -1)
 		{
 			animstate = walkstate;
 		}
-		float a = 0;
-		do
-		{
-			transform.position = Vector3.Lerp(start, target, a / frametime);
-			a += MainManager.TieFramerate(1f);
-			yield return null;
-		} while (a < frametime);
+		yield return MainManager.MoveTowards(transform, target, frametime);
 		transform.position = target;
-		if (states)
+		if (stopstate > -1)
 		{
 			animstate = stopstate;
 		}
@@ -756,12 +762,7 @@ public class EntityControl : MonoBehaviour
 		onground = false;
 	}
 
-	public void Emoticon(MainManager.Emoticons id)
-	{
-		Emoticon((int)id, 60);
-	}
-
-	public void Emoticon(MainManager.Emoticons id, int time)
+	public void Emoticon(MainManager.Emoticons id, int time = 60)
 	{
 		Emoticon((int)id, time);
 	}
@@ -837,14 +838,7 @@ public class EntityControl : MonoBehaviour
 	public IEnumerator FadeSprite(float frametime)
 	{
 		Color c = sprite.color;
-		float a = 0;
-		while (a < frametime)
-		{
-			sprite.color = new Color(c.r, c.g, c.b, Mathf.Lerp(c.a, 0f, a / frametime));
-			a += MainManager.TieFramerate(1f);
-			yield return null;
-		}
-		sprite.color = new Color(c.r, c.g, c.b, 0f);
+		return MainManager.GradualColor(sprite, new Color(c.r, c.g, c.b, 0f), frametime, true);
 	}
 
 	/// <summary>
@@ -855,13 +849,7 @@ public class EntityControl : MonoBehaviour
 		Vector3 target = new Vector3(transform.position.x, 0f, transform.position.z);
 		Vector3 start = target + Vector3.up * 10f;
 		transform.position = start;
-		float a = 0;
-		while (a < 30f)
-		{
-			transform.position = Vector3.Lerp(start, target, a / 30f);
-			a += MainManager.TieFramerate(1f);
-			yield return null;
-		}
+		yield return MainManager.MoveTowards(transform, target, 30f);
 		transform.position = target;
 		onground = true;
 		if (MainManager.endata != null && animid + 1 >= 0 && animid + 1 < MainManager.endata.Length && MainManager.endata[animid + 1].shakeondrop)
@@ -892,7 +880,7 @@ public class EntityControl : MonoBehaviour
 		Vector3 s = sprite.transform.localScale;
 		if (smoke)
 		{
-			MainManager.PlayParticle("deathsmoke", transform.position);
+			MainManager.DeathSmoke(transform.position);
 		}
 		float a = 0;
 		while (a < 10f)
@@ -904,7 +892,7 @@ public class EntityControl : MonoBehaviour
 		transform.position = target;
 		if (smoke)
 		{
-			MainManager.PlayParticle("deathsmoke", transform.position);
+			MainManager.DeathSmoke(transform.position);
 		}
 		a = 0;
 		while (a < 10f)
@@ -927,7 +915,7 @@ public class EntityControl : MonoBehaviour
 
 	/// <summary>
 	/// Plays the death of destroytype and removes the entity (the party only falls over). With hurt
-	/// the hurt pose is shown first. Spit money and exp are handed out where it dies.
+	/// the hurt pose is shown first. Its spit money is handed out where it dies.
 	/// </summary>
 	public IEnumerator Death(bool hurt = false)
 	{
@@ -983,7 +971,7 @@ public class EntityControl : MonoBehaviour
 		}
 		if (destroytype == NPCControl.DeathType.SpinSmoke || destroytype == NPCControl.DeathType.Shrink || destroytype == NPCControl.DeathType.ExplodeAnim || destroytype == NPCControl.DeathType.KO)
 		{
-			MainManager.PlayParticle("deathsmoke", transform.position + Vector3.up * 0.5f);
+			MainManager.DeathSmoke(transform.position + Vector3.up * 0.5f);
 		}
 		if (destroytype != NPCControl.DeathType.PlayerDeath && destroytype != NPCControl.DeathType.None)
 		{
@@ -1114,7 +1102,6 @@ public class EntityControl : MonoBehaviour
 
 	public void UpdateAnimSpecific()
 	{
-		oldid = -1;
 		ApplyData();
 		SetAnimForce();
 	}

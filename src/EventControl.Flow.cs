@@ -113,20 +113,8 @@ public partial class EventControl : MonoBehaviour
                     ends[line[i]] = pos;
                 }
             }
-            while (true)
+            while (!MainManager.EntitiesAreNotMoving(line.ToArray()))
             {
-                bool moving = false;
-                for (int i = 0; i < line.Count; i++)
-                {
-                    if (line[i] != null && line[i].forcemove)
-                    {
-                        moving = true;
-                    }
-                }
-                if (!moving)
-                {
-                    break;
-                }
                 yield return null;
             }
         }

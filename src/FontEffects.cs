@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public class FontEffects : MonoBehaviour
 {
-	public bool shaky, wavy, rainbow, glitch, nofade, rotate;
-	public int fonttype, index;
+	public bool shaky, wavy, rainbow, glitch, rotate;
+	public int index;
 	TextMesh text;
 	SpriteRenderer sprite;
 	Vector3 basepos;
@@ -35,8 +35,6 @@ public class FontEffects : MonoBehaviour
 		this.wavy = wavy;
 		this.rainbow = rainbow;
 		this.glitch = glitch;
-		this.nofade = nofade;
-		this.fonttype = fonttype;
 		this.index = index;
 		basepos = transform.localPosition;
 	}

@@ -6,11 +6,16 @@ using UnityEngine;
 public class Hazards : MonoBehaviour
 {
 	public bool alwaysactive;
+	Collider[] c;
+
+	void Start()
+	{
+		c = GetComponentsInChildren<Collider>();
+	}
 
 	void Update()
 	{
 		bool active = alwaysactive || !MainManager.instance.inevent;
-		Collider[] c = GetComponentsInChildren<Collider>();
 		for (int i = 0; i < c.Length; i++)
 		{
 			c[i].enabled = active;

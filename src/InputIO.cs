@@ -258,7 +258,7 @@ namespace InputIOManager
         }
 
         // Lists of ints: ',' between the ints, '@' between the lists.
-        static string JoinLists(List<int>[] lists)
+        public static string JoinLists(List<int>[] lists)
         {
             string[] s = new string[lists.Length];
             for (int i = 0; i < s.Length; i++)

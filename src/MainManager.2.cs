@@ -704,7 +704,7 @@ public partial class MainManager : MonoBehaviour {
         inlist = false;
     }
 
-    private void DestroyList() {
+    public void DestroyList() {
         itemlist.gameObject.AddComponent<DialogueAnim>().shrink = true;
         Destroy(itemlist.gameObject,0.5f);
         itemlist = null; Destroy(cursor.gameObject);

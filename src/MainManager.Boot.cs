@@ -17,28 +17,9 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     IEnumerator LoadEssentials()
     {
-        // The GUI camera is the scene's camera named GUICamera; a scene without one gets one, with
-        // the screen quad (child 0) that the downsampled render texture is shown on.
-        GUICamera = null;
-        Camera[] cameras = FindObjectsOfType<Camera>();
-        for (int i = 0; i < cameras.Length; i++)
-        {
-            if (cameras[i].name == "GUICamera")
-            {
-                GUICamera = cameras[i];
-            }
-        }
-        if (GUICamera == null)
-        {
-            GUICamera = new GameObject("GUICamera").AddComponent<Camera>();
-            GUICamera.orthographic = true;
-            GUICamera.clearFlags = CameraClearFlags.Depth;
-            GUICamera.depth = 1;
-            GUICamera.cullingMask = 1 << 5;
-            GameObject quad = NewUIObject("RenderQuad", GUICamera.transform, new Vector3(0, 0, 20));
-            quad.AddComponent<MeshRenderer>().material = Resources.Load<Material>("Materials/RenderQuad");
-            quad.SetActive(false);
-        }
+        // The GUI camera is the boot scene's camera named GUICamera (child 0 is the screen quad
+        // that the downsampled render texture is shown on).
+        GUICamera = GameObject.Find("GUICamera").GetComponent<Camera>();
         globalcamdir = new GameObject("GlobalCamDir").transform;
         globalcamdir.parent = transform;
         yield return null;
@@ -145,10 +126,12 @@ public partial class MainManager : MonoBehaviour
         hud = new Transform[hudpartyslots + 2];
         hudsprites = new SpriteRenderer[hud.Length];
         hudfont = new DynamicFont[hud.Length];
+        hudrest = new Vector3[hud.Length];
         for (int i = 0; i < hud.Length; i++)
         {
             bool moneypanel = i == hud.Length - 1;
-            hud[i] = NewUIObject("HUD" + i, GUICamera.transform, moneypanel ? new Vector3(6.5f, -4.3f, 10) : new Vector3(-7.5f + i * 3f, 4.3f, 10)).transform;
+            hudrest[i] = moneypanel ? new Vector3(6.5f, -4.3f, 10) : new Vector3(-7.5f + i * 3f, 4.3f, 10);
+            hud[i] = NewUIObject("HUD" + i, GUICamera.transform, hudrest[i]).transform;
             Transform bob = NewUIObject("Bob", hud[i], Vector3.zero).transform;
             // Party icons are guisprites 5 + slot, the TP icon 28, the money icon the first coin.
             Sprite icon = moneypanel ? itemsprites[(int)ItemType.Coin, 0] : i < hudpartyslots ? guisprites[5 + i] : guisprites[28];
@@ -215,7 +198,6 @@ public partial class MainManager : MonoBehaviour
         statbonus = new List<int[]>();
         extrafollowers = new List<int>();
         lastdefeated = new List<int>();
-        reserveplayers = new List<BattleData>();
 
         partylevel = 1;
         partyexp = 0;

@@ -118,14 +118,10 @@ public partial class MainManager : MonoBehaviour
         SetCamera(player != null ? player.transform : null, null, instant ? 1 : defaultcamspeed, offset, angle);
         instance.changecamspeed = false;
         instance.camoffset2 = Vector3.zero;
-        if (instant)
+        // Speed 1 has made every part snap.
+        if (instant && MainCamera != null && MainCamera.transform.parent != null)
         {
-            instance.camanglespeed = 1;
-            instance.camoffsetspeed = 1;
-            if (MainCamera != null && MainCamera.transform.parent != null)
-            {
-                RefreshCamera();
-            }
+            RefreshCamera();
         }
         instance.camspeed = defaultcamspeed;
         instance.camanglespeed = defaultcamanglespeed;

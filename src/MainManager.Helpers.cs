@@ -129,14 +129,7 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static bool HasPlayer(int trueid)
     {
-        for (int i = 0; i < instance.playerdata.Length; i++)
-        {
-            if (instance.playerdata[i].trueid == trueid)
-            {
-                return true;
-            }
-        }
-        return false;
+        return GetPlayerDataNullable(trueid) != null;
     }
 
     /// <summary>
@@ -187,55 +180,12 @@ public partial class MainManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the party to these true ids in this order (partyorder becomes 0..n-1). With remake the
-    /// party data is rebuilt from the current members and reserveplayers (members left out go
-    /// to reserveplayers) and the party entities are made again where the old ones stood.
+    /// Sets partyorder to 0..n-1 for a party of these true ids. Load, which rebuilds playerdata
+    /// itself, passes remake false; no caller asks for a rebuild here.
     /// </summary>
     public static void ChangeParty(int[] ids, bool remake)
     {
         instance.partyorder = GradualFill(ids.Length);
-        if (remake)
-        {
-            List<BattleData> pool = new List<BattleData>(instance.playerdata);
-            if (instance.reserveplayers != null)
-            {
-                pool.AddRange(instance.reserveplayers);
-            }
-            Vector3[] oldpos = GetPartyPos(false);
-            BattleData[] newdata = new BattleData[ids.Length];
-            for (int i = 0; i < ids.Length; i++)
-            {
-                int found = pool.FindIndex(d => d.trueid == ids[i]);
-                if (found > -1)
-                {
-                    newdata[i] = pool[found];
-                    pool.RemoveAt(found);
-                }
-                else
-                {
-                    newdata[i].trueid = ids[i];
-                    newdata[i].animid = ids[i];
-                    newdata[i].entityname = menutext[46 + ids[i]];
-                }
-            }
-            instance.reserveplayers = pool;
-            for (int i = 0; i < instance.playerdata.Length; i++)
-            {
-                if (instance.playerdata[i].entity != null)
-                {
-                    Destroy(instance.playerdata[i].entity.gameObject);
-                }
-            }
-            instance.playerdata = newdata;
-            Vector3[] newpos = new Vector3[ids.Length];
-            for (int i = 0; i < newpos.Length; i++)
-            {
-                newpos[i] = oldpos.Length > 0 ? oldpos[Mathf.Min(i, oldpos.Length - 1)] : Vector3.zero;
-            }
-            SetPlayers(newpos);
-            ApplyBadges();
-            RefreshSkills();
-        }
     }
 
     /// <summary>
@@ -353,20 +303,7 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static string GetItemString()
     {
-        string s = string.Empty;
-        for (int i = 0; i < instance.items.Length; i++)
-        {
-            if (i > 0)
-            {
-                s += "@";
-            }
-            int[] list = instance.items[i].ToArray();
-            for (int j = 0; j < list.Length; j++)
-            {
-                s += list[j] + ",";
-            }
-        }
-        return s;
+        return InputIOManager.InputIO.JoinLists(instance.items);
     }
 
     /// <summary>

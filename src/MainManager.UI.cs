@@ -10,13 +10,10 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static GameObject NewUIObject(string name, Transform parent, Vector3 position)
     {
-        GameObject obj = new GameObject(name);
-        obj.transform.parent = parent;
-        obj.transform.localPosition = position;
-        obj.transform.localEulerAngles = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
-        obj.layer = 5;
-        return obj;
+        Transform obj = NewChild(name, parent);
+        obj.localPosition = position;
+        obj.gameObject.layer = 5;
+        return obj.gameObject;
     }
 
     /// <summary>
@@ -54,18 +51,10 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static void DestroyAllChildren(Transform parent)
     {
+        DestroyText(parent, false);
         for (int i = parent.childCount - 1; i >= 0; i--)
         {
-            Transform child = parent.GetChild(i);
-            TextMesh letter = child.GetComponent<TextMesh>();
-            if (letter != null && child.tag == "Letter")
-            {
-                DisableLetter(letter);
-            }
-            else
-            {
-                Destroy(child.gameObject);
-            }
+            Destroy(parent.GetChild(i).gameObject);
         }
     }
 
@@ -100,14 +89,9 @@ public partial class MainManager : MonoBehaviour
         transition = instance.StartCoroutine(Transition(type, id, speed, color));
     }
 
-    public static void PlayTransition(int type, int id, float speed)
+    public static void PlayTransition(int type, int id, float speed = 0.05f)
     {
         PlayTransition(type, id, speed, Color.black);
-    }
-
-    public static void PlayTransition(int type, int id)
-    {
-        PlayTransition(type, id, 0.05f, Color.black);
     }
 
     static IEnumerator Transition(int type, int id, float speed, Color color)
@@ -154,10 +138,8 @@ public partial class MainManager : MonoBehaviour
     #endregion
 
     #region HUD
-    // Where each HUD panel rests when shown; taken from the panels of each new HUD (hudof) the
-    // first time.
+    // Where each HUD panel rests when shown (LoadEssentials records it as it builds the HUD).
     private static Vector3[] hudrest;
-    private static Transform[] hudof;
 
     /// <summary>
     /// Every frame while there is a party. The shown values (hpt, tpt, moneyt) count one step a
@@ -187,18 +169,6 @@ public partial class MainManager : MonoBehaviour
         if (hud == null)
         {
             return;
-        }
-        if (hudof != hud)
-        {
-            hudof = hud;
-            hudrest = new Vector3[hud.Length];
-            for (int i = 0; i < hud.Length; i++)
-            {
-                if (hud[i] != null)
-                {
-                    hudrest[i] = hud[i].localPosition;
-                }
-            }
         }
 
         int n = playerdata.Length;
@@ -273,12 +243,12 @@ public partial class MainManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Vertical: the main camera draws into a portrait texture (9:16) shown on the monitor quad.
-    /// SetRenderTexture(0) undoes it.
+    /// The main camera draws into a portrait texture (9:16, RenderType.vertical) shown on the
+    /// monitor quad. SetRenderTexture(0) undoes it.
     /// </summary>
     public static void SetRenderTexture(RenderType type)
     {
-        RenderTexture rtex = type == RenderType.vertical ? new RenderTexture(608, 1080, 24) : new RenderTexture(1920, 1080, 24);
+        RenderTexture rtex = new RenderTexture(608, 1080, 24);
         GUICamera.transform.GetChild(0).gameObject.SetActive(true);
         Material gmat = GUICamera.transform.GetChild(0).GetComponentInChildren<MeshRenderer>().material;
         MainCamera.rect = new Rect(0, 0, 1, 1);

@@ -6,19 +6,14 @@ using UnityEngine;
 /// </summary>
 public class MiniBubble : MonoBehaviour
 {
-	public EntityControl speaker;
-	public SpriteRenderer box;
-
 	public static MiniBubble SetUp(string text, EntityControl speaker, Vector3 position, int sort)
 	{
 		MiniBubble b = new GameObject("MiniBubble").AddComponent<MiniBubble>();
-		b.speaker = speaker;
 		b.transform.parent = MainManager.GUICamera.transform;
 		b.transform.localPosition = position;
 		b.transform.localEulerAngles = Vector3.zero;
 		b.transform.localScale = Vector3.zero;
-		b.box = b.gameObject.AddComponent<SpriteRenderer>();
-		b.box.sortingOrder = sort;
+		b.gameObject.AddComponent<SpriteRenderer>().sortingOrder = sort;
 		b.gameObject.AddComponent<DialogueAnim>();
 		MainManager.instance.StartCoroutine(MainManager.SetText("|minibubble||sort," + (sort + 1) + "|" + text, 0, null, false, false, new Vector3(-2f, 0.25f, -0.1f), Vector3.zero, Vector2.one * 0.6f, b.transform, null));
 		return b;

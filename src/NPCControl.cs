@@ -93,7 +93,7 @@ public class NPCControl : MonoBehaviour
 	public float touchcooldown;
 	public float timer;
 	public float interactradius = 1.5f;
-	public bool hit, attacking, tossed, freezeconstraints, interactedwithhit, badgeshop;
+	public bool hit, attacking, tossed, freezeconstraints, interactedwithhit;
 
 	Transform descwindow;
 	float[] actiontimer = new float[2];
@@ -200,21 +200,15 @@ public class NPCControl : MonoBehaviour
 		attacking = true;
 		entity.lastpos = transform.position;
 		entity.StopMoving();
-		if (activationflag > -1)
-		{
-			MainManager.instance.flags[activationflag] = true;
-		}
-		if (regionalflag > -1)
-		{
-			MainManager.instance.regionalflags[regionalflag] = true;
-		}
+		ActivateRegion();
 		MainManager.instance.StartCoroutine(BattleControl.StartBattle(battleids, battlestage, adv, null, this, true));
 	}
 
 	/// <summary>
-	/// What the player's confirm does on this NPC.
+	/// What the player's confirm does on this NPC. A script calls it with a source name ("save"
+	/// for a save point), which changes nothing: the NPC does what confirm does.
 	/// </summary>
-	public void Interact()
+	public void Interact(string source = null)
 	{
 		interactedwithhit = hit;
 		entity.StopForceMove();
@@ -244,20 +238,10 @@ public class NPCControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Interacts on behalf of a script; "save" opens the save prompt of a save point the same way
-	/// the player's confirm does.
-	/// </summary>
-	public void Interact(string source)
-	{
-		Interact();
-	}
-
-	/// <summary>
 	/// A badge-selling shopkeeper switches its shop to badges.
 	/// </summary>
 	public void SetBadgeShop(bool state)
 	{
-		badgeshop = state;
 		interacttype = state ? Interaction.CaravanBadge : Interaction.Shop;
 	}
 

@@ -244,7 +244,7 @@ public class PauseMenu : MonoBehaviour
 		}
 		if (m.option != prev)
 		{
-			MainManager.ShowItemList(MainManager.listtype, MainManager.listpos, MainManager.listdesc, false);
+			MainManager.ShowItemList(MainManager.listtype);
 		}
 		else if (MainManager.GetKey(4))
 		{
@@ -588,7 +588,7 @@ public class PauseMenu : MonoBehaviour
 	{
 		CloseList();
 		MainManager.SetUpList(type, type < 10, false);
-		MainManager.ShowItemList(type, MainManager.defaultlistpos, type < 10, false);
+		MainManager.ShowItemList(type);
 	}
 
 	/// <summary>
@@ -597,29 +597,16 @@ public class PauseMenu : MonoBehaviour
 	void Redraw()
 	{
 		MainManager.listY = -1;
-		MainManager.ShowItemList(MainManager.listtype, MainManager.listpos, MainManager.listdesc, false);
+		MainManager.ShowItemList(MainManager.listtype);
 	}
 
-	/// <summary>
-	/// Takes the list away as MainManager's own list closing does.
-	/// </summary>
 	void CloseList()
 	{
-		MainManager m = MainManager.instance;
-		if (m.itemlist != null)
+		if (MainManager.instance.itemlist != null)
 		{
-			m.itemlist.gameObject.AddComponent<DialogueAnim>().shrink = true;
-			Destroy(m.itemlist.gameObject, 0.5f);
-			m.itemlist = null;
-			MainManager.listoption = m.option;
-			m.option = -1;
-			MainManager.listY = -1;
+			MainManager.instance.DestroyList();
 		}
-		if (m.cursor != null)
-		{
-			Destroy(m.cursor.gameObject);
-		}
-		m.inlist = false;
+		MainManager.instance.inlist = false;
 	}
 
 	/// <summary>

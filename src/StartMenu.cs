@@ -161,7 +161,7 @@ public class StartMenu : MonoBehaviour
         state = State.Intro;
         if (languagehelp != null)
         {
-            MainManager.DestroyText(languagehelp);
+            MainManager.DestroyText(languagehelp, false);
             Destroy(languagehelp.gameObject);
         }
         MainManager.ChangeMusic("Title");
@@ -235,7 +235,7 @@ public class StartMenu : MonoBehaviour
     // Empties the menu holder and puts a fresh cursor in it.
     void Clear()
     {
-        MainManager.DestroyText(holder);
+        MainManager.DestroyText(holder, false);
         for (int i = holder.childCount - 1; i >= 0; i--)
         {
             if (holder.GetChild(i).name != "Title")
@@ -258,7 +258,7 @@ public class StartMenu : MonoBehaviour
         {
             yield return null;
         }
-        MainManager.DestroyText(holder);
+        MainManager.DestroyText(holder, false);
         Destroy(holder.gameObject);
     }
 
