@@ -1095,12 +1095,13 @@ public partial class MainManager : MonoBehaviour
 		DotsLong
 	}
 
-	// Battle animation states of party members (the value is the animstate).
+	// Battle animation states of party members (the value is the animstate): downed 18 and asleep 14
+	// as BattleControl.17 UpdateAnim sets them; the guard stance takes a number no fixed state uses.
 	public enum AnimationStates
 	{
-		DownedBattle = (int)Animations.WeakBattleIdle + 1,
-		SleepBattle,
-		Stance1
+		SleepBattle = 14,
+		Stance1 = 16,
+		DownedBattle = 18
 	}
 
 	// Map entity ids that events look up by name (GetEntity id).
