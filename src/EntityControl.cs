@@ -130,6 +130,7 @@ public class EntityControl : MonoBehaviour
 	Vector3? forcelook;
 	float bob;
 	bool hasstarted;
+	Transform detector;
 	List<SpriteRenderer> conditionbubbles = new List<SpriteRenderer>();
 
 	/// <summary>
@@ -246,6 +247,19 @@ public class EntityControl : MonoBehaviour
 		if (sound == null)
 		{
 			sound = gameObject.AddComponent<AudioSource>();
+		}
+		if (detector == null)
+		{
+			// The wall feeler: a small trigger ahead of the feet (above the floor) whose RayDetector
+			// sets hitwall while it touches level geometry. Layer 2 keeps it out of raycasts.
+			detector = new GameObject("RayDetector").transform;
+			detector.parent = transform;
+			detector.localPosition = new Vector3(0f, 0.5f, 0.5f);
+			detector.gameObject.layer = 2;
+			SphereCollider s = detector.gameObject.AddComponent<SphereCollider>();
+			s.radius = 0.2f;
+			s.isTrigger = true;
+			detector.gameObject.AddComponent<RayDetector>();
 		}
 	}
 
@@ -376,13 +390,28 @@ public class EntityControl : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// One step of a forced walk. The wall feeler is turned to face the way of the walk; with
+	/// forcejump a body under gravity hops when hitwall says something blocks the way.
+	/// </summary>
 	void ForceMoveStep()
 	{
 		Vector3 target = forcetarget;
 		// A body under gravity walks on the floor: its height is left to gravity and jumps.
-		if (ignorey || (rigid != null && !rigid.isKinematic && rigid.useGravity))
+		bool falls = rigid != null && !rigid.isKinematic && rigid.useGravity;
+		if (ignorey || falls)
 		{
 			target.y = transform.position.y;
+		}
+		Vector3 flat = new Vector3(target.x - transform.position.x, 0f, target.z - transform.position.z);
+		if (flat.sqrMagnitude > 0.0001f)
+		{
+			detector.rotation = Quaternion.LookRotation(flat, Vector3.up);
+			detector.position = transform.position + Vector3.up * 0.5f + flat.normalized * 0.5f;
+		}
+		if (forcejump && hitwall && falls && onground)
+		{
+			Jump();
 		}
 		float step = speed * forcespeed * Time.deltaTime;
 		Vector3 pos = transform.position;
@@ -408,6 +437,7 @@ public class EntityControl : MonoBehaviour
 	void EndForceMove()
 	{
 		forcemove = false;
+		forcejump = false;
 		ignorey = false;
 		if (rigid != null && !rigid.isKinematic)
 		{
@@ -563,6 +593,7 @@ public class EntityControl : MonoBehaviour
 		if (forcemove)
 		{
 			forcemove = false;
+			forcejump = false;
 			ignorey = false;
 			forcelook = null;
 			if (!overrideanim)

@@ -149,5 +149,26 @@ namespace Game.Tests
 			Assert.True(smoke.particleCount > 0);
 			Harness.NoErrors();
 		}
+
+		[Fact]
+		public void AForcedWalkWithForcejumpHopsOntoAStepInTheWay()
+		{
+			Harness.NewGame();
+			Vector3 start = Party(0).transform.position + new Vector3(0f, 0f, 5f);
+			GameObject step = new GameObject("Step");
+			step.layer = 8;
+			step.transform.position = start + new Vector3(4f, 0.3f, 0f);
+			step.AddComponent<BoxCollider>().size = new Vector3(4f, 0.6f, 4f);
+			// As the walk-in events do: a new entity walks to a mark beyond the step, forcejump set.
+			EntityControl e = EntityControl.CreateNewEntity("walker", 0, start);
+			Harness.Frames(5);
+			e.MoveTowards(start + new Vector3(4f, 0f, 0f));
+			e.forcejump = true;
+			Harness.Until(() => !e.forcemove && e.onground, 300);
+			Assert.Equal(start.x + 4f, e.transform.position.x, 1);
+			Assert.Equal(start.y + 0.6f, e.transform.position.y, 1);
+			Assert.False(e.forcejump);
+			Harness.NoErrors();
+		}
 	}
 }
