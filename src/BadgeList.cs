@@ -1,7 +1,7 @@
 // Badge ids by name, for code that checks a particular badge.
 public class BadgeList
 {
-	// Same order as BadgeTypes: the value is the badge id (row of badgedata).
+	// The value is the badge id (row of badgedata); MainManager.7 counts badges by it as BadgeTypes.
 	public enum Badges
 	{
 		Badge0,

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using InputIOManager;
+using BadgeTypes = BadgeList.Badges;
 
 public partial class MainManager : MonoBehaviour
 {
