@@ -80,15 +80,7 @@ public partial class BattleControl : MonoBehaviour
             yield return PartySkill(slot, id, fromitem);
         }
         entity.overrideflip = false;
-        if (Vector3.Distance(entity.transform.position, startp) > 0.1f)
-        {
-            entity.MoveTowards(startp, 2f);
-            while (entity.forcemove)
-            {
-                yield return null;
-            }
-            entity.transform.position = startp;
-        }
+        yield return WalkBack(entity, startp);
         entity.flip = true;
         SetDefaultCamera();
         CancelList();
@@ -513,15 +505,7 @@ public partial class BattleControl : MonoBehaviour
         }
         if (id < enemydata.Length && enemydata[id].battleentity == entity && enemydata[id].hp > 0 && !enemydata[id].fled && enemydata[id].position != BattlePosition.Underground)
         {
-            if (Vector3.Distance(entity.transform.position, startp) > 0.1f)
-            {
-                entity.MoveTowards(startp, 2f);
-                while (entity.forcemove)
-                {
-                    yield return null;
-                }
-                entity.transform.position = startp;
-            }
+            yield return WalkBack(entity, startp);
             entity.flip = false;
         }
         SetDefaultCamera();
@@ -542,4 +526,18 @@ public partial class BattleControl : MonoBehaviour
         UpdateAnim();
     }
     #endregion
+
+    // Walks an actor back to where its action started, unless it is there already.
+    IEnumerator WalkBack(EntityControl entity, Vector3 startp)
+    {
+        if (Vector3.Distance(entity.transform.position, startp) > 0.1f)
+        {
+            entity.MoveTowards(startp, 2f);
+            while (entity.forcemove)
+            {
+                yield return null;
+            }
+            entity.transform.position = startp;
+        }
+    }
 }
