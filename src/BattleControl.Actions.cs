@@ -453,6 +453,7 @@ public partial class BattleControl : MonoBehaviour
                 case MainManager.Enemies.FireCape:
                 case MainManager.Enemies.OrangeCape:
                 case MainManager.Enemies.FireWarden:
+                    SetData(id, 1);
                     checkingdead = StartCoroutine(FirePillar(false, damage, id));
                     break;
                 case MainManager.Enemies.Spuder:

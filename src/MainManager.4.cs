@@ -539,6 +539,9 @@ public partial class MainManager : MonoBehaviour {
 		if (player == null) {
 			SetPlayers();
 		}
+		for (int i = 0; i < instance.extrafollowers.Count; i++) {
+			AddFollower(null, instance.extrafollowers[i]);
+		}
 		instance.ForceLoadSprites();
 		if (player != null) {
 			player.entity.sound.loop = false;

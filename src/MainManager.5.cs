@@ -228,6 +228,7 @@ public partial class MainManager : MonoBehaviour {
 			tempfollower.transform.parent = map.transform;
 			tempfollower.tempfollower = true;
 			tempfollower.tag = "PFollower";
+			tempfollower.gameObject.layer = 9;
 			player.npc = new List<NPCControl>();
 			map.tempfollowers.Add (tempfollower);
 			// The new follower is linked behind the previous tail; the returned value is that

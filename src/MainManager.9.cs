@@ -111,6 +111,9 @@ public partial class MainManager : MonoBehaviour
 				instance.playerdata[i].entity.onground = false;
 			}
 		}
+		// Extra followers, spawned by LoadMap where the leader stood on the old map, line up behind.
+		for (int i = 0; i < map.tempfollowers.Count; i++)
+			map.tempfollowers[i].transform.position = tppos + (MainCamera.transform.forward * ((float)(instance.playerdata.Length + i) / 10));
 		yield return null;
 
 		//check entites

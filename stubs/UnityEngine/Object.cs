@@ -1,6 +1,6 @@
 // A stand-in for the game engine's API (UnityEngine.Object): the base of every engine object and asset.
-// Destroyed objects compare equal to null, as in the engine; Instantiate makes a deep copy of an object
-// tree (see EngineHost.Clone); Destroy takes effect at the end of the frame or after a delay.
+// Destroyed objects compare equal to null and print "null", as in the engine; Instantiate makes a deep
+// copy of an object tree (see EngineHost.Clone); Destroy takes effect at the end of the frame or after a delay.
 using System;
 using System.Collections.Generic;
 
@@ -22,7 +22,7 @@ namespace UnityEngine
 
 		public int GetInstanceID() => m_id;
 
-		public override string ToString() => name + " (" + GetType().FullName + ")";
+		public override string ToString() => m_destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
 		public override bool Equals(object other) => other is Object o ? this == o : (other == null && !IsAlive(this));
 		public override int GetHashCode() => m_id;

@@ -142,6 +142,38 @@ namespace Game.Tests
 			Harness.NoErrors();
 		}
 
+		// The Snail's beam waits until its shots are destroyed; the FireCape's pillar marks its data.
+		[Fact]
+		public void TheSnailsBeamAndTheFireCapesPillarEndAndTheNextTurnComes()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { (int)MainManager.Enemies.Snail, (int)MainManager.Enemies.FireCape });
+			b.enemydata[0].hp = b.enemydata[0].maxhp = 99;
+			ToEnemyTurn(b);
+			int hp = PartyHP();
+			Harness.Until(() => !b.enemy && b.currentturn >= 0, 1800);
+			Assert.True(PartyHP() < hp);
+			Harness.NoErrors();
+		}
+
+		[Fact]
+		public void TheSecondMemberUsesItsSkill()
+		{
+			NewGame();
+			BattleControl b = Fight(new[] { 0, 1 });
+			int tp = MainManager.instance.tp;
+			// 6 puts member 1 in front; the Skill list opens on its level-1 skill
+			Harness.Press(6);
+			Harness.Until(() => !b.action && b.currentturn == 1, 300);
+			PressUntil(2, () => F<int>(b, "option") == 1);
+			PressUntil(4, () => MainManager.instance.itemlist != null);
+			PressUntil(4, () => F<object>(b, "currentaction").ToString() == "SelectEnemy");
+			StrikeFirstEnemy(b, true);
+			Harness.Until(() => !b.action, 600);
+			Assert.Equal(tp - 1, MainManager.instance.tp);
+			Harness.NoErrors();
+		}
+
 		// Opens the strategy list (vine option 3) and confirms Flee, its last row.
 		static void ChooseFlee(BattleControl b)
 		{

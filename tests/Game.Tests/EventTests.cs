@@ -122,13 +122,14 @@ namespace Game.Tests
 		}
 
 		// An event started while another runs takes the event state over: ReloadSave (a lost
-		// battle's load) stops the running scene and starts 22; the state ends only when 22 ends,
-		// and the stopped scene never finishes.
+		// battle's load) stops the running scene and starts 22, which goes back to the saved map
+		// and spot; the state ends only when 22 ends, and the stopped scene never finishes.
 		[Fact]
 		public void AnEventStartedWhileAnotherRunsTakesOver()
 		{
 			Harness.NewGame();
 			Assert.True(MainManager.Save(new Vector3(2, 0, 3)));
+			ToMap(MainManager.Maps.CaveOfTrials);
 			MainManager.DialogueText("|event,213|");
 			Harness.Until(() => MainManager.instance.inevent, 60);
 			Harness.Frames(30);
@@ -137,6 +138,7 @@ namespace Game.Tests
 			Assert.True(MainManager.instance.inevent);
 			Drive();
 			Harness.Frames(300);
+			Assert.Equal(MainManager.Maps.Map0, MainManager.map.mapid);
 			Assert.True((MainManager.player.transform.position - new Vector3(2, 0, 3)).magnitude < 0.05f);
 			AssertFreeMovement();
 		}
@@ -147,7 +149,7 @@ namespace Game.Tests
 			Harness.NewGame();
 			MainManager.DialogueText(MainManager.map.dialogues[0]);
 			Harness.Until(() => MainManager.instance.message, 60);
-			MainManager.events.StartEvent(9999);
+			MainManager.events.StartEvent(168);
 			Harness.Frames(30);
 			Assert.True(MainManager.instance.inevent);
 			Harness.Press(4);
@@ -168,21 +170,6 @@ namespace Game.Tests
 			Assert.Equal(8, MainManager.MixIngredients(1, 2));
 		}
 
-		[Fact]
-		public void ReloadSaveReturnsToTheSavedMap()
-		{
-			Harness.NewGame();
-			Assert.True(MainManager.Save(new Vector3(2, 0, 3)));
-			MainManager.instance.StartCoroutine(MainManager.TransferMap((int)MainManager.Maps.CaveOfTrials, Vector3.zero));
-			Harness.Until(() => MainManager.map.mapid == MainManager.Maps.CaveOfTrials && MainManager.transition == null && !MainManager.instance.inevent, 600);
-			Harness.Frames(60);
-			MainManager.ReloadSave();
-			Harness.Until(() => !MainManager.instance.inevent, 600);
-			Assert.Equal(MainManager.Maps.Map0, MainManager.map.mapid);
-			Assert.True((MainManager.player.transform.position - new Vector3(2, 0, 3)).magnitude < 0.05f);
-			Harness.NoErrors();
-		}
-
 		// Event163 on a rematch (flag 409): three staged fights in the arena (map 179), then
 		// ColiseumEnd with the win takes the party back to the reception (map 178) and heals it.
 		[Fact]
@@ -199,6 +186,20 @@ namespace Game.Tests
 			Assert.Equal(MainManager.instance.playerdata[0].maxhp, MainManager.instance.playerdata[0].hp);
 			Assert.False(MainManager.battlelossevent);
 			AssertFreeMovement();
+		}
+
+		// Event163 the first time: two fights, Mothiva's smoke, her fight, then back at the
+		// reception with flag 409 set for the rematches.
+		[Fact]
+		public void TheFirstArenaFightsThreeBattlesAndEndsAtTheReception()
+		{
+			Harness.NewGame();
+			ToMap(MainManager.Maps.Map178);
+			MainManager.DialogueText("|event,163|");
+			Harness.Until(() => MainManager.instance.inevent, 60);
+			Assert.Equal(3, Drive(true, 8000));
+			Assert.Equal(MainManager.Maps.Map178, MainManager.map.mapid);
+			Assert.True(MainManager.instance.flags[409]);
 		}
 
 		// Event208: the paid rank-up takes 30 berries at level 1, and Data/LevelData's row for

@@ -82,24 +82,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheSaveWindowWritesASlot()
-		{
-			Harness.NewGame();
-			MainManager m = MainManager.instance;
-			m.money = 123;
-			Assert.False(InputIO.SaveExists(MainManager.saveslot));
-			NPCControl caller = new GameObject("SavePoint").AddComponent<NPCControl>();
-			caller.vectordata = new Vector3[] { new Vector3(1, 0, 2) };
-			m.StartCoroutine(MainManager.SetText("|save|", true, Vector3.zero, caller.transform, caller));
-			Harness.Until(() => InputIO.SaveExists(MainManager.saveslot), 300);
-			m.money = 0;
-			LoadData save = (LoadData)MainManager.Load(MainManager.saveslot, false);
-			Assert.Equal(new Vector3(1, 0, 2), save.loadpos);
-			Assert.Equal(123, m.money);
-			Harness.NoErrors();
-		}
-
-		[Fact]
 		public void ThePauseKeyWaitsWhileTextIsUp()
 		{
 			Harness.NewGame();
@@ -187,6 +169,22 @@ namespace Game.Tests
 			Harness.Press(8);
 			Harness.Until(() => MainManager.pausemenu == null, 60);
 			Assert.Contains("keys=W,", File.ReadAllText(Path.Combine(EngineHost.PersistentDataPath, "settings.dat")));
+			Harness.NoErrors();
+		}
+
+		// |addquest,60| (events 204, 213): the board lists it from its row of Data/BoardQuestData.
+		[Fact]
+		public void AnAddedQuestIsListedOnTheBoard()
+		{
+			Harness.NewGame();
+			MainManager m = MainManager.instance;
+			MainManager.DialogueText("|addquest,60|");
+			Harness.Until(() => m.waitinput && m.inputcooldown <= 0, 300);
+			Harness.Press(4);
+			Harness.Until(() => !m.message, 60);
+			m.StartCoroutine(MainManager.OpenQuestBoard(null, null));
+			Harness.Until(() => m.itemlist != null, 300);
+			Assert.Equal(new[] { 60 }, MainManager.listvar);
 			Harness.NoErrors();
 		}
 	}

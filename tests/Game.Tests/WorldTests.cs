@@ -89,6 +89,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnExtraFollowerComesToTheNextMapAndTheInnKeepsItOnTheGround()
+		{
+			Harness.NewGame();
+			MainManager m = MainManager.instance;
+			m.StartCoroutine(MainManager.SetText("|addfollower,6||transfer,2,1,0,1|", true, Vector3.zero, null, null));
+			Harness.Until(() => MainManager.map.name == "2" && !m.minipause && !m.message, 900);
+			EntityControl f = Assert.Single(MainManager.map.tempfollowers);
+			Assert.Equal(6, f.animid);
+			Assert.Same(Party(m.playerdata.Length - 1), f.following);
+			Assert.True(Vector3.Distance(f.transform.position, new Vector3(1f, 0f, 1.3f)) < 0.05f, "follower at " + f.transform.position);
+			// The inn puts the extra follower on the leader: both must stay on the ground.
+			m.StartCoroutine(MainManager.SetText("|innsleep,4,0,4|", true, Vector3.zero, null, null));
+			Harness.Until(() => !m.message, 900);
+			Harness.Frames(60);
+			Assert.Equal(0f, Party(0).transform.position.y, 1);
+			Assert.Equal(0f, f.transform.position.y, 1);
+			Harness.NoErrors();
+		}
+
+		[Fact]
 		public void InnSleepHealsTheParty()
 		{
 			Harness.NewGame();
