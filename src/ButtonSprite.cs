@@ -11,6 +11,8 @@ public class ButtonSprite : MonoBehaviour
 	public bool shrunkkey;
 	public bool tridimentional;
 	TextMesh keytext;
+	Vector3? unparented;
+	Vector3 setscale;
 
 	public ButtonSprite SetUp(int button, int controltype, string text, Vector3 position, Vector3 scale, int sort, Transform parent)
 	{
@@ -23,6 +25,12 @@ public class ButtonSprite : MonoBehaviour
 		if (parent != null)
 		{
 			transform.parent = parent;
+		}
+		else
+		{
+			// The caller parents it afterwards: Start takes the position and scale as local ones.
+			unparented = position;
+			setscale = scale;
 		}
 		transform.localPosition = position;
 		transform.localScale = scale;
@@ -43,14 +51,18 @@ public class ButtonSprite : MonoBehaviour
 		keytext.gameObject.layer = gameObject.layer;
 		if (!string.IsNullOrEmpty(text))
 		{
-			TextMesh extratext = new GameObject("Text").AddComponent<TextMesh>();
-			extratext.transform.parent = transform;
-			extratext.transform.localPosition = new Vector3(0.6f, 0f, 0f);
-			extratext.transform.localEulerAngles = Vector3.zero;
-			extratext.text = text;
-			extratext.gameObject.layer = gameObject.layer;
+			StartCoroutine(MainManager.SetText(text, new Vector3(0.6f, 0f, 0f), transform));
 		}
 		return this;
+	}
+
+	void Start()
+	{
+		if (unparented != null)
+		{
+			transform.localPosition = unparented.Value;
+			transform.localScale = setscale;
+		}
 	}
 
 	/// <summary>

@@ -4757,11 +4757,14 @@ public partial class MainManager : MonoBehaviour
 							lettercount += 1;
 							SetTalk(dialogue, true);
 
-							// The last character gets no bleep and is not added to the page
-							// record.
+							// The last character gets no bleep; every character is added to the
+							// page record.
 							if (dialogue && i < text.Length - 1)
 							{
 								PlayBleep(sound, bleeppitch, bleepvolume, i);
+							}
+							if (dialogue)
+							{
 								tempdiag = tempdiag + text[i];
 							}
 

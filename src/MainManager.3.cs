@@ -1075,6 +1075,18 @@ public partial class MainManager : MonoBehaviour
 				globalcooldown -= TieFramerate(1f);
 			}
 
+			// Play time counts while the party is out (not on the title) and the pause is closed.
+			if(player != null && pausemenu == null)
+			{
+				clockfraction += Time.deltaTime;
+				for (; clockfraction >= 1f; clockfraction -= 1f)
+				{
+					clocksec = (clocksec + 1) % 60;
+					clockmin = (clockmin + (clocksec == 0 ? 1 : 0)) % 60;
+					clockhour += clocksec == 0 && clockmin == 0 ? 1 : 0;
+				}
+			}
+
 			if(instance.playerdata != null && instance.playerdata.Length > 0)
 			{
 				RefreshHUD();

@@ -6,11 +6,12 @@ public partial class MainManager : MonoBehaviour
 {
     #region UI objects
     /// <summary>
-    /// An empty object on the UI layer at a local position under parent.
+    /// An empty object on the UI layer at a local position under parent; a null parent is the GUI
+    /// camera.
     /// </summary>
     public static GameObject NewUIObject(string name, Transform parent, Vector3 position)
     {
-        Transform obj = NewChild(name, parent);
+        Transform obj = NewChild(name, parent != null ? parent : GUICamera.transform);
         obj.localPosition = position;
         obj.gameObject.layer = 5;
         return obj.gameObject;
@@ -146,7 +147,7 @@ public partial class MainManager : MonoBehaviour
     /// frame toward the real ones; hud[0..n-1] are the party panels, hud[n] the TP panel and
     /// hud[n+1] the money panel, with the same index in hudfont. The panels slide in while
     /// hudcooldown is above zero (it counts down) and the money panel while showmoney is above
-    /// zero; flashed hudsprites fade back to white.
+    /// zero; discoveryhud counts down as they do; flashed hudsprites fade back to white.
     /// </summary>
     void RefreshHUD()
     {
@@ -164,6 +165,10 @@ public partial class MainManager : MonoBehaviour
         if (showmoney > 0)
         {
             showmoney -= framestep;
+        }
+        if (discoveryhud > 0)
+        {
+            discoveryhud -= framestep;
         }
 
         if (hud == null)

@@ -182,6 +182,7 @@ public partial class MainManager : MonoBehaviour
     public int[] prizeids;
     public int[] prizeenemyids;
     public int clocksec, clockmin, clockhour;
+    private float clockfraction;
     public static bool timeddemo;
     private int demotimer;
     public static bool debugenalbed;

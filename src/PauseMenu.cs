@@ -244,7 +244,7 @@ public class PauseMenu : MonoBehaviour
 		}
 		if (m.option != prev)
 		{
-			MainManager.ShowItemList(MainManager.listtype);
+			MainManager.ShowItemList(MainManager.listtype, MainManager.listpos, MainManager.listdesc, MainManager.listsell);
 		}
 		else if (MainManager.GetKey(4))
 		{
@@ -588,7 +588,9 @@ public class PauseMenu : MonoBehaviour
 	{
 		CloseList();
 		MainManager.SetUpList(type, type < 10, false);
-		MainManager.ShowItemList(type);
+		// The settings rows carry their values and arrows up to 9 right of each bar: that list
+		// opens further left, so that they stay on screen.
+		MainManager.ShowItemList(type, type == 17 ? new Vector2(-5, MainManager.defaultlistpos.y) : MainManager.defaultlistpos, MainManager.listdesc, MainManager.listsell);
 	}
 
 	/// <summary>
@@ -597,7 +599,7 @@ public class PauseMenu : MonoBehaviour
 	void Redraw()
 	{
 		MainManager.listY = -1;
-		MainManager.ShowItemList(MainManager.listtype);
+		MainManager.ShowItemList(MainManager.listtype, MainManager.listpos, MainManager.listdesc, MainManager.listsell);
 	}
 
 	void CloseList()

@@ -18,7 +18,8 @@ public class StartMenu : MonoBehaviour
 
     enum State { Waiting, Language, Intro, Title, Slots, Settings, Starting }
 
-    static readonly string[] options = new string[] { "New Game", "Load Game", "Settings", "Quit" };
+    // menutext rows of the four title options (new game, load game, settings, quit).
+    static readonly int[] options = new int[] { 300, 301, 302, 303 };
 
     State state;
     Transform holder, languagehelp, cursor;
@@ -181,7 +182,7 @@ public class StartMenu : MonoBehaviour
         Clear();
         for (int i = 0; i < options.Length; i++)
         {
-            StartCoroutine(MainManager.SetText("|spd,0||color,4|" + options[i], new Vector3(-4, RowY(i)), holder));
+            StartCoroutine(MainManager.SetText("|spd,0||color,4|" + MainManager.menutext[options[i]], new Vector3(-4, RowY(i)), holder));
         }
         option = 0;
         state = State.Title;

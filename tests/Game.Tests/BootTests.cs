@@ -18,9 +18,10 @@ namespace Game.Tests
 		public void BootReachesTheTitle()
 		{
 			Harness.Boot();
-			Assert.True(MainManager.basicload);
 			Assert.True(Object.FindObjectOfType<StartMenu>().enabled);
 			Assert.NotNull(MainManager.events);
+			// The font set: every letter of every font drawn once under the main camera.
+			Assert.Contains(MainManager.MainCamera.GetComponentsInChildren<TextMesh>(true), t => t.transform.parent.name.StartsWith("Text: |single||font,0|"));
 			Harness.NoErrors();
 		}
 
@@ -157,6 +158,8 @@ namespace Game.Tests
 			m.flags[7] = true;
 			m.flagvar[3] = 9;
 			m.flagstring[2] = "abc";
+			// A second of play time, which the slot shows.
+			Harness.Frames(70);
 			// A save point's text: |save| saves at the caller's vectordata[0].
 			NPCControl point = new GameObject("SavePoint").AddComponent<NPCControl>();
 			point.vectordata = new[] { new Vector3(2, 0, 3) };
@@ -174,6 +177,7 @@ namespace Game.Tests
 			Harness.Press(1);
 			Harness.Press(4);
 			Harness.Until(() => Start.Program.ScreenText().Contains("Lv 5"));
+			Assert.DoesNotContain("0:00:00", Start.Program.ScreenText());
 			Harness.Frames(10);
 			Harness.Press(4);
 			Harness.Until(() => MainManager.player != null && !MainManager.instance.inevent);

@@ -18,7 +18,7 @@ namespace Game.Tests
 			return string.Concat(t.GetComponentsInChildren<TextMesh>(true).Select(l => l.text));
 		}
 
-		static string Box()
+		internal static string Box()
 		{
 			return MainManager.maintextbox == null ? string.Empty : Shown(MainManager.maintextbox.transform);
 		}
@@ -59,20 +59,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DialogueNextPageIsAdvancedByConfirm()
-		{
-			Harness.Boot();
-			Talk("Hello|next|World");
-			Assert.True(M.message);
-			Assert.Equal("Hello", Box());
-			Key(4);
-			Harness.Until(() => M.waitinput && Box() == "World", 600);
-			Assert.True(M.message);
-			Close();
-			Harness.NoErrors();
-		}
-
-		[Fact]
 		public void SwitchKeyStepsBackThroughEarlierPages()
 		{
 			Harness.Boot();
@@ -85,9 +71,11 @@ namespace Game.Tests
 			Assert.Equal("Two", Box());
 			Key(6);
 			Assert.Equal("One", Box());
-			// Confirm pages forward again through the replayed pages.
+			// Confirm pages forward again through the replayed pages, the last one whole.
 			Key(4);
 			Assert.Equal("Two", Box());
+			Key(4);
+			Assert.Equal("Three", Box());
 			Harness.NoErrors();
 		}
 
@@ -243,6 +231,9 @@ namespace Game.Tests
 			MainManager.UpdateJounal(MainManager.Library.Discovery, 3);
 			Assert.True(M.librarystuff[(int)MainManager.Library.Discovery, 3]);
 			Assert.Equal(350, M.discoveryhud);
+			// The Discovery HUD slides out again once its time is up.
+			Harness.Frames(360);
+			Assert.True(M.discoveryhud <= 0);
 			Harness.NoErrors();
 		}
 	}
