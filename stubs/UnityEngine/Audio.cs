@@ -23,12 +23,10 @@ namespace UnityEngine
 	public static class AudioSettings
 	{
 		public static AudioSpeakerMode speakerMode = AudioSpeakerMode.Stereo;
-		public static int outputSampleRate = 48000;
 
 		internal static void ResetState()
 		{
 			speakerMode = AudioSpeakerMode.Stereo;
-			outputSampleRate = 48000;
 		}
 	}
 

@@ -49,11 +49,4 @@ namespace UnityEngine
 
 		public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
 	}
-
-	public struct Ray
-	{
-		Vector3 m_Origin;
-		Vector3 m_Direction;
-		public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
-	}
 }

@@ -1,9 +1,8 @@
 // A stand-in for the game engine's API (coroutines): YieldInstruction, Coroutine and the wait instructions.
 // A coroutine runs at once up to its first yield; then EngineHost resumes it: `yield return null` (or any
 // other value) on the next frame after Update, WaitForSeconds once that much scaled time has passed,
-// WaitForSecondsRealtime on unscaled time, WaitForFixedUpdate after the next FixedUpdate, WaitForEndOfFrame
-// after LateUpdate, WaitUntil / WaitWhile when the condition holds, a nested IEnumerator runs inside it and
-// a yielded Coroutine is waited for to its end. It stops with StopCoroutine or when its object is
+// WaitForFixedUpdate after the next FixedUpdate, a nested IEnumerator runs inside it and a yielded Coroutine
+// is waited for to its end. It stops with StopCoroutine or when its object is
 // deactivated or destroyed (a coroutine waiting for a stopped one then waits forever, as in the engine).
 using System;
 using System.Collections;
@@ -19,28 +18,11 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
 
-	public sealed class WaitForSecondsRealtime : YieldInstruction
-	{
-		public float waitTime;
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public sealed class WaitUntil : YieldInstruction
-	{
-		internal Func<bool> m_predicate;
-	}
-
-	public sealed class WaitWhile : YieldInstruction
-	{
-		internal Func<bool> m_predicate;
-	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal enum Wait { None, Frame, Seconds, Realtime, EndOfFrame, Fixed, Condition, Routine }
+		internal enum Wait { None, Frame, Seconds, Fixed, Routine }
 
 		internal readonly MonoBehaviour m_owner;
 		internal readonly IEnumerator m_root;
@@ -52,8 +34,6 @@ namespace UnityEngine
 		internal Wait m_wait;
 		internal int m_yieldFrame;
 		internal double m_until;
-		Func<bool> m_condition;
-		bool m_conditionGoal;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
@@ -87,12 +67,12 @@ namespace UnityEngine
 				}
 				object y = top.Current;
 				if (y is IEnumerator nested) { m_stack.Push(nested); continue; }
-				if (SetWait(y)) return;
+				SetWait(y);
+				return;
 			}
 		}
 
-		// false when the wait is already over
-		bool SetWait(object y)
+		void SetWait(object y)
 		{
 			m_yieldFrame = Time.s_frameCount;
 			switch (y)
@@ -100,52 +80,21 @@ namespace UnityEngine
 				case WaitForSeconds s:
 					m_wait = Wait.Seconds;
 					m_until = Time.s_time + s.m_seconds;
-					return true;
-				case WaitForSecondsRealtime r:
-					m_wait = Wait.Realtime;
-					m_until = Time.s_unscaledTime + r.waitTime;
-					return true;
-				case WaitForEndOfFrame _:
-					m_wait = Wait.EndOfFrame;
-					return true;
+					break;
 				case WaitForFixedUpdate _:
 					m_wait = Wait.Fixed;
-					return true;
-				case WaitUntil u:
-					return SetCondition(u.m_predicate, true);
-				case WaitWhile w:
-					return SetCondition(w.m_predicate, false);
+					break;
 				case Coroutine c when !c.m_done && c != this:
 					m_wait = Wait.Routine;
 					c.m_waiters.Add(this);
-					return true;
+					break;
 				default:
 					m_wait = Wait.Frame;
-					return true;
+					break;
 			}
 		}
 
-		bool SetCondition(Func<bool> predicate, bool goal)
-		{
-			m_condition = predicate;
-			m_conditionGoal = goal;
-			if (ConditionMet()) return false;
-			m_wait = Wait.Condition;
-			return true;
-		}
-
-		bool ConditionMet()
-		{
-			try { return m_condition() == m_conditionGoal; }
-			catch (Exception e)
-			{
-				EngineHost.ReportError(e);
-				Stop();
-				return false;
-			}
-		}
-
-		// ready in the pass after Update (yield null, seconds, conditions)
+		// ready in the pass after Update (yield null, seconds)
 		internal bool ReadyAfterUpdate()
 		{
 			if (m_yieldFrame >= Time.s_frameCount) return false;
@@ -153,8 +102,6 @@ namespace UnityEngine
 			{
 				case Wait.Frame: return true;
 				case Wait.Seconds: return Time.s_time >= m_until - 1e-6;
-				case Wait.Realtime: return Time.s_unscaledTime >= m_until - 1e-6;
-				case Wait.Condition: return ConditionMet() && !m_done;
 				default: return false;
 			}
 		}

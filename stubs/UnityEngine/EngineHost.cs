@@ -4,9 +4,8 @@
 // One frame (Step): Time advances 1/60 s times Time.timeScale; key states are latched; Start for scripts
 // that have not started; fixed steps of Time.fixedDeltaTime while fixed time is behind time (FixedUpdate,
 // Physics.Step, WaitForFixedUpdate coroutines); Start again for scripts made during the fixed steps;
-// Update; coroutines (yield null, WaitForSeconds, WaitUntil...); Invoke calls that are due; LateUpdate;
-// WaitForEndOfFrame coroutines; destroys that are due (OnDisable, OnDestroy); a scene load asked for
-// during the frame.
+// Update; coroutines (yield null, WaitForSeconds); Invoke calls that are due; LateUpdate; destroys that
+// are due (OnDisable, OnDestroy); a scene load asked for during the frame.
 // Awake (and OnEnable when enabled) is sent when a script is added to an active object, when its object
 // first becomes active, or, for a scene being built, once the build action has returned.
 // Messages are found by name on the script's class or its bases, whatever their access. An exception
@@ -44,9 +43,6 @@ namespace UnityEngine
 		/// <summary>What Application.persistentDataPath returns.</summary>
 		public static string PersistentDataPath { get; set; } = DefaultPersistentDataPath;
 		static string DefaultPersistentDataPath => Path.Combine(AppContext.BaseDirectory, "PersistentData");
-
-		/// <summary>When true, Debug.Log / LogWarning / LogError write to Console.Error.</summary>
-		public static bool Verbose { get; set; }
 
 		/// <summary>Exceptions thrown by messages, coroutines and Invoke calls since the last Reset.</summary>
 		public static List<Exception> Errors { get; } = new List<Exception>();
@@ -118,8 +114,6 @@ namespace UnityEngine
 					if (!c.m_done && c.ReadyAfterUpdate()) c.Advance();
 				InvokePass();
 				UpdatePass("LateUpdate");
-				foreach (Coroutine c in s_coroutines.ToArray())
-					if (!c.m_done && c.m_wait == Coroutine.Wait.EndOfFrame) c.Advance();
 				DestroyPass();
 				Compact();
 			}

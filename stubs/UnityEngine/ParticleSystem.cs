@@ -27,14 +27,12 @@ namespace UnityEngine
 			public ParticleSystemCurveMode mode;
 			public float constantMin;
 			public float constantMax;
-			public float curveMultiplier;
 
 			public MinMaxCurve(float constant)
 			{
 				mode = ParticleSystemCurveMode.Constant;
 				constantMin = 0f;
 				constantMax = constant;
-				curveMultiplier = 1f;
 			}
 
 			internal float Largest => mode == ParticleSystemCurveMode.TwoConstants ? Math.Max(constantMin, constantMax) : constantMax;

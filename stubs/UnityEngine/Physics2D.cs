@@ -1,5 +1,5 @@
 // A stand-in for the game engine's API (UnityEngine.Physics2D, Rigidbody2D, Collider2D, BoxCollider2D,
-// CircleCollider2D, Collision2D): the 2D counterpart of the stand-in's Physics, in the XY plane. On each fixed step
+// Collision2D): the 2D counterpart of the stand-in's Physics, in the XY plane. On each fixed step
 // (Physics.Step) a dynamic Rigidbody2D gets velocity += gravity x gravityScale, drag, constraints, moves, and is
 // pushed out of the solid shapes it sinks into; then overlapping pairs (one with a Rigidbody2D) get
 // OnTriggerEnter2D/Stay2D/Exit2D(Collider2D) or, with a dynamic body, OnCollisionEnter2D/Stay2D/Exit2D(Collision2D).
@@ -135,33 +135,16 @@ namespace UnityEngine
 		}
 	}
 
-	public class CircleCollider2D : Collider2D
-	{
-		public float radius = 0.5f;
-
-		internal override Shape2D WorldShape
-		{
-			get
-			{
-				Transform t = transform;
-				Vector3 s = t.lossyScale;
-				return Shape2D.Circle(t.TransformPoint(offset), radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)));
-			}
-		}
-	}
-
 	public class Collision2D
 	{
 		internal Collider2D m_Collider;
 		public Transform transform => m_Collider != null ? m_Collider.transform : null;
 	}
 
-	// a 2D shape in world XY: an oriented box or a circle (not an engine type)
+	// a 2D shape in world XY: an oriented box (not an engine type)
 	internal struct Shape2D
 	{
-		public bool circle;
 		public Vector2 c, ax, ay, h;
-		public float r;
 
 		public static Shape2D Box(Transform t, Vector2 offset, Vector2 size)
 		{
@@ -178,55 +161,9 @@ namespace UnityEngine
 			return s;
 		}
 
-		public static Shape2D Circle(Vector3 center, float radius)
-		{
-			Shape2D s = new Shape2D();
-			s.circle = true;
-			s.c = new Vector2(center.x, center.y);
-			s.r = Math.Abs(radius);
-			return s;
-		}
-
-		Vector2 Closest(Vector2 p)
-		{
-			Vector2 d = p - c;
-			float lx = Mathf.Clamp(Vector2.Dot(d, ax), -h.x, h.x), ly = Mathf.Clamp(Vector2.Dot(d, ay), -h.y, h.y);
-			return c + ax * lx + ay * ly;
-		}
-
 		// how far a reaches into b; n pushes a out of b
 		public static float Depth(Shape2D a, Shape2D b, out Vector2 n)
 		{
-			if (a.circle && b.circle)
-			{
-				Vector2 d = a.c - b.c;
-				float m = d.magnitude;
-				n = m > 1e-6f ? d / m : Vector2.up;
-				return a.r + b.r - m;
-			}
-			if (a.circle || b.circle)
-			{
-				Shape2D circ = a.circle ? a : b, box = a.circle ? b : a;
-				Vector2 q = box.Closest(circ.c);
-				Vector2 d = circ.c - q;
-				float m = d.magnitude;
-				Vector2 nn;
-				float depth;
-				if (m > 1e-6f)
-				{
-					nn = d / m;
-					depth = circ.r - m;
-				}
-				else
-				{
-					Vector2 l = new Vector2(Vector2.Dot(circ.c - box.c, box.ax), Vector2.Dot(circ.c - box.c, box.ay));
-					float px = box.h.x - Math.Abs(l.x), py = box.h.y - Math.Abs(l.y);
-					if (px < py) { nn = box.ax * (l.x >= 0f ? 1f : -1f); depth = px + circ.r; }
-					else { nn = box.ay * (l.y >= 0f ? 1f : -1f); depth = py + circ.r; }
-				}
-				n = a.circle ? nn : -nn;
-				return depth;
-			}
 			Vector2 t = a.c - b.c;
 			Vector2[] axes = { a.ax, a.ay, b.ax, b.ay };
 			float best = float.PositiveInfinity;

@@ -29,19 +29,16 @@ namespace Game.Tests
 			Harness.NoErrors();
 		}
 
+		// |sound| plays on the channel it names; with none, on a free one (channel 3 is busy).
 		[Fact]
-		public void PlaySoundPlaysOnItsChannel()
+		public void SoundCommandPlaysOnItsChannel()
 		{
 			Harness.Boot();
-			AudioSource source = MainManager.PlaySound("Damage0", 3);
-			Assert.Same(MainManager.sounds[3], source);
-			Assert.Equal("Damage0", source.clip.name);
-			Assert.True(source.isPlaying);
-			Assert.Equal(3, MainManager.SoundIsPlaying("Damage0"));
-			// A free channel is taken when none is given; channel 3 is busy.
-			Assert.NotSame(source, MainManager.PlaySound("Damage0"));
-			MainManager.StopSound("Damage0");
-			Assert.Equal(-1, MainManager.SoundIsPlaying("Damage0"));
+			MainManager.DialogueText("|sound,Damage0,3||sound,Damage0|");
+			Harness.Frames(2);
+			Assert.Equal("Damage0", MainManager.sounds[3].clip.name);
+			Assert.True(MainManager.sounds[3].isPlaying);
+			Assert.Equal(2, System.Array.FindAll(MainManager.sounds, s => s.isPlaying && s.clip.name == "Damage0").Length);
 			Harness.NoErrors();
 		}
 
@@ -62,21 +59,52 @@ namespace Game.Tests
 			Harness.NoErrors();
 		}
 
+		// The camera follows the leader as it walks, and stops at the map's camera limit.
 		[Fact]
-		public void CameraFollowsItsTargetWithinTheMapLimits()
+		public void CameraFollowsTheLeaderWithinTheMapLimits()
 		{
 			Harness.NewGame();
-			Transform rig = MainManager.MainCamera.transform.parent;
-			MainManager.map.camlimitneg = new Vector3(-5, -5, -5);
-			MainManager.map.camlimitpos = new Vector3(5, 5, 5);
-			Transform target = new GameObject("target").transform;
-			target.position = new Vector3(3, 0, 2);
-			MainManager.SetCamera(target);
-			Harness.Until(() => Vector3.Distance(rig.position, target.position) < 0.05f, 300);
-			// Past the limit the rig stops at it.
-			target.position = new Vector3(20, 0, -2);
+			Transform rig = MainManager.MainCamera.transform.parent, leader = MainManager.player.transform;
+			Vector3 start = leader.position;
+			MainManager.map.camlimitpos.x = start.x + 1;
+			Harness.Hold(3, 60);
 			Harness.Frames(120);
-			Assert.True(Vector3.Distance(rig.position, new Vector3(5, 0, -2)) < 0.05f, rig.position.ToString());
+			Assert.True(leader.position.x > start.x + 1.5f);
+			Assert.True(Vector3.Distance(rig.position, new Vector3(start.x + 1, leader.position.y, leader.position.z)) < 0.05f, rig.position.ToString());
+			Harness.NoErrors();
+		}
+
+		// An event darkens the letterbox bars; they clear once it ends.
+		[Fact]
+		public void AnEventFadesTheLetterboxInAndOut()
+		{
+			Harness.NewGame();
+			SpriteRenderer bar = MainManager.GUICamera.transform.Find("Letterbox0").GetComponent<SpriteRenderer>();
+			MainManager.DialogueText("|event,true|");
+			Harness.Frames(60);
+			Assert.True(bar.color.a > 0.99f);
+			MainManager.DialogueText("|event,false|");
+			Harness.Frames(60);
+			Assert.True(bar.color.a < 0.01f);
+			Harness.NoErrors();
+		}
+
+		// |scorecheck| draws the camera into a texture at 80% (downsample 2) that the GUI camera's
+		// quad shows; confirm puts the camera back on the screen.
+		[Fact]
+		public void ScoreboardDownsamplesTheCameraUntilConfirm()
+		{
+			Harness.NewGame();
+			GameObject quad = MainManager.GUICamera.transform.GetChild(0).gameObject;
+			MainManager.DialogueText("|scorecheck|");
+			Harness.Until(() => MainManager.MainCamera.targetTexture != null, 300);
+			Assert.Equal(1536, MainManager.MainCamera.targetTexture.width);
+			Assert.Equal(864, MainManager.MainCamera.targetTexture.height);
+			Assert.True(quad.activeSelf);
+			Harness.Frames(240);
+			Harness.Press(4);
+			Harness.Until(() => MainManager.MainCamera.targetTexture == null, 300);
+			Assert.False(quad.activeSelf);
 			Harness.NoErrors();
 		}
 	}

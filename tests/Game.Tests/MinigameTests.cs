@@ -17,20 +17,21 @@ namespace Game.Tests
 			return MainManager.instance;
 		}
 
+		// After a card match the text goes on: |battlewon| keeps a won match's line and turns a
+		// lost one to its other line (-2: common dialogue 1).
 		[Fact]
-		public void ACardBattleEndsInAWinThenALossAndTheTextGoesOn()
+		public void ACardBattleWonGoesOnAndALostOneTakesTheOtherLine()
 		{
 			Harness.NewGame();
 			MainManager m = MainManager.instance;
 			foreach (int key in new int[] { 4, 5 })
 			{
-				m.StartCoroutine(MainManager.SetText("|cardbattle,1|after", true, Vector3.zero, null, null));
+				m.StartCoroutine(MainManager.SetText("|cardbattle,1||battlewon,-2|after", true, Vector3.zero, null, null));
 				Harness.Until(() => m.cardgame != null, 120);
 				Harness.Frames(5);
 				Harness.Press(key);
-				Harness.Until(() => m.cardgame == null, 60);
-				Assert.Equal(key == 4, MainManager.battleresult);
-				Harness.Until(() => m.message && m.blinker != null, 300);
+				Harness.Until(() => m.message && m.waitinput, 300);
+				Assert.Equal(key == 4 ? "after" : MainManager.commondialogue[1].Replace(" ", ""), TextTests.Box());
 				Harness.Frames(60);
 				Harness.Press(4);
 				Harness.Until(() => !m.message, 300);
@@ -38,19 +39,23 @@ namespace Game.Tests
 			Harness.NoErrors();
 		}
 
+		// |DungeonGame| opens the map's camera limits for the maze; a lost run gives the floor of
+		// two tokens, the limits come back and the text goes on.
 		[Fact]
-		public void TheMazeGameEnds()
+		public void TheMazeGameGivesTokensAndTheMapBack()
 		{
 			MainManager m = OnAMapWithMusic();
+			MainManager.map.camlimitpos = Vector3.one * 9;
 			m.StartCoroutine(MainManager.SetText("|DungeonGame|after", true, Vector3.zero, null, null));
 			Harness.Until(() => UnityEngine.Object.FindObjectOfType<MazeGame>() != null, 300);
 			Assert.Equal(1, m.flagvar[6]);
+			Assert.Equal(Vector3.one * 999, MainManager.map.camlimitpos);
 			Harness.Frames(90);
-			Harness.Press(4);
-			Harness.Until(() => UnityEngine.Object.FindObjectOfType<MazeGame>() == null, 300);
-			Assert.True(MainManager.battleresult);
+			Harness.Press(5);
+			Harness.Until(() => m.message && m.waitinput, 600);
 			Assert.Equal(2, m.flagvar[1]);
-			Harness.Frames(120);
+			Assert.Equal(Vector3.one * 9, MainManager.map.camlimitpos);
+			Assert.Equal("after", TextTests.Box());
 			Harness.Press(4);
 			Harness.Until(() => !m.message, 300);
 			Harness.NoErrors();

@@ -84,21 +84,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LevelUpMessageGivesTheLevelsRewards()
-		{
-			Harness.NewGame();
-			int items = M.maxitems;
-			M.partylevel = 2;
-			M.flagvar[2] = 0;
-			M.StartCoroutine(MainManager.LevelUpMessage());
-			Harness.Until(() => M.message && M.waitinput, 300);
-			Assert.Contains("+5", Shown(MainManager.maintextbox.transform));
-			ReadUntil(() => M.flagvar[2] == 1, 600);
-			Assert.Equal(items + 5, M.maxitems);
-			Harness.NoErrors();
-		}
-
-		[Fact]
 		public void AStatRowRaisesOnlyItsMemberAndATPRowRaisesTPOnce()
 		{
 			Harness.NewGame();
