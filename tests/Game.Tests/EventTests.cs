@@ -164,9 +164,10 @@ namespace Game.Tests
 		public void CookingGivesTheRecipeResultOrTheFailureItem()
 		{
 			Harness.Boot();
-			// Data/RecipeData holds 3@5@40: the pair is found in either order.
+			// Data/RecipeData holds 3@5@40 and 4@6@41: a pair is found in either order.
 			Assert.Equal(40, MainManager.MixIngredients(5, 3));
 			Assert.Equal(40, MainManager.MixIngredients(3, 5));
+			Assert.Equal(41, MainManager.MixIngredients(4, 6));
 			Assert.Equal(8, MainManager.MixIngredients(1, 2));
 		}
 
