@@ -596,7 +596,7 @@ public partial class BattleControl : MonoBehaviour {
 		yield return EventControl.quartersec;
 		MainManager.StopSound(9);
 		MainManager.PlaySound("DigPop");
-		DoDamage(actionid, playertargetID, 2, AttackProperty.Pierce, commandsuccess);
+		DoDamage(actionid, playertargetID, damage, AttackProperty.Pierce, commandsuccess);
 		// Poison is added only on a failed block, when the roll beats the resistance and the
 		// target is not shielded; it lasts 3 turns.
 		if (property != null && !commandsuccess && property == BattleControl.AttackProperty.Poison && MainManager.instance.playerdata[playertargetID].poisonres < 100 && UnityEngine.Random.Range(0, 100) > MainManager.instance.playerdata[playertargetID].poisonres && MainManager.HasCondition(MainManager.BattleCondition.Shield, MainManager.instance.playerdata[playertargetID]) == -1) {
@@ -677,10 +677,10 @@ public partial class BattleControl : MonoBehaviour {
 		}
 		for (int i = 0; i < enemydata.Length; i++) {
 			// Damage below 1 means the player's attack plus its absolute value. Example: atk 3 and
-			// damage -2 gives 5; this needs a valid playerid.
-			int damageammount = (damage < 1) ? MainManager.instance.playerdata[playerid].atk + Mathf.Abs(damage) : damage;
+			// damage -2 gives 5; without a valid playerid the damage is used as given.
+			int damageammount = (damage < 1 && playerid > -1) ? MainManager.instance.playerdata[playerid].atk + Mathf.Abs(damage) : damage;
 			if (enemydata[i].position != BattleControl.BattlePosition.OutOfReach && IsInRadius(pos, enemydata[i], radius, true, xonly)) {
-				DoDamage(MainManager.instance.playerdata[playerid], ref enemydata[i], damageammount, property, overrides, false);
+				DoDamage((playerid <= -1) ? (MainManager.BattleData?)null : MainManager.instance.playerdata[playerid], ref enemydata[i], damageammount, property, overrides, false);
 			}
 		}
 	}
