@@ -734,7 +734,7 @@ public partial class BattleControl:MonoBehaviour
 				break;
 		}
 		// The wait relies on SummonEnemy clearing checkingdead when it finishes.
-		checkingdead = StartCoroutine(SummonEnemy((type == (int)MainManager.Enemies.Tablet) ? SummonType.FromGround2 : SummonType.FromGroundInstant, type, pp));
+		checkingdead = StartCoroutine(SummonEnemy((type == (int)MainManager.Enemies.Tablet) ? SummonType.Tablet : SummonType.FromGroundInstant, type, pp));
 		while (checkingdead != null)
 		{
 			yield return null;
@@ -979,7 +979,7 @@ public partial class BattleControl:MonoBehaviour
 					MainManager.instance.playerdata[i].battleentity.flip = true;
 					// Everyone except the member whose turn it is gets one lost turn, unless they
 					// are already unable to move.
-					if (MainManager.instance.playerdata[i].cantmove < 1 && MainManager.instance.playerdata[i].trueid != currentturn)
+					if (MainManager.instance.playerdata[i].cantmove < 1 && i != currentturn)
 					{
 						MainManager.instance.playerdata[i].cantmove = 1;
 					}
