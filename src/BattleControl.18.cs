@@ -312,13 +312,13 @@ public partial class BattleControl : MonoBehaviour
 		}
 		for (int i = 0; i < MainManager.instance.playerdata.Length; i++)
 		{
-			MainManager.instance.playerdata[i].battleentity.UpdateConditionBubbles(player: false, MainManager.instance.playerdata[i]);
+			MainManager.instance.playerdata[i].battleentity.UpdateConditionBubbles(player: true, MainManager.instance.playerdata[i]);
 		}
 		for (int j = 0; j < enemydata.Length; j++)
 		{
 			if (enemydata[j].battleentity != null && enemydata[j].hp > 0)
 			{
-				enemydata[j].battleentity.UpdateConditionBubbles(player: true, enemydata[j]);
+				enemydata[j].battleentity.UpdateConditionBubbles(player: false, enemydata[j]);
 			}
 		}
 	}
