@@ -755,7 +755,7 @@ public partial class BattleControl : MonoBehaviour {
         // started if not already playing so several wearers do not stack them.
         for (int i = 0; i < MainManager.instance.playerdata.Length; i++)
         {
-            if(MainManager.BadgeIsEquipped(55, i))
+            if(MainManager.BadgeIsEquipped(55, MainManager.instance.playerdata[i].trueid))
             {
                 switch(GetChance(new int[] { 0, 0, 0, 1, 1, 1, 2, 2, 3, 3, 4, 5, 5, 6, 6 }))
                 {
