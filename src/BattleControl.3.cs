@@ -454,8 +454,15 @@ public partial class BattleControl : MonoBehaviour
 
 	private IEnumerator NewEnemy(int id, Vector3 pos, BattleControl.SpawnAnim animation)
 	{
-		// AddNewEnemy returns null when the field is full, so this line throws in that case.
-		EntityControl nenemy = this.AddNewEnemy(id, pos).GetComponent<EntityControl>();
+		// AddNewEnemy returns null when the field is full, so nothing is spawned in that case.
+		Transform added = this.AddNewEnemy(id, pos);
+		if (added == null)
+		{
+			yield return null;
+			this.checkingdead = null;
+			yield break;
+		}
+		EntityControl nenemy = added.GetComponent<EntityControl>();
 		if (animation == BattleControl.SpawnAnim.Seed || animation == BattleControl.SpawnAnim.SeedMini)
 		{
 			float size = (animation == BattleControl.SpawnAnim.SeedMini) ? 0.75f : 1f;
