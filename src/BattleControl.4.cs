@@ -731,9 +731,9 @@ public partial class BattleControl : MonoBehaviour
             case 18:
                 {
                     int enemyid = EnemyInField(91);
-                    // A new Drop is started only if droproutine is already running and height is
+                    // A new Drop is started only if no droproutine is running and height is
                     // above 0.15. The loop below then waits for droproutine to clear.
-                    if (enemydata[enemyid].battleentity.droproutine != null && enemydata[enemyid].battleentity.height > 0.15f)
+                    if (enemydata[enemyid].battleentity.droproutine == null && enemydata[enemyid].battleentity.height > 0.15f)
                     {
                         enemydata[enemyid].battleentity.droproutine = StartCoroutine(enemydata[enemyid].battleentity.Drop());
                     }
