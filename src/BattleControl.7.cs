@@ -354,7 +354,7 @@ public partial class BattleControl : MonoBehaviour
 			//Stat changes
 			caninputcooldown = 10;
 			MainManager.instance.hudcooldown = 1;
-			SpriteRenderer medalhud = MainManager.NewUIObject("medalhud", textholder, new Vector3(3.7f, 10, 5), new Vector3(.55f, .65f, 1), MainManager.guisprites[4]).GetComponent<SpriteRenderer>();
+			SpriteRenderer medalhud = MainManager.NewUIObject("medalhud", MainManager.GUICamera.transform, new Vector3(3.7f, 10, 5), new Vector3(.55f, .65f, 1), MainManager.guisprites[4]).GetComponent<SpriteRenderer>();
 			medalhud.color = Color.yellow;
 			MainManager.NewUIObject("medalicon", medalhud.transform, new Vector3(-2.3f, 0), new Vector3(1.3f, 1), MainManager.guisprites[61], 1);
 			DynamicFont df = DynamicFont.SetUp(MainManager.instance.bp.ToString().PadLeft(2, '0') + "/" + MainManager.instance.maxbp.ToString().PadLeft(2, '0'), false, true, 2, 2, 1, Vector2.one * 1.75f, medalhud.transform, new Vector3(-.8f, -.6f), Color.white);
@@ -515,7 +515,7 @@ public partial class BattleControl : MonoBehaviour
 			MainManager.Heal(true, true);
 			MainManager.instance.hudcooldown = -1;
 		}
-		else if(MainManager.instance.partylevel >= 99) //If we're at max level
+		else if(MainManager.instance.partylevel >= 27) //If we're at max level
 		{
 			MainManager.Heal();
 		}
