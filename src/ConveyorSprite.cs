@@ -76,10 +76,9 @@ public class ConveyorSprite : MonoBehaviour
             if (sprites.Length>1)
             {
                 // Shifts the frame per sprite so each one shows the frame its neighbour showed one
-                // step earlier, e.g. 3 sprites, step 0, n 1 gives 2. A single wrap is enough only
-                // while n is at most sprites.Length.
+                // step earlier, e.g. 3 sprites, step 0, n 1 gives 2.
                 int st = step - n;
-                if (st < 0)
+                while (st < 0)
                 {
                     st += sprites.Length;
                 }
