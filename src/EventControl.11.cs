@@ -360,7 +360,7 @@ public partial class EventControl : MonoBehaviour {
             // The handle is stored in specialanim so the warp can be tracked as a running
             // animation.
             enemies[0].specialanim = StartCoroutine(enemies[0].ZaspWarp(true, enemies[2].transform.position + new Vector3(2, 1, -0.1f)));
-            while (ents[0].specialanim != null) { yield return null; }
+            while (enemies[0].specialanim != null) { yield return null; }
 
             yield return halfsec;
             enemies[0].animstate = 107;
