@@ -236,12 +236,19 @@ public partial class EventControl : MonoBehaviour
                     yield return null;
                 }
                 while (f < fm + 1);
-                // Here the journal is keyed by item id directly rather than through libraryorder,
-                // so this marks the dish actually handed out, which after the remap may be 8.
-                if (!MainManager.instance.librarystuff[2, result])
+                // Here the journal is looked up through libraryorder for the dish actually handed
+                // out, which after the remap may be 8.
+                for (int jj = 0; jj < MainManager.librarylimit[2]; jj++)
                 {
-                    MainManager.instance.librarystuff[2, result] = true;
-                    MainManager.UpdateJounal();
+                    if (MainManager.libraryorder[2, jj] == result)
+                    {
+                        if (!MainManager.instance.librarystuff[2, jj])
+                        {
+                            MainManager.instance.librarystuff[2, jj] = true;
+                            newrecipe = true;
+                        }
+                        break;
+                    }
                 }
             }
             for (int i = 0; i < items.Length; i++)
@@ -469,7 +476,7 @@ public partial class EventControl : MonoBehaviour
                         // Chompy is skipped when lining up followers; the other temporary
                         // followers are stacked 0.05 apart in z.
                         EntityControl follower = MainManager.map.tempfollowers.ToArray()[i];
-                        if (follower.transform != c.transform)
+                        if (c == null || follower.transform != c.transform)
                         {
                             follower.transform.position = new Vector3(2.45f, 0f, -19.9f + i * 0.05f);
                             follower.flip = true;
