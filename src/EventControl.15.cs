@@ -572,7 +572,7 @@ public partial class EventControl : MonoBehaviour
             yield return halfsec;
 
             // moves the temporary followers away
-            for (int a = 0; a < MainManager.map.tempfollowers.Count; a++)
+            for (int a = 0; MainManager.map.tempfollowers != null && a < MainManager.map.tempfollowers.Count; a++)
                 MainManager.map.tempfollowers.ToArray()[a].transform.position = Vector3.zero;
 
             // Saved after going inside, so ml holds the indoor limits.
