@@ -523,6 +523,7 @@ public class FlappyBee : MonoBehaviour
 					MainManager.PlaySound("FBStart", -1, 1.1f, 1);
 					score += (10 * combo);
 					Combo();
+					enemy.transform.localPosition = new Vector3(0, 999);
 					enemy.enabled = false;
 				}
 			}
