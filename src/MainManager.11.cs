@@ -72,9 +72,10 @@ public partial class MainManager : MonoBehaviour
 		List<GameObject> defaultletterholders = new List<GameObject>();
 		Transform tokenicon = null;
 		AudioClip sound = null;
-		// Placeholder value. It is replaced by the player's real constraints before any dialogue
-		// changes them, and only written back when a dialogue opens outside an event.
-		RigidbodyConstraints oldconstraint = RigidbodyConstraints.FreezePosition;
+		// Starts as the player's current constraints (a placeholder when there is no player) and
+		// is refreshed before the dialogue changes them. It is written back when a dialogue closes
+		// outside an event.
+		RigidbodyConstraints oldconstraint = dialogue && player != null ? player.entity.rigid.constraints : RigidbodyConstraints.FreezePosition;
 
 		if (text != null)
 		{
@@ -4216,7 +4217,7 @@ public partial class MainManager : MonoBehaviour
 								{
 									int index = System.Convert.ToInt32(ThIngy[1]);
 
-									if (onlybubbles.ToArray().Length <= index + 1)
+									if (index < onlybubbles.ToArray().Length)
 									{
 										if (onlybubbles.ToArray()[index] != null)
 										{
