@@ -1215,7 +1215,7 @@ public partial class MainManager : MonoBehaviour
 		// entries raise an item's odds. The second table is used when both items are 156.
 		if(item1 == 156 || item2 == 156)
 		{
-			return BattleControl.GetChance(item2 != 156 ?
+			return BattleControl.GetChance(item1 != 156 || item2 != 156 ?
 			new int[] {
 				(int)Items.LimeWine,
 				(int)Items.LimeWine,
