@@ -820,11 +820,9 @@ public partial class MainManager : MonoBehaviour {
 					}
 				} else if (text[i] != ' ') {
 					word += text[i];
-					// Letter widths are truncated to steps of 1/25 before being summed. Because
-					// the cast result is an int divided by the int 25, the division also truncates
-					// to a whole number. For example, an offset of 0.5 gives FloorToInt(12.5) =
-					// 12, and 12 / 25 = 0.
-					wordsize += Mathf.FloorToInt(GetLetterOffset(text[i], fontid, size) * 25) / 25 * (halfline ? 0.975f : 1f);
+					// Letter widths are truncated to steps of 1/25 before being summed. For
+					// example, an offset of 0.5 gives FloorToInt(12.5) = 12, and 12 / 25 = 0.48.
+					wordsize += Mathf.FloorToInt(GetLetterOffset(text[i], fontid, size) * 25) / 25f * (halfline ? 0.975f : 1f);
 				} else {
 					x += spacing * size;
 					if (x + wordsize > maxoffset) {
