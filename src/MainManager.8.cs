@@ -444,8 +444,8 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static void ApplyBadges()
     {
-        // speedup is forced on before any badges are read.
-        instance.speedup = true;
+        // speedup is cleared before any badges are read.
+        instance.speedup = false;
         for (int i = 0; i < instance.playerdata.Length; i++)
         {
             ResetPlayerStat(i);
