@@ -215,6 +215,8 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     private void Start() 
     {
+        // The game's data and text commands write decimals with a point, whatever the system's locale.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         if (!basicload) 
         {
             InputIOManager.InputIO.StartUp();
