@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -56,6 +57,40 @@ namespace Game.Tests
 			Assert.Equal("Hi", Shown(text));
 			Assert.False(M.message);
 			Harness.NoErrors();
+		}
+
+		// A line longer than the box wraps: each letter's width counts, so the letters sit on
+		// more than one line.
+		[Fact]
+		public void LongLinesWrap()
+		{
+			Harness.Boot();
+			Talk(string.Join(" ", Enumerable.Repeat("Wrapping", 16)));
+			Assert.True(MainManager.maintextbox.GetComponentsInChildren<TextMesh>(true).Select(l => l.transform.position.y).Distinct().Count() > 1);
+			Harness.NoErrors();
+		}
+
+		// On a system whose locale writes decimals with a comma, a text command's decimal still
+		// reads with a point: half size draws the letters half as large.
+		[Fact]
+		public void DecimalsReadAlikeOnEveryLocale()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Harness.Boot();
+				Transform half = new GameObject("half").transform, whole = new GameObject("whole").transform;
+				MainManager.instance.StartCoroutine(MainManager.SetText("|size,0.5|Hi", Vector3.zero, half));
+				MainManager.instance.StartCoroutine(MainManager.SetText("|size,1|Hi", Vector3.zero, whole));
+				Harness.Frames(2);
+				Assert.Equal(0.5f, half.GetComponentInChildren<TextMesh>().transform.lossyScale.x / whole.GetComponentInChildren<TextMesh>().transform.lossyScale.x, 3);
+				Harness.NoErrors();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
