@@ -356,6 +356,7 @@ namespace Game.Tests
 			MainManager.instance.playerdata[0].atk = 9;
 			MainManager.instance.partylevel = MainManager.levelcap;
 			MainManager.instance.partyexp = MainManager.instance.neededexp - 1;
+			MainManager.instance.playerdata[0].hp = 1;
 			BattleControl b = Fight(new[] { 0 });
 			Assert.Equal(0, b.enemydata[0].exp);
 			PressUntil(4, () => F<object>(b, "currentaction").ToString() == "SelectEnemy");
@@ -363,6 +364,8 @@ namespace Game.Tests
 			Harness.Until(() => MainManager.battle == null, 1800);
 			Assert.True(MainManager.battleresult);
 			Assert.Equal(MainManager.levelcap, MainManager.instance.partylevel);
+			// A win at the cap heals the party.
+			Assert.Equal(MainManager.instance.playerdata[0].maxhp, MainManager.instance.playerdata[0].hp);
 			Harness.NoErrors();
 		}
 		[Fact]
