@@ -61,6 +61,22 @@ namespace Game.Tests
 			Assert.True(MainManager.player.transform.position.x > before.x + 1f, "the player did not move");
 		}
 
+		// A dialogue opened during an event, whose |event,false| hands control back before the
+		// box closes: the player's rigidbody gets back the constraints it had, not a frozen position.
+		[Fact]
+		public void EventFalseInADialogueGivesControlBack()
+		{
+			Harness.NewGame();
+			RigidbodyConstraints free = MainManager.player.entity.rigid.constraints;
+			MainManager.instance.inevent = true;
+			MainManager.DialogueText("Hi|event,false|");
+			Harness.Until(() => MainManager.instance.waitinput && MainManager.instance.inputcooldown <= 0, 600);
+			Harness.Press(4);
+			Harness.Until(() => !MainManager.instance.message, 300);
+			Assert.Equal(free, MainManager.player.entity.rigid.constraints);
+			Harness.NoErrors();
+		}
+
 		[Fact]
 		public void EventCommandRunsTheSceneAndGivesControlBack()
 		{
