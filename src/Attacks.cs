@@ -1,4 +1,4 @@
-// Namespace named by a using line of MainManager.6.cs; it holds no types of its own.
+// Namespace named by a using line of MainManager.ListsAndPrompts.cs; it holds no types of its own.
 namespace Attacks
 {
 }
