@@ -422,7 +422,7 @@ public partial class BattleControl : MonoBehaviour {
                     case MainManager.Enemies.Krawler:
                     case MainManager.Enemies.CursedSkull:
                     case MainManager.Enemies.Cape:
-                        if(MainManager.instance.partylevel < 27 && !MainManager.instance.flags[613])
+                        if(MainManager.instance.partylevel < MainManager.levelcap && !MainManager.instance.flags[613])
                         {
                             MainManager.battle.enemydata[i].exp += 15;
                         }

@@ -324,7 +324,7 @@ public partial class BattleControl : MonoBehaviour {
     int GetEXP(int ammount, bool fixedexp, MainManager.Enemies enemyid){
         // When either of these conditions holds, no experience is awarded at all, before any bonus
         // applies.
-        if (MainManager.instance.flags[613] || MainManager.instance.partylevel == 27)
+        if (MainManager.instance.flags[613] || MainManager.instance.partylevel == MainManager.levelcap)
             return 0;
         // The bonuses stack and each rounds up; for example, 10 becomes 12 with the first (ceil of
         // 1.5 is 2) and then 15 with the second (ceil of 3.0 is 3).

@@ -54,7 +54,7 @@ public partial class BattleControl : MonoBehaviour
 		// the enemy fled or the party is at level 27 or above.
 		if(MainManager.instance.flags[613])
 			expreward = 0;
-		else if(expreward == 0 && !enemyfled && MainManager.instance.partylevel < 27)
+		else if(expreward == 0 && !enemyfled && MainManager.instance.partylevel < MainManager.levelcap)
 			expreward = 1;
 		// Must run after expreward is final, since the orbs it spawns are what the gather loop
 		// below counts.
@@ -200,13 +200,13 @@ public partial class BattleControl : MonoBehaviour
 		yield return null;
 		// Level-up only runs while partylevel is below 27, so at most one level is gained per
 		// battle no matter how many times Leveled() fired during the count.
-		if(leveled && MainManager.instance.partylevel < 27)
+		if(leveled && MainManager.instance.partylevel < MainManager.levelcap)
 		{
 			MainManager.instance.partylevel ++;
 			yield return EventControl.quartersec;
 			// No neededexp increase on reaching 27, since no further level-up can follow from this
 			// path.
-			if(MainManager.instance.partylevel < 27)
+			if(MainManager.instance.partylevel < MainManager.levelcap)
 			{
 				// Hard Mode adds 5 per level regardless of level; otherwise the step grows with
 				// level, e.g. level 15 adds 2 and level 24 adds 3.
@@ -515,7 +515,7 @@ public partial class BattleControl : MonoBehaviour
 			MainManager.Heal(true, true);
 			MainManager.instance.hudcooldown = -1;
 		}
-		else if(MainManager.instance.partylevel >= 27) //If we're at max level
+		else if(MainManager.instance.partylevel >= MainManager.levelcap) //If we're at max level
 		{
 			MainManager.Heal();
 		}

@@ -706,8 +706,8 @@ public partial class BattleControl:MonoBehaviour
 
                 if (!skipaction)
                 {
-                    // Flipped only counts down when HasCondition returns an index above 1, so a
-                    // Flipped found at index 0 or 1 of the list keeps its duration.
+                    // Flipped only counts down while HasCondition returns more than 1 turn left,
+                    // so a Flipped with 1 turn left keeps its duration.
                     if (t.condition.ToArray()[i][0] != (int)MainManager.BattleCondition.Flipped || MainManager.HasCondition(MainManager.BattleCondition.Flipped, t) > 1)
                     {
                         t.condition.ToArray()[i][1]--;

@@ -425,7 +425,7 @@ public partial class EventControl : MonoBehaviour
         }
         // Level 27 is the cap. At 27 the counter only talks, and the rank-up branch below
         // announces the end once the level reaches 27.
-        if(MainManager.instance.partylevel == 27)
+        if(MainManager.instance.partylevel == MainManager.levelcap)
         {
             MainManager.DialogueText(MainManager.map.dialogues[136], call.transform, call);
             while (MainManager.instance.message)
@@ -527,7 +527,7 @@ public partial class EventControl : MonoBehaviour
                             MainManager.instance.bp += 2;
                             MainManager.instance.maxbp += 2;
                         }
-                        if(MainManager.instance.partylevel >= 27)
+                        if(MainManager.instance.partylevel >= MainManager.levelcap)
                         {
                             MainManager.DialogueText(MainManager.map.dialogues[135], call.transform, call);
                         }

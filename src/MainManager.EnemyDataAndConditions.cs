@@ -1203,7 +1203,7 @@ public partial class MainManager : MonoBehaviour
 		int recipecount = recipedata.GetLength(0);
 
 		// Orders the pair so the lower id comes first, matching recipedata's column order. Id 156
-		// is always moved into item2. A negative item2 is never swapped in front.
+		// given second is swapped to the front. A negative item2 is never swapped in front.
 		if((item1 > item2 && item2 > -1) || item2 == 156)
 		{
 			int item = item1;
