@@ -35,7 +35,7 @@ public partial class MainManager : MonoBehaviour
 		bool shaky = false;
 		bool MakeRainbow = false;
 		bool MakeGlitch = false;
-		bool MakeExtra = false;
+		bool keepindex = false;
 		bool exitonly = false;
 		bool excludetravelcommands = false;
 		bool minibubbleexit = false;
@@ -324,7 +324,7 @@ public partial class MainManager : MonoBehaviour
 				{
 					SetTalk(dialogue, false);
 
-					string thingy = string.Empty;
+					string commandtext = string.Empty;
 
 					// Collects the command body up to the next '|'. If the closing bar is missing,
 					// the body runs to the end of the string.
@@ -332,7 +332,7 @@ public partial class MainManager : MonoBehaviour
 					{
 						if (text[k] != '|')
 						{
-							thingy = (thingy + text[k]);
+							commandtext = (commandtext + text[k]);
 						}
 						else
 						{
@@ -340,10 +340,10 @@ public partial class MainManager : MonoBehaviour
 						}
 					}
 		
-					string[] ThIngy = thingy.Split(new char[] { ',' });
+					string[] commandargs = commandtext.Split(new char[] { ',' });
 					// The command name is case-insensitive and dots are removed. An unknown name
 					// makes Enum.Parse throw and stops the coroutine.
-					Commands command = (Commands)Enum.Parse(typeof(Commands), ThIngy[0].Replace(".", string.Empty), true);
+					Commands command = (Commands)Enum.Parse(typeof(Commands), commandargs[0].Replace(".", string.Empty), true);
 
 					if (dialogue)
 					{
@@ -359,7 +359,7 @@ public partial class MainManager : MonoBehaviour
 							command == Commands.Halfline ||
 							command == Commands.Quarterline)
 						{
-							tempdiag = (tempdiag + "|" + thingy + "|");
+							tempdiag = (tempdiag + "|" + commandtext + "|");
 						}
 					}
 
@@ -375,7 +375,7 @@ public partial class MainManager : MonoBehaviour
 						command != Commands.Wavy && command != Commands.Tail && 
 						command != Commands.Tailextra && command != Commands.Goto && 
 						command != Commands.Call && command != Commands.Minibubble &&
-						command != Commands.Breakend && !ThIngy[0].Contains("line"))))))
+						command != Commands.Breakend && !commandargs[0].Contains("line"))))))
 					{
 						switch(command)
 						{
@@ -406,13 +406,13 @@ public partial class MainManager : MonoBehaviour
 							{
 								// The entry is stored as {value, key}, the reverse of the order
 								// the arguments are written in.
-								define.Add(new string[] { ThIngy[2], ThIngy[1] } );
+								define.Add(new string[] { commandargs[2], commandargs[1] } );
 								break;
 							}
 
 							case Commands.Showtokens:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									if (tokenicon != null)
 									{
@@ -446,7 +446,7 @@ public partial class MainManager : MonoBehaviour
 									anim.targetscale = new Vector3(0.55f, 0.6f, 1f);
 									anim.speed = 0.4f;
 								}
-								else if (tokenicon != null && ThIngy[1] == "null")
+								else if (tokenicon != null && commandargs[1] == "null")
 								{
 									Destroy(tokenicon.gameObject);
 								}
@@ -459,11 +459,11 @@ public partial class MainManager : MonoBehaviour
 								// Replaces itself with break, destroy minibubbles, end. i is
 								// decremented so that, after the loop's i++, it points at the same
 								// spot again and the new text is read from there.
-								text = text.Replace("|" + thingy + "|", "|break||destroyminibubble||end|");
+								text = text.Replace("|" + commandtext + "|", "|break||destroyminibubble||end|");
 								i = i - 1;
-								// MakeExtra stops the normal skip past the command. The text has
+								// keepindex stops the normal skip past the command. The text has
 								// changed, so the old command length no longer applies.
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
@@ -480,16 +480,16 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Switch:
 							{
-								EntityControl thisentity = GetEntity(System.Convert.ToInt32(ThIngy[1]));
+								EntityControl thisentity = GetEntity(System.Convert.ToInt32(commandargs[1]));
 							
-								if (ThIngy.Length == 2)
+								if (commandargs.Length == 2)
 								{
 									// With no value given, the hit state is toggled.
 									thisentity.npcdata.hit = !thisentity.npcdata.hit;
 								}
 								else
 								{
-									thisentity.npcdata.hit = System.Convert.ToBoolean(ThIngy[2]);
+									thisentity.npcdata.hit = System.Convert.ToBoolean(commandargs[2]);
 								}
 
 								break;
@@ -504,7 +504,7 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Igcolmove:
 							{
 								// Needs a caller. With a null caller this throws.
-								EntityControl entity = GetEntity(ThIngy[1], caller.entity);
+								EntityControl entity = GetEntity(commandargs[1], caller.entity);
 
 								if (entity != null && player != null)
 								{
@@ -531,7 +531,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								int[] enemyids = null;
 
-								if (ThIngy[1] == "all")
+								if (commandargs[1] == "all")
 								{
 									// Builds the list of every enemy id, 0 up to the Enemies count
 									// minus 1.
@@ -539,7 +539,7 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									string[] data = ThIngy[1].Split(new char[] { '.' });
+									string[] data = commandargs[1].Split(new char[] { '.' });
 									enemyids = new int[data.Length];
 
 									for (int k = 0; k < enemyids.Length; k++)
@@ -551,7 +551,7 @@ public partial class MainManager : MonoBehaviour
 								SaveCameraPosition();
 								// Argument 3 is passed as an optional int and argument 2 as an
 								// optional string. -1 or null means not given.
-								instance.StartCoroutine (BattleControl.StartBattle(enemyids, (ThIngy.Length > 3 ? System.Convert.ToInt32(ThIngy[3]) : -1),  -1, (ThIngy.Length > 2 ? ThIngy[2] : null)));
+								instance.StartCoroutine (BattleControl.StartBattle(enemyids, (commandargs.Length > 3 ? System.Convert.ToInt32(commandargs[3]) : -1),  -1, (commandargs.Length > 2 ? commandargs[2] : null)));
 							
 								bool oldmessage = instance.message;
 								// The message flag is lowered while the battle runs so battle
@@ -585,12 +585,12 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Removestat:
 							{
-								print(GetValueFromString(ThIngy[1]));
+								print(GetValueFromString(commandargs[1]));
 								// Prints the index and then removes that stat bonus. An
 								// out-of-range index throws.
-								instance.statbonus.RemoveAt(GetValueFromString(ThIngy[1]));
+								instance.statbonus.RemoveAt(GetValueFromString(commandargs[1]));
 
-								if (ThIngy.Length > 2 && ThIngy[2] == "true")
+								if (commandargs.Length > 2 && commandargs[2] == "true")
 								{
 									ApplyStatBonus();
 								}
@@ -600,12 +600,12 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Addstat:
 							{
 								AddStatBonus(
-									(StatBonus)GetValueFromString(ThIngy[1]),
-									GetValueFromString(ThIngy[2]),
-									GetValueFromString(ThIngy[3])
+									(StatBonus)GetValueFromString(commandargs[1]),
+									GetValueFromString(commandargs[2]),
+									GetValueFromString(commandargs[3])
 								);
 
-								if (ThIngy.Length > 4 && ThIngy[4] == "true")
+								if (commandargs.Length > 4 && commandargs[4] == "true")
 								{
 									ApplyStatBonus();
 								}
@@ -619,7 +619,7 @@ public partial class MainManager : MonoBehaviour
 								// it as text.
 								text = text.Replace("|area|", areanames[instance.areaid]);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 					
@@ -632,9 +632,9 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Setbreak:
 							{
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									if (ThIngy[1] == "null")
+									if (commandargs[1] == "null")
 									{
 										// A null break turns automatic wrapping off. Any later
 										// page replay or Goto that casts linebreak will then
@@ -643,12 +643,12 @@ public partial class MainManager : MonoBehaviour
 									}
 									else
 									{
-										linebreak = (float)System.Convert.ToDouble(ThIngy[1]);
+										linebreak = (float)System.Convert.ToDouble(commandargs[1]);
 									}
 
 									// When "true" is given, the rest of the text is re-wrapped at
 									// once with the new width.
-									if (ThIngy.Length > 2 && ThIngy[2] == "true")
+									if (commandargs.Length > 2 && commandargs[2] == "true")
 									{
 										text = OrganizeLines (text, (float)linebreak, size.x, fonttype);
 									}
@@ -661,18 +661,18 @@ public partial class MainManager : MonoBehaviour
 								// Default fade speed for music changes is 0.1.
 								float newspeed = 0.1f;
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									newspeed = (float)System.Convert.ToDouble (ThIngy[2]);
+									newspeed = (float)System.Convert.ToDouble (commandargs[2]);
 								}
 
-								if (ThIngy.Length == 1 || ThIngy[1] == "null")
+								if (commandargs.Length == 1 || commandargs[1] == "null")
 								{
 									ChangeMusic((AudioClip)null, newspeed);
 								}
 								else
 								{
-									ChangeMusic(ThIngy[1], newspeed);
+									ChangeMusic(commandargs[1], newspeed);
 								}
 								break;
 							}
@@ -685,33 +685,33 @@ public partial class MainManager : MonoBehaviour
 								int channel = -1;
 								bool loopstate = false;
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									channel = System.Convert.ToInt32(ThIngy[2]);
+									channel = System.Convert.ToInt32(commandargs[2]);
 								}
 
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
-									newvolume = (float)System.Convert.ToDouble(ThIngy[3]);
+									newvolume = (float)System.Convert.ToDouble(commandargs[3]);
 								}
 
-								if (ThIngy.Length > 4)
+								if (commandargs.Length > 4)
 								{
-									newpitch = (float)System.Convert.ToDouble(ThIngy[4]);
+									newpitch = (float)System.Convert.ToDouble(commandargs[4]);
 								}
 
-								if (ThIngy.Length > 5)
+								if (commandargs.Length > 5)
 								{
-									loopstate = System.Convert.ToBoolean(ThIngy[5]);
+									loopstate = System.Convert.ToBoolean(commandargs[5]);
 								}
 
-								PlaySound(ThIngy[1], channel, newvolume, newpitch, loopstate);
+								PlaySound(commandargs[1], channel, newvolume, newpitch, loopstate);
 								break;
 							}
 
 							case Commands.Shakecamera:
 							{
-								ShakeScreen(Vector3.one * (float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[2]), (ThIngy.Length > 3 && ThIngy[3] == "true"));
+								ShakeScreen(Vector3.one * (float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[2]), (commandargs.Length > 3 && commandargs[3] == "true"));
 								break;
 							}
 					
@@ -720,9 +720,9 @@ public partial class MainManager : MonoBehaviour
 								// "find" moves the first prize with this id from state 2 to state
 								// 3. "this" uses the caller's animstate as the id. Any other value
 								// indexes prizeflags directly.
-								if (ThIngy[1] == "find")
+								if (commandargs[1] == "find")
 								{
-									int prizeid = IntFromString(ThIngy[2]);
+									int prizeid = IntFromString(commandargs[2]);
 
 									for (int k = 0; k < instance.prizeids.Length; k++)
 									{
@@ -733,7 +733,7 @@ public partial class MainManager : MonoBehaviour
 										}
 									}
 								}
-								else if (ThIngy[1] == "this" && caller != null)
+								else if (commandargs[1] == "this" && caller != null)
 								{
 									for (int k = 0; k < instance.prizeids.Length; k++)
 									{
@@ -746,7 +746,7 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									instance.flagvar[instance.prizeflags[ThIngy[1] == "var" ? System.Convert.ToInt32(ThIngy[2]) : System.Convert.ToInt32(ThIngy[1])]] = 3;
+									instance.flagvar[instance.prizeflags[commandargs[1] == "var" ? System.Convert.ToInt32(commandargs[2]) : System.Convert.ToInt32(commandargs[1])]] = 3;
 								}
 
 								break;
@@ -760,7 +760,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Kinematicplayer:
 							{
-								if (ThIngy[1] == "temp")
+								if (commandargs[1] == "temp")
 								{
 									player.entity.rigid.isKinematic = true;
 									// "temp" makes the player kinematic now and adds a restore
@@ -769,20 +769,20 @@ public partial class MainManager : MonoBehaviour
 								} 
 								else
 								{
-									player.entity.rigid.isKinematic = System.Convert.ToBoolean(ThIngy[1]);
+									player.entity.rigid.isKinematic = System.Convert.ToBoolean(commandargs[1]);
 								}
 								break;
 							}
 
 							case Commands.Removefollower:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									instance.extrafollowers = new List<int>();
 								}
 								else
 								{
-									instance.extrafollowers.Remove(System.Convert.ToInt32(ThIngy[1]));
+									instance.extrafollowers.Remove(System.Convert.ToInt32(commandargs[1]));
 								}
 
 								break;
@@ -791,19 +791,19 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Follow:
 							// Follow is shorthand for Addfollower with the caller, waiting for the
 							// party to move.
-							ThIngy = new string[]{string.Empty, "this", "true"};
+							commandargs = new string[]{string.Empty, "this", "true"};
 							goto case Commands.Addfollower;
 
 							case Commands.Addfollower:
 							{
-								if (ThIngy[1] == "this")
+								if (commandargs[1] == "this")
 								{
 									if (caller != null)
 									{
 										AddFollower(caller.entity);
 									}
 
-									if (ThIngy.Length > 2 && ThIngy[2] == "true")
+									if (commandargs.Length > 2 && commandargs[2] == "true")
 									{
 										containerholder.GetComponent<DialogueAnim>().shrink = true;
 										// Hides the box and waits until the party mover clears
@@ -820,13 +820,13 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									if (ThIngy[1] == "var")
+									if (commandargs[1] == "var")
 									{
-										instance.extrafollowers.Add(instance.flagvar[System.Convert.ToInt32(ThIngy[2])]);
+										instance.extrafollowers.Add(instance.flagvar[System.Convert.ToInt32(commandargs[2])]);
 									}
 									else 
 									{
-										instance.extrafollowers.Add(System.Convert.ToInt32(ThIngy[1]));
+										instance.extrafollowers.Add(System.Convert.ToInt32(commandargs[1]));
 									}
 								}
 
@@ -835,25 +835,25 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Dropshadow:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									shadow = null;
 								}
-								else if (ThIngy.Length == 2)
+								else if (commandargs.Length == 2)
 								{
 									// A single value gives the same offset on both axes.
-									shadow = Vector2.one * (float)System.Convert.ToDouble(ThIngy[1]);
+									shadow = Vector2.one * (float)System.Convert.ToDouble(commandargs[1]);
 								}
 								else
 								{
-									shadow = new Vector2((float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[2]));
+									shadow = new Vector2((float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[2]));
 								}
 								break;
 							}
 
 							case Commands.Stars:
 							{
-								int stars = System.Convert.ToInt32(ThIngy[1]);
+								int stars = System.Convert.ToInt32(commandargs[1]);
 
 								for (int k = 0; k < stars; k++)
 								{
@@ -876,9 +876,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Mothfly:
 							{
-								int max = ThIngy.Length > 1 ? System.Convert.ToInt32(ThIngy[1]) : 1;
+								int max = commandargs.Length > 1 ? System.Convert.ToInt32(commandargs[1]) : 1;
 								string icons = string.Empty;
-								float iconsize = ThIngy.Length > 2 ? (float)System.Convert.ToDouble(ThIngy[2]) : 0.35f;
+								float iconsize = commandargs.Length > 2 ? (float)System.Convert.ToDouble(commandargs[2]) : 0.35f;
 
 								for (int k = 0; k < max; k++)
 								{
@@ -903,26 +903,26 @@ public partial class MainManager : MonoBehaviour
 										
 								// Expands into one Icon command per moth. The expanded text is
 								// parsed in place of this one.
-								text = text.Replace("|" + thingy + "|", icons);
+								text = text.Replace("|" + commandtext + "|", icons);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 
 								break;
 							}
 
 							case Commands.Icon:
 							{
-								int spriteown = System.Convert.ToInt32(ThIngy[1]);
+								int spriteown = System.Convert.ToInt32(commandargs[1]);
 								float iconscale = 1f;
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									iconscale = (float)System.Convert.ToDouble(ThIngy[2]);
+									iconscale = (float)System.Convert.ToDouble(commandargs[2]);
 								}
 
 								SpriteRenderer newholder = NewUIObject(
 									"icon" + spriteown, textholder.transform, new Vector3(xextra, linecount), new Vector3(size.x, size.y, 1) * iconscale,
-									guisprites[spriteown], ThIngy.Length > 3 ? System.Convert.ToInt32(ThIngy[3]) : sort
+									guisprites[spriteown], commandargs.Length > 3 ? System.Convert.ToInt32(commandargs[3]) : sort
 									).GetComponent<SpriteRenderer>();
 								// The icon is moved by half its pivot in world units, so its
 								// visible left edge lines up with the cursor.
@@ -955,9 +955,9 @@ public partial class MainManager : MonoBehaviour
 								{
 									// In single-mesh mode the icon's slot is filled with a tab, so
 									// the text mesh keeps space for it.
-									text = text.Replace("|" + thingy + "|", "\t");
+									text = text.Replace("|" + commandtext + "|", "\t");
 									i = i - 1;
-									MakeExtra = true;
+									keepindex = true;
 								}
 
 								// Icons count as letters for talking, bleeps and the typing speed.
@@ -980,9 +980,9 @@ public partial class MainManager : MonoBehaviour
 							{
 								// Jumps to dialogue argument 4 when the sum of arg 1 and arg 2 is
 								// greater than arg 3.
-								if (GetValueFromString(ThIngy[1]) + GetValueFromString(ThIngy[2]) > GetValueFromString(ThIngy[3]))
+								if (GetValueFromString(commandargs[1]) + GetValueFromString(commandargs[2]) > GetValueFromString(commandargs[3]))
 								{
-									ThIngy = new string[]{string.Empty, ThIngy[4]};
+									commandargs = new string[]{string.Empty, commandargs[4]};
 									goto case Commands.Goto;
 								}
 								break;
@@ -992,7 +992,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								// Argument order here is (caller, name), the opposite of most
 								// other commands.
-								GetEntity(caller, ThIngy[1]).Emoticon(System.Convert.ToInt32(ThIngy[2]), System.Convert.ToInt32(ThIngy[3]));
+								GetEntity(caller, commandargs[1]).Emoticon(System.Convert.ToInt32(commandargs[2]), System.Convert.ToInt32(commandargs[3]));
 								break;
 							}
 
@@ -1001,7 +1001,7 @@ public partial class MainManager : MonoBehaviour
 								if (letter != null)
 								{
 									// Only has an effect on the single-mesh letter.
-									letter.tabSize = (float)System.Convert.ToDouble(ThIngy[1]);
+									letter.tabSize = (float)System.Convert.ToDouble(commandargs[1]);
 								}
 
 								break;
@@ -1015,39 +1015,39 @@ public partial class MainManager : MonoBehaviour
 
 								// The forms are "add,n", "sub,n" or a plain value to set. Any
 								// amount written as "varN" is read from flagvar[N].
-								if (ThIngy[1] == "add")
+								if (commandargs[1] == "add")
 								{
-									if (ThIngy[2].Contains("var"))
+									if (commandargs[2].Contains("var"))
 									{
-										amm = instance.flagvar[System.Convert.ToInt32(ThIngy[2].Replace("var", string.Empty))];
+										amm = instance.flagvar[System.Convert.ToInt32(commandargs[2].Replace("var", string.Empty))];
 									}
 									else
 									{
-										amm = System.Convert.ToInt32(ThIngy[2]);
+										amm = System.Convert.ToInt32(commandargs[2]);
 									}
 								}
-								else if (ThIngy[1] == "sub")
+								else if (commandargs[1] == "sub")
 								{
-									if (ThIngy[2].Contains("var"))
+									if (commandargs[2].Contains("var"))
 									{
-										amm = -instance.flagvar[System.Convert.ToInt32(ThIngy[2].Replace("var", string.Empty))];
+										amm = -instance.flagvar[System.Convert.ToInt32(commandargs[2].Replace("var", string.Empty))];
 									}
 									else
 									{
-										amm = -System.Convert.ToInt32(ThIngy[2]);
+										amm = -System.Convert.ToInt32(commandargs[2]);
 									}
 								}
 								else
 								{
 									set = true;
 
-									if (ThIngy[1].Contains("var"))
+									if (commandargs[1].Contains("var"))
 									{
-										amm = instance.flagvar[System.Convert.ToInt32(ThIngy[1].Replace("var", string.Empty))];
+										amm = instance.flagvar[System.Convert.ToInt32(commandargs[1].Replace("var", string.Empty))];
 									}
 									else
 									{
-										amm = System.Convert.ToInt32(ThIngy[1]);
+										amm = System.Convert.ToInt32(commandargs[1]);
 									}
 								}
 
@@ -1084,13 +1084,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Font:
 							{
-								fonttype = System.Convert.ToInt32(ThIngy[1]);
+								fonttype = System.Convert.ToInt32(commandargs[1]);
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
 									// "lock" makes nofontlock true, which turns off the automatic
 									// switch to the CJK font.
-									nofontlock = ThIngy[2] == "lock";
+									nofontlock = commandargs[2] == "lock";
 								}
 
 								break;
@@ -1099,7 +1099,7 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Breakflag:
 							{
 								// The box closes at the end when the given flag is false.
-								if (!instance.flags[System.Convert.ToInt32(ThIngy[1])])
+								if (!instance.flags[System.Convert.ToInt32(commandargs[1])])
 								{
 									exitonly = true;
 								}
@@ -1111,7 +1111,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								if (pausemenu != null)
 								{
-									pausemenu.ChangeWindow(System.Convert.ToInt32(ThIngy[1]));
+									pausemenu.ChangeWindow(System.Convert.ToInt32(commandargs[1]));
 								}
 							
 								exitonly = true;
@@ -1139,43 +1139,43 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Bleep:
 							{
-								if (ThIngy.Length == 2)
+								if (commandargs.Length == 2)
 								{
 									// "@name" copies an entity's bleep. A plain number is an enemy
 									// id, shifted by 1 when indexing endata.
-									if (ThIngy[1][0] == '@')
+									if (commandargs[1][0] == '@')
 									{
-										EntityControl getentity = GetEntity(ThIngy[1].Replace("@", string.Empty));
-										ThIngy[1] = getentity.dialoguebleepid.ToString();
+										EntityControl getentity = GetEntity(commandargs[1].Replace("@", string.Empty));
+										commandargs[1] = getentity.dialoguebleepid.ToString();
 										bleeppitch = getentity.bleeppitch;
 									}
 									else
 									{
 										// Example: enemy 0 reads endata[1].
-										int enemyid = System.Convert.ToInt32(ThIngy[1]) + 1;
-										ThIngy[1] = endata[enemyid].bleepid.ToString();
+										int enemyid = System.Convert.ToInt32(commandargs[1]) + 1;
+										commandargs[1] = endata[enemyid].bleepid.ToString();
 										bleeppitch = endata[enemyid].bleeppitch;
 									}
 								}
 								else
 								{
-									// With a pitch argument, ThIngy[1] is used directly as the
+									// With a pitch argument, commandargs[1] is used directly as the
 									// bleep id.
-									bleeppitch = (float)System.Convert.ToDouble(ThIngy[2]);
+									bleeppitch = (float)System.Convert.ToDouble(commandargs[2]);
 									
-									if (ThIngy.Length > 3)
+									if (commandargs.Length > 3)
 									{
-										bleepvolume = (float)System.Convert.ToDouble(ThIngy[3]);
+										bleepvolume = (float)System.Convert.ToDouble(commandargs[3]);
 									}
 								}
 								
-								sound = Resources.Load<AudioClip>("Audio/Sounds/Dialogue/Dialogue" + ThIngy[1]);
+								sound = Resources.Load<AudioClip>("Audio/Sounds/Dialogue/Dialogue" + commandargs[1]);
 								break;
 							}
 					
 							case Commands.Discovery:
 							{
-								if (ThIngy[1] == "all")
+								if (commandargs[1] == "all")
 								{
 									for(int k = 0; k < instance.librarystuff.GetLength(0); k++)
 									{
@@ -1187,7 +1187,7 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									int id = System.Convert.ToInt32(ThIngy[1]);
+									int id = System.Convert.ToInt32(commandargs[1]);
 
 									// Only the first discovery of an id updates the journal.
 									if (!instance.librarystuff[0, id])
@@ -1201,7 +1201,7 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Hidespeed:
 							{
-								containerholder.GetComponent<DialogueAnim>().shrinkspeed = (float)System.Convert.ToDouble(ThIngy[1]);
+								containerholder.GetComponent<DialogueAnim>().shrinkspeed = (float)System.Convert.ToDouble(commandargs[1]);
 								break;
 							}
 					
@@ -1213,20 +1213,20 @@ public partial class MainManager : MonoBehaviour
 								{
 									// With a caller the name is resolved relative to it. Without a
 									// caller it must be a number.
-									entity = GetEntity(ThIngy[1], caller.entity);
+									entity = GetEntity(commandargs[1], caller.entity);
 								}
 								else
 								{
-									entity = GetEntity(System.Convert.ToInt32(ThIngy[1]));
+									entity = GetEntity(System.Convert.ToInt32(commandargs[1]));
 								}
 								
-								if (ThIngy.Length == 2)
+								if (commandargs.Length == 2)
 								{
 									entity.Jump();
 								}
 								else
 								{
-									entity.Jump((float)System.Convert.ToDouble(ThIngy[2]));
+									entity.Jump((float)System.Convert.ToDouble(commandargs[2]));
 								}
 
 								break;
@@ -1234,15 +1234,15 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Setvar:
 							{
-								if(ThIngy[1] == "add" || ThIngy[1] == "sub")
+								if(commandargs[1] == "add" || commandargs[1] == "sub")
 								{
 									// Example: "add,3,var,4" adds flagvar[4] to flagvar[3].
 									// "sub,3,5" takes 5 away from it.
-									instance.flagvar[System.Convert.ToInt32(ThIngy[2])] += (ThIngy[3] =="var" ? instance.flagvar[System.Convert.ToInt32(ThIngy[4])] : System.Convert.ToInt32(ThIngy[3])) * (ThIngy[1]=="sub" ? -1 : 1);
+									instance.flagvar[System.Convert.ToInt32(commandargs[2])] += (commandargs[3] =="var" ? instance.flagvar[System.Convert.ToInt32(commandargs[4])] : System.Convert.ToInt32(commandargs[3])) * (commandargs[1]=="sub" ? -1 : 1);
 								}
 								else
 								{
-									instance.flagvar[System.Convert.ToInt32(ThIngy[1])] = System.Convert.ToInt32(ThIngy[2]);
+									instance.flagvar[System.Convert.ToInt32(commandargs[1])] = System.Convert.ToInt32(commandargs[2]);
 								}
 
 								break;
@@ -1250,15 +1250,15 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Teleportparty:
 							{
-								if (ThIngy.Length == 1) 
+								if (commandargs.Length == 1) 
 								{
 									TeleportFollowers();
 								}
 								else
 								{
 									TeleportFollowers(
-										(float)System.Convert.ToDouble(ThIngy[1]), 
-										(TPDir)Enum.Parse(typeof(TPDir), ThIngy[2], true),
+										(float)System.Convert.ToDouble(commandargs[1]), 
+										(TPDir)Enum.Parse(typeof(TPDir), commandargs[2], true),
 										caller.transform
 									);
 								}
@@ -1283,7 +1283,7 @@ public partial class MainManager : MonoBehaviour
 								if (caller != null && 
 									(caller.interacttype != NPCControl.Interaction.CaravanBadge && 
 									caller.interacttype != NPCControl.Interaction.Shop) ||
-									(ThIngy.Length > 1 && ThIngy[1] == "1")){
+									(commandargs.Length > 1 && commandargs[1] == "1")){
 									caller.DestroyDescWindow();
 								}
 
@@ -1294,7 +1294,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								// "all" gives one of every item kind and skips the whole pickup
 								// scene.
-								if (ThIngy[1] == "all")
+								if (commandargs[1] == "all")
 								{
 									for(int k = 0; k < System.Enum.GetNames(typeof(Items)).Length; k++)
 									{
@@ -1309,29 +1309,29 @@ public partial class MainManager : MonoBehaviour
 								EntityControl defaultsteal = (instance.tailtarget != null ? instance.tailtarget.GetComponent<EntityControl>() : null);
 								// Item types: -1 money, 0 and 1 item lists, 2 badge, 3 crystal
 								// berry. Argument "var" reads the number from flagvar.
-								int infotype = System.Convert.ToInt32(ThIngy[1]);
+								int infotype = System.Convert.ToInt32(commandargs[1]);
 								int number = 0;
 								int price = 0;
 								int action = -1;
 							
-								if (ThIngy[2] == "var")
+								if (commandargs[2] == "var")
 								{
-									number = instance.flagvar[System.Convert.ToInt32(ThIngy[3])];
-									price = System.Convert.ToInt32(ThIngy[4]);
+									number = instance.flagvar[System.Convert.ToInt32(commandargs[3])];
+									price = System.Convert.ToInt32(commandargs[4]);
 
-									if (ThIngy.Length > 5)
+									if (commandargs.Length > 5)
 									{
-										action = System.Convert.ToInt32(ThIngy[5]);
+										action = System.Convert.ToInt32(commandargs[5]);
 									}
 								}
 								else
 								{
-									number = System.Convert.ToInt32(ThIngy[2]);
-									price = System.Convert.ToInt32(ThIngy[3]);
+									number = System.Convert.ToInt32(commandargs[2]);
+									price = System.Convert.ToInt32(commandargs[3]);
 							
-									if (ThIngy.Length > 4)
+									if (commandargs.Length > 4)
 									{
-										action = System.Convert.ToInt32(ThIngy[4]);
+										action = System.Convert.ToInt32(commandargs[4]);
 									}
 								}
 							
@@ -1367,7 +1367,7 @@ public partial class MainManager : MonoBehaviour
 							
 								DialogueAnim diag = containerholder.GetComponent<DialogueAnim>();
 								diag.shrink = true;
-								SpriteRenderer[] waste = new SpriteRenderer[3];
+								SpriteRenderer[] itemgetsprites = new SpriteRenderer[3];
 								Sprite itemsprite = null;
 
 								if (infotype == 3)
@@ -1389,17 +1389,17 @@ public partial class MainManager : MonoBehaviour
 
 								// The action index chooses who holds up the item. The default -1
 								// is passed to GetEntity.
-								EntityControl sprituar = GetEntity(action);
-								sprituar.rigid.velocity = Vector3.zero;
-								waste[0] = NewSpriteObject(
-									"tempitem", sprituar.transform.position + new Vector3(0, 2.75f, -0.1f), 
+								EntityControl itemholder = GetEntity(action);
+								itemholder.rigid.velocity = Vector3.zero;
+								itemgetsprites[0] = NewSpriteObject(
+									"tempitem", itemholder.transform.position + new Vector3(0, 2.75f, -0.1f), 
 									instance.globalcamdir.eulerAngles, null,
 									itemsprite, spritemat);
-								waste[1] = NewUIObject(
+								itemgetsprites[1] = NewUIObject(
 									"fauxmessage", GUICamera.transform, new Vector3(0, 3f, 10), Vector3.one,
 									Resources.LoadAll<Sprite>("Sprites/GUI/textbox")[3]).GetComponent<SpriteRenderer>();
-								waste[0].gameObject.layer = 14;
-								SpriteRenderer back = NewSpriteObject("back", new Vector3(0, 0, 0.2f), Vector3.zero, waste[0].transform, guisprites[85], waste[0].material);
+								itemgetsprites[0].gameObject.layer = 14;
+								SpriteRenderer back = NewSpriteObject("back", new Vector3(0, 0, 0.2f), Vector3.zero, itemgetsprites[0].transform, guisprites[85], itemgetsprites[0].material);
 								back.transform.localScale = Vector3.zero;
 								back.gameObject.AddComponent<DialogueAnim>();
 								back.gameObject.layer = 14;
@@ -1460,18 +1460,18 @@ public partial class MainManager : MonoBehaviour
 							
 								instance.StartCoroutine(SetText(
 									"|sort,1||center||halfline|" + menutext[textnumber], 
-									Vector3.zero, waste[1].transform));
+									Vector3.zero, itemgetsprites[1].transform));
 
-								sprituar.overrideanim = true;
-								sprituar.animstate = 4;
+								itemholder.overrideanim = true;
+								itemholder.animstate = 4;
 								PlaySound("ItemGet" + infotype);
 								yield return new WaitForSeconds(0.45f);
 
-								waste[2] = NewUIObject(
-									"fauxcursor", waste[1].transform, new Vector3(6f, -2f), Vector3.one,
+								itemgetsprites[2] = NewUIObject(
+									"fauxcursor", itemgetsprites[1].transform, new Vector3(6f, -2f), Vector3.one,
 									cursorsprite[0], 20).GetComponent<SpriteRenderer>();
-								waste[2].gameObject.AddComponent<SpriteBounce>().SetUp(0.1f, 7f);
-								waste[2].transform.localEulerAngles = new Vector3(0, 0, -90);
+								itemgetsprites[2].gameObject.AddComponent<SpriteBounce>().SetUp(0.1f, 7f);
+								itemgetsprites[2].transform.localEulerAngles = new Vector3(0, 0, -90);
 								instance.waitinput = true;
 								yield return null;
 
@@ -1489,16 +1489,16 @@ public partial class MainManager : MonoBehaviour
 									}
 								}
 							
-								for (int k = 0; k < waste.Length; k++)
+								for (int k = 0; k < itemgetsprites.Length; k++)
 								{
-									Destroy(waste[k].gameObject);
+									Destroy(itemgetsprites[k].gameObject);
 								}
 								
 								diag.shrink = false;
 								instance.waitinput = false;
 								instance.skiptext = false;
-								sprituar.overrideanim = false;
-								sprituar.animstate = 0;
+								itemholder.overrideanim = false;
+								itemholder.animstate = 0;
 								string text_to_add = string.Empty;
 								
 								if (!instance.flags[31] && infotype == 2)
@@ -1512,7 +1512,7 @@ public partial class MainManager : MonoBehaviour
 								// from the start.
 								text = OrganizeLines (text_to_add + "|destroydescbox||blank|" + GetDialogueText(price), 
 															(float)linebreak, size.x, fonttype);
-								MakeExtra = true;
+								keepindex = true;
 								i = -1;
 							
 								break;
@@ -1539,9 +1539,9 @@ public partial class MainManager : MonoBehaviour
 
 									Color col = Color.white;
 
-									if (ThIngy.Length > 1)
+									if (commandargs.Length > 1)
 									{
-										col = instance.textcolors[System.Convert.ToInt32(ThIngy[1])];
+										col = instance.textcolors[System.Convert.ToInt32(commandargs[1])];
 									}
 
 									// Colour from textcolors, at 40% alpha.
@@ -1560,13 +1560,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Removemaplimits:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									map.RemoveLimit(false);
 								}
 								else
 								{
-									map.RemoveLimit(System.Convert.ToBoolean(ThIngy[1]));
+									map.RemoveLimit(System.Convert.ToBoolean(commandargs[1]));
 								}
 
 								break;
@@ -1574,13 +1574,13 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Resetmaplimits:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									map.RestoreLimit(false);
 								}
 								else
 								{
-									map.RestoreLimit(System.Convert.ToBoolean(ThIngy[1]));
+									map.RestoreLimit(System.Convert.ToBoolean(commandargs[1]));
 								}						
 								break;
 							}
@@ -1593,9 +1593,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Shoppool:
 							{
-								if (ThIngy[1] == "reset")
+								if (commandargs[1] == "reset")
 								{
-									if (ThIngy.Length == 2)
+									if (commandargs.Length == 2)
 									{
 										for (int k = 0; k < instance.badgeshops.Length; k++)
 										{
@@ -1604,14 +1604,14 @@ public partial class MainManager : MonoBehaviour
 									}
 									else
 									{
-										instance.badgeshops[ThIngy[2].Contains("var") ? instance.flagvar[System.Convert.ToInt32(ThIngy[2].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[2])] = new List<int>(); 
+										instance.badgeshops[commandargs[2].Contains("var") ? instance.flagvar[System.Convert.ToInt32(commandargs[2].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[2])] = new List<int>(); 
 									}
 								}
 								else
 								{
 									instance.badgeshops[
-										ThIngy[1].Contains("var") ? instance.flagvar[System.Convert.ToInt32(ThIngy[1].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[1])].Add(
-										ThIngy[2].Contains("var") ? instance.flagvar[System.Convert.ToInt32(ThIngy[2].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[2]));
+										commandargs[1].Contains("var") ? instance.flagvar[System.Convert.ToInt32(commandargs[1].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[1])].Add(
+										commandargs[2].Contains("var") ? instance.flagvar[System.Convert.ToInt32(commandargs[2].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[2]));
 								}
 
 								break;
@@ -1620,7 +1620,7 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Optiontovar:
 							{
 								// With no index, the chosen option goes to flagvar[0].
-								instance.flagvar[ThIngy.Length == 1 ? 0 : System.Convert.ToInt32(ThIngy[1])] = instance.option;
+								instance.flagvar[commandargs.Length == 1 ? 0 : System.Convert.ToInt32(commandargs[1])] = instance.option;
 								break;
 							}
 						
@@ -1693,9 +1693,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Chapterintro:
 							{
-								bool tempwastegame = instance.message;
-								bool miniwastegame = instance.minipause;
-								chaptername = instance.StartCoroutine(ChapterName(System.Convert.ToInt32(ThIngy[1])));
+								bool savedmessage = instance.message;
+								bool savedminipause = instance.minipause;
+								chaptername = instance.StartCoroutine(ChapterName(System.Convert.ToInt32(commandargs[1])));
 								
 								while (true)
 								{
@@ -1709,8 +1709,8 @@ public partial class MainManager : MonoBehaviour
 									}
 								}
 
-								instance.message = tempwastegame;
-								instance.minipause = miniwastegame;
+								instance.message = savedmessage;
+								instance.minipause = savedminipause;
 								break;
 							}
 					
@@ -1752,13 +1752,13 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Backline:
 							{
 								xextra = 0;
-								linecount += lineheight * size.y * (ThIngy.Length > 2 ? (float)System.Convert.ToDouble(ThIngy[2]) : 1);
+								linecount += lineheight * size.y * (commandargs.Length > 2 ? (float)System.Convert.ToDouble(commandargs[2]) : 1);
 
 								if (dialogue)
 								{
 									if (!backtracking)
 									{
-										tempdiag = (tempdiag + "|" + thingy + "|").ToString ();
+										tempdiag = (tempdiag + "|" + commandtext + "|").ToString ();
 									}
 								}
 
@@ -1769,9 +1769,9 @@ public partial class MainManager : MonoBehaviour
 							{
 								float newlinefactor = 1;
 
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									newlinefactor = (float)System.Convert.ToDouble(ThIngy[1]);
+									newlinefactor = (float)System.Convert.ToDouble(commandargs[1]);
 								}
 
 								xextra = 0;
@@ -1783,7 +1783,7 @@ public partial class MainManager : MonoBehaviour
 									{
 										if (!backtracking)
 										{
-											tempdiag = (tempdiag + "|" + thingy + "|").ToString ();
+											tempdiag = (tempdiag + "|" + commandtext + "|").ToString ();
 										}
 									}
 								}
@@ -1866,7 +1866,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								// Jumps past the end of the text when the board's presence matches
 								// the argument. With no argument it means "board is open".
-								if (instance.questboardobj != null == (ThIngy.Length == 1 || System.Convert.ToBoolean(ThIngy[1])))
+								if (instance.questboardobj != null == (commandargs.Length == 1 || System.Convert.ToBoolean(commandargs[1])))
 								{
 									// Setting i to text.Length ends the loop after this command.
 									i = text.Length;
@@ -1887,13 +1887,13 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Halfline:
 							{
 								// Halfline and Quarterline are Line with factors 0.5 and 0.25.
-								ThIngy= new string[]{string.Empty, "0.5"};
+								commandargs= new string[]{string.Empty, "0.5"};
 								goto case Commands.Line;
 							}
 
 							case Commands.Quarterline:
 							{
-								ThIngy= new string[]{string.Empty, "0.25"};
+								commandargs= new string[]{string.Empty, "0.25"};
 								goto case Commands.Line;
 							}
 
@@ -1926,7 +1926,7 @@ public partial class MainManager : MonoBehaviour
 								yield return null;
 
 								// "blank,target" also moves the tail to the given target.
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
 									goto case Commands.Tail;
 								}
@@ -1939,7 +1939,7 @@ public partial class MainManager : MonoBehaviour
 								center = !center;
 
 								// Any argument also moves the text back to its starting spot.
-								if(ThIngy.Length > 1)
+								if(commandargs.Length > 1)
 								{
 									linecount = 0;
 
@@ -2046,9 +2046,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Overfollower:
 							{
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									instance.overridefollower = System.Convert.ToBoolean(ThIngy[1]);								
+									instance.overridefollower = System.Convert.ToBoolean(commandargs[1]);								
 								}
 								else
 								{
@@ -2066,14 +2066,14 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Choicewave:
 							{
-								textholder.AddComponent<PromptAnim>().SetUp(System.Convert.ToInt32(ThIngy[1]), (ThIngy.Length > 2));
+								textholder.AddComponent<PromptAnim>().SetUp(System.Convert.ToInt32(commandargs[1]), (commandargs.Length > 2));
 								break;
 							}
 
 							case Commands.Spd:
 							case Commands.Speed:
 							{
-								float spd = (float)System.Convert.ToDouble(ThIngy[1]);
+								float spd = (float)System.Convert.ToDouble(commandargs[1]);
 								
 								// -1 sets the default speed back to 0.02.
 								if (spd == -1)
@@ -2090,7 +2090,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Color:
 							{
-								color = System.Convert.ToInt32(ThIngy[1]);
+								color = System.Convert.ToInt32(commandargs[1]);
 							
 								if (letter != null)
 								{
@@ -2109,36 +2109,36 @@ public partial class MainManager : MonoBehaviour
 
 									// The animation is given either as a number or as an
 									// Animations name.
-									if (char.IsNumber(ThIngy[2][0]))
+									if (char.IsNumber(commandargs[2][0]))
 									{
-										animations = System.Convert.ToInt32(ThIngy[2]);
+										animations = System.Convert.ToInt32(commandargs[2]);
 									}
 									else
 									{
-										animations = (int)Enum.Parse(typeof(Animations), ThIngy[2]);
+										animations = (int)Enum.Parse(typeof(Animations), commandargs[2]);
 									}
 
 									EntityControl[] entity = null;
 
-									if (ThIngy[1] == "this")
+									if (commandargs[1] == "this")
 									{
 										entity = new EntityControl[1] { instance.tailtarget.GetComponent<EntityControl>() };
 									}
-									else if (ThIngy[1] == "parent")
+									else if (commandargs[1] == "parent")
 									{
 										entity = new EntityControl[1] { parent.GetComponent<EntityControl>() };
 									}
-									else if (ThIngy[1] == "party")
+									else if (commandargs[1] == "party")
 									{
 										entity = GetPartyEntities();
 									}
 									else if (caller != null)
 									{
-										entity = new EntityControl[1] {GetEntity(ThIngy[1], caller.entity)};
+										entity = new EntityControl[1] {GetEntity(commandargs[1], caller.entity)};
 									}
 									else					
 									{
-										entity = new EntityControl[1] {GetEntity(ThIngy[1])};
+										entity = new EntityControl[1] {GetEntity(commandargs[1])};
 									}
 
 									if (entity != null)
@@ -2165,18 +2165,18 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Copyvar:
 							{
-								instance.flagvar[System.Convert.ToInt32(ThIngy[2])] = System.Convert.ToInt32(ThIngy[1]);
+								instance.flagvar[System.Convert.ToInt32(commandargs[2])] = System.Convert.ToInt32(commandargs[1]);
 								break;
 							}
 
 							case Commands.Addvar:
 							{
-								int num = GetValueFromString(ThIngy[2]);
+								int num = GetValueFromString(commandargs[2]);
 								bool set = false;
 
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
-									switch (ThIngy[3])
+									switch (commandargs[3])
 									{
 										case "-":
 										num *= -1;
@@ -2186,19 +2186,19 @@ public partial class MainManager : MonoBehaviour
 										set = true;
 										// "*" and "/" act directly on the variable. "-" subtracts.
 										// The default adds. Dividing by 0 throws.
-										instance.flagvar[System.Convert.ToInt32(ThIngy[1])] *= num;
+										instance.flagvar[System.Convert.ToInt32(commandargs[1])] *= num;
 										break;
 
 										case "/":
 										set = true;
-										instance.flagvar[System.Convert.ToInt32(ThIngy[1])] /= num;
+										instance.flagvar[System.Convert.ToInt32(commandargs[1])] /= num;
 										break;
 									}
 								}
 
 								if (!set)
 								{
-									instance.flagvar[System.Convert.ToInt32(ThIngy[1])] += num;
+									instance.flagvar[System.Convert.ToInt32(commandargs[1])] += num;
 								}
 
 								
@@ -2277,22 +2277,22 @@ public partial class MainManager : MonoBehaviour
 								Vector3[] oldlimits = new Vector3[] { map.camlimitneg, map.camlimitpos };
 								map.camlimitneg = Vector3.one * -999;
 								map.camlimitpos = Vector3.one * 999;
-								Transform thingy2 = null;
+								Transform minigameobj = null;
 
 								if (command == Commands.DungeonGame)
 								{
 									// flagvar[6] records which game was started. PartyGame builds
-									// nothing, so thingy stays null and the next use throws.
-									thingy2 = new GameObject().AddComponent<MazeGame>().transform;
+									// nothing, so minigameobj stays null and the next use throws.
+									minigameobj = new GameObject().AddComponent<MazeGame>().transform;
 									instance.flagvar[6] = 1;
 								}
 								else if (command == Commands.BeeGame)
 								{
-									thingy2 = new GameObject().AddComponent<FlappyBee>().transform;
+									minigameobj = new GameObject().AddComponent<FlappyBee>().transform;
 									instance.flagvar[6] = 0;
 								}
 
-								thingy2.position = new Vector3(0, 70);
+								minigameobj.position = new Vector3(0, 70);
 								instance.camspeed = 1f;
 								yield return null;
 								instance.camspeed = 0.1f;
@@ -2301,7 +2301,7 @@ public partial class MainManager : MonoBehaviour
 								while (true)
 								{
 									// The minigame destroys itself when it is over.
-									if (thingy2 != null)
+									if (minigameobj != null)
 									{
 										yield return null;
 									}
@@ -2334,24 +2334,24 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Cardbattle:
 							{
 								CardGame card = MainCamera.gameObject.AddComponent<CardGame>();
-								Transform chache = instance.texttail;
+								Transform savedtexttail = instance.texttail;
 								//Get entity whos deck will be used as the enemies deck
-								int enemydeck = ThIngy.Length == 1 || ThIngy[1] == "this" ? caller.entity.originalid + 1 : System.Convert.ToInt32(ThIngy[1]);
+								int enemydeck = commandargs.Length == 1 || commandargs[1] == "this" ? caller.entity.originalid + 1 : System.Convert.ToInt32(commandargs[1]);
 								//Get a extra deck to be used in the battle
 								int[] extradeck = null;
 
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
 									// "@n" uses preset deck n. Otherwise the value is a list of
 									// card ids separated by '@'.
-									if (ThIngy[3][0] == '@')
+									if (commandargs[3][0] == '@')
 									{
-										extradeck = CardGame.pdecks[System.Convert.ToInt32(ThIngy[3].Replace("@", string.Empty))];
+										extradeck = CardGame.pdecks[System.Convert.ToInt32(commandargs[3].Replace("@", string.Empty))];
 									}
 									else
 									{
 										List <int> list = new List<int>();
-										string[] deckinfo = ThIngy[3].Split(new char[] { '@' });
+										string[] deckinfo = commandargs[3].Split(new char[] { '@' });
 
 										for (int k = 0; k < deckinfo.Length; k++)
 										{
@@ -2362,7 +2362,7 @@ public partial class MainManager : MonoBehaviour
 									}
 								}
 							
-								int cardreward = ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : -1;
+								int cardreward = commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : -1;
 
 								//Start deck game
 								card.StartCoroutine(card.StartCard(enemydeck, cardreward, extradeck));
@@ -2377,7 +2377,7 @@ public partial class MainManager : MonoBehaviour
 							
 								instance.message = true;
 								// The tail is put back after the card game has changed it.
-								instance.texttail = chache;
+								instance.texttail = savedtexttail;
 								containerholder.GetComponent<DialogueAnim>().shrink = false;
 
 								if (instance.blinker == null)
@@ -2389,19 +2389,19 @@ public partial class MainManager : MonoBehaviour
 						
 							case Commands.Prompt:
 							{
-								if (ThIngy[1] == "yesno")
+								if (commandargs[1] == "yesno")
 								{
 									// "yesno" expands into a two-option map prompt with ids from
 									// args 2 and 3. Choice labels come from menu texts 5 and 6.
-									thingy = "prompt,map,0.5,2," + ThIngy[2] + "," + ThIngy[3] + ",@" + menutext[5] + ",@" + menutext[6];
-									ThIngy = thingy.Split(new char[] { ',' });
+									commandtext = "prompt,map,0.5,2," + commandargs[2] + "," + commandargs[3] + ",@" + menutext[5] + ",@" + menutext[6];
+									commandargs = commandtext.Split(new char[] { ',' });
 								}
 
 								float extraboxsize = 0;
 								float nolettersize = 0;
 								// Argument 2 holds ';'-separated tweaks: "$n" raises the box and
 								// "xn" sets a minimum width.
-								string[] data = ThIngy[2].Split(new char[] { ';' });
+								string[] data = commandargs[2].Split(new char[] { ';' });
 							
 								for (int k = 0; k < data.Length; k++)
 								{
@@ -2420,28 +2420,28 @@ public partial class MainManager : MonoBehaviour
 								instance.prompt = true;
 								instance.numberprompt = false;
 								instance.option = 0;
-								instance.maxoptions = System.Convert.ToInt32(ThIngy[3]);
+								instance.maxoptions = System.Convert.ToInt32(commandargs[3]);
 							
 								float promptsize = 0;
 								string[] choices = new string[instance.maxoptions];
-								bool cardgame = (ThIngy[1] == "card");
-								excludetravelcommands = (ThIngy[1] == "main" || ThIngy[1] == "menu");
+								bool cardgame = (commandargs[1] == "card");
+								excludetravelcommands = (commandargs[1] == "main" || commandargs[1] == "menu");
 								
 								for (int k = 0; k < instance.maxoptions; k++)
 								{
 									// Choice layout is 4+maxoptions+k. "@text" is literal, with
 									// '}' for ',' and '{' for '|'.
-									if (ThIngy[4 + instance.maxoptions + k][0] == '@')
+									if (commandargs[4 + instance.maxoptions + k][0] == '@')
 									{
-										choices[k] = ThIngy[4 + instance.maxoptions + k].Remove(0, 1).Replace("}", ",").Replace("{", "|");
+										choices[k] = commandargs[4 + instance.maxoptions + k].Remove(0, 1).Replace("}", ",").Replace("{", "|");
 									}
 									else if (cardgame)
 									{
-										choices[k] = instance.cardgame.carddiag[System.Convert.ToInt32(ThIngy[4 + instance.maxoptions + k])];
+										choices[k] = instance.cardgame.carddiag[System.Convert.ToInt32(commandargs[4 + instance.maxoptions + k])];
 									}
 									else
 									{
-										choices[k] = GetText(excludetravelcommands, System.Convert.ToInt32(ThIngy[4 + instance.maxoptions + k]));
+										choices[k] = GetText(excludetravelcommands, System.Convert.ToInt32(commandargs[4 + instance.maxoptions + k]));
 									}
 
 									float checksize = GetTextLenght(choices[k], fonttype);
@@ -2454,13 +2454,13 @@ public partial class MainManager : MonoBehaviour
 
 								// The last argument sets the cancel option: "none"/-1 for none,
 								// "$n" for option n, otherwise the last option.
-								if (ThIngy[ThIngy.Length - 1] == "none" || ThIngy[ThIngy.Length - 1] == "-1")
+								if (commandargs[commandargs.Length - 1] == "none" || commandargs[commandargs.Length - 1] == "-1")
 								{
 									listcancel = -1;
 								}
-								else if (ThIngy[ThIngy.Length - 1][0] == '$')
+								else if (commandargs[commandargs.Length - 1][0] == '$')
 								{
-									listcancel = System.Convert.ToInt32(ThIngy[ThIngy.Length - 1].Replace("$", string.Empty));
+									listcancel = System.Convert.ToInt32(commandargs[commandargs.Length - 1].Replace("$", string.Empty));
 								}
 								else
 								{
@@ -2503,7 +2503,7 @@ public partial class MainManager : MonoBehaviour
 										new Vector3(-promptsize - 0.1f, textpos), Vector3.zero, new Vector3(0.85f, 0.85f, 1), instance.promptbox, null));
 									
 									// Pointer k is the dialogue id used when option k is picked.
-									instance.promptpointers[k] = System.Convert.ToInt32(System.Convert.ToInt32(ThIngy[4 + k]));
+									instance.promptpointers[k] = System.Convert.ToInt32(System.Convert.ToInt32(commandargs[4 + k]));
 									textpos -= 1;
 								}
 
@@ -2516,7 +2516,7 @@ public partial class MainManager : MonoBehaviour
 							case Commands.LetterPrompt:
 							{
 								instance.inputcooldown = 5;
-								instance.flagstring[2] = thingy;
+								instance.flagstring[2] = commandtext;
 								instance.flagvar[5] = -1;
 								containerholder.GetComponent<DialogueAnim>().shrink = true;
 								CreateLetterPrompt(-1, containerholder.GetComponent<SpriteRenderer>().color);
@@ -2544,18 +2544,18 @@ public partial class MainManager : MonoBehaviour
 								instance.maxoptions = 11;
 								instance.promptbox = Create9Box(new Vector3(0, -1.2f, 10), new Vector2(7, 3), 0, -3, 
 									containerholder == null ? Color.white : containerholder.GetComponent<SpriteRenderer>().color, true);
-								listtype = System.Convert.ToInt32(ThIngy[1]);
-								instance.flagvar[10] = System.Convert.ToInt32(ThIngy[2]);
-								listredirect = System.Convert.ToInt32(ThIngy[3]);
-								listcancel = System.Convert.ToInt32(ThIngy[4]);
+								listtype = System.Convert.ToInt32(commandargs[1]);
+								instance.flagvar[10] = System.Convert.ToInt32(commandargs[2]);
+								listredirect = System.Convert.ToInt32(commandargs[3]);
+								listcancel = System.Convert.ToInt32(commandargs[4]);
 								instance.npromptholder = new GameObject("number holder").transform;
 								instance.npromptholder.transform.parent = instance.promptbox.transform;
 								instance.npromptholder.transform.localPosition = new Vector3(0, 0.5f, 0.05f);
 								instance.npromptholder.transform.localEulerAngles = Vector3.zero;
 								instance.npromptholder.transform.localScale = Vector3.one;
 							
-								float num_one = -2.25f;
-								float num_two = -0.25f;
+								float digitx = -2.25f;
+								float digity = -0.25f;
 
 								for (int k = 0; k < instance.maxoptions + 1; k++)
 								{
@@ -2566,19 +2566,19 @@ public partial class MainManager : MonoBehaviour
 								
 									instance.StartCoroutine(SetText(
 										"|center|" + set, 0, null, false, false,
-										new Vector3(num_one, num_two), Vector3.zero, new Vector3(0.85f, 0.85f, 1), instance.promptbox, null));
+										new Vector3(digitx, digity), Vector3.zero, new Vector3(0.85f, 0.85f, 1), instance.promptbox, null));
 										// Digits sit 0.5 apart on one row. After 9, confirm and
 										// cancel go on a lower row.
-										num_one += 0.5f;
+										digitx += 0.5f;
 
 									if (k == 9)
 									{
-										num_two -= 0.75f;
-										num_one = -1.5f;
+										digity -= 0.75f;
+										digitx = -1.5f;
 									}
 									else if (k > 9)
 									{
-										num_one = 1.5f;
+										digitx = 1.5f;
 									}
 								}
 							
@@ -2588,7 +2588,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Sort:
 							{
-								sort = System.Convert.ToInt32(ThIngy[1]);
+								sort = System.Convert.ToInt32(commandargs[1]);
 
 								if (letter != null)
 								{
@@ -2613,7 +2613,7 @@ public partial class MainManager : MonoBehaviour
 								}
 
 								i = -1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
@@ -2621,7 +2621,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								// Changes the caller for the rest of the text, so later relative
 								// lookups resolve against this NPC.
-								caller = GetEntity(System.Convert.ToInt32(ThIngy[1])).npcdata;
+								caller = GetEntity(System.Convert.ToInt32(commandargs[1])).npcdata;
 								break;
 							}
 
@@ -2642,22 +2642,22 @@ public partial class MainManager : MonoBehaviour
 									instance.tailtarget.GetComponent<EntityControl>().talking = false;
 								}
 
-								bool instanttail = ThIngy.Length > 2 && ThIngy[2] == "instant";
+								bool instanttail = commandargs.Length > 2 && commandargs[2] == "instant";
 								EntityControl newtail = null;
 
-								if (ThIngy[1] == "caller" && caller != null)
+								if (commandargs[1] == "caller" && caller != null)
 								{
 									newtail = caller.entity;
 								}
-								else if (ThIngy[1] == "parent" && parent != null)
+								else if (commandargs[1] == "parent" && parent != null)
 								{
 									newtail = parent.GetComponent<EntityControl>();
 								}
-								else if (ThIngy[1] != "null")
+								else if (commandargs[1] != "null")
 								{
 									if (command == Commands.Gettail)
 									{
-										int tailid = System.Convert.ToInt32(ThIngy[1]);
+										int tailid = System.Convert.ToInt32(commandargs[1]);
 
 										// Ids 0–2 that are in the party map to entity ids -4 to
 										// -6.
@@ -2681,15 +2681,15 @@ public partial class MainManager : MonoBehaviour
 									}
 									else if (command == Commands.Tailextra && map != null)
 									{
-										newtail = map.tempfollowers.ToArray()[System.Convert.ToInt32(ThIngy[1])];
+										newtail = map.tempfollowers.ToArray()[System.Convert.ToInt32(commandargs[1])];
 									}
 									else if (caller != null)
 									{
-										newtail = GetEntity(ThIngy[1], caller.entity);
+										newtail = GetEntity(commandargs[1], caller.entity);
 									}
 									else
 									{
-										newtail = GetEntity(ThIngy[1]);
+										newtail = GetEntity(commandargs[1]);
 									}
 								}
 								else
@@ -2729,7 +2729,7 @@ public partial class MainManager : MonoBehaviour
 									containerholder.GetComponent<DialogueAnim>().shrink = false;
 
 									// "tail,target,anim" also sets that target's animation.
-									if (ThIngy.Length == 3)
+									if (commandargs.Length == 3)
 									{
 										goto case Commands.Anim;
 									}
@@ -2740,34 +2740,34 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Flag:
 							{
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
 									// With 4 arguments, the flag index is read from flagvar.
-									instance.flags[instance.flagvar[System.Convert.ToInt32(ThIngy[2])]] = System.Convert.ToBoolean(ThIngy[3]);
+									instance.flags[instance.flagvar[System.Convert.ToInt32(commandargs[2])]] = System.Convert.ToBoolean(commandargs[3]);
 								}
 								else
 								{
-									instance.flags[System.Convert.ToInt32(ThIngy[1])] = System.Convert.ToBoolean(ThIngy[2]);
+									instance.flags[System.Convert.ToInt32(commandargs[1])] = System.Convert.ToBoolean(commandargs[2]);
 								}
 								break;
 							}
 
 							case Commands.Mapflag:
 							{
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
-									map.mapflags[instance.flagvar[System.Convert.ToInt32(ThIngy[2])]] = System.Convert.ToBoolean(ThIngy[3]);
+									map.mapflags[instance.flagvar[System.Convert.ToInt32(commandargs[2])]] = System.Convert.ToBoolean(commandargs[3]);
 								}
 								else
 								{
-									map.mapflags[System.Convert.ToInt32(ThIngy[1])] = System.Convert.ToBoolean(ThIngy[2]);
+									map.mapflags[System.Convert.ToInt32(commandargs[1])] = System.Convert.ToBoolean(commandargs[2]);
 								}
 								break;
 							}
 
 							case Commands.Regionalflag:
 							{
-								instance.regionalflags[System.Convert.ToInt32(ThIngy[1])] = System.Convert.ToBoolean(ThIngy[2]);
+								instance.regionalflags[System.Convert.ToInt32(commandargs[1])] = System.Convert.ToBoolean(commandargs[2]);
 								break;
 							}
 
@@ -2778,23 +2778,23 @@ public partial class MainManager : MonoBehaviour
 								// dialogue moves to arg 3.
 								int textindex = 2;
 
-								if (ThIngy[1].Contains("var"))
+								if (commandargs[1].Contains("var"))
 								{
-									num = instance.flagvar[System.Convert.ToInt32(ThIngy[2])];
+									num = instance.flagvar[System.Convert.ToInt32(commandargs[2])];
 									textindex = 3;
 								}
 								else
 								{
-									num = System.Convert.ToInt32(ThIngy[1]);
+									num = System.Convert.ToInt32(commandargs[1]);
 								}
 								
 								if (instance.money < num)
 								{
 									// Too little money replaces the text with the failure
 									// dialogue.
-									text = "|blank|" + OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[textindex])), (float)linebreak, size.x, fonttype);
+									text = "|blank|" + OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[textindex])), (float)linebreak, size.x, fonttype);
 									i = -1;
-									MakeExtra = true;
+									keepindex = true;
 								}
 
 								break;
@@ -2802,9 +2802,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Checkinvqtd:
 							{
-								if (ThIngy[2] == "full")
+								if (commandargs[2] == "full")
 								{
-									int section = System.Convert.ToInt32(ThIngy[1]);
+									int section = System.Convert.ToInt32(commandargs[1]);
 
 									// The "full" check looks at section 0 against maxitems and
 									// section 2 against maxstorage.
@@ -2813,16 +2813,16 @@ public partial class MainManager : MonoBehaviour
 										(section == 2 &&
 										instance.items[section].ToArray().Length >= instance.maxstorage))
 									{
-										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[3])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[3])), (float)linebreak, size.x, fonttype);
 										i = -1;
-										MakeExtra = true;
+										keepindex = true;
 									}
 								}
-								else if (ThIngy[2] != "full" && instance.items[System.Convert.ToInt32(ThIngy[1])].ToArray().Length <= System.Convert.ToInt32(ThIngy[2]))
+								else if (commandargs[2] != "full" && instance.items[System.Convert.ToInt32(commandargs[1])].ToArray().Length <= System.Convert.ToInt32(commandargs[2]))
 								{
-									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[3])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[3])), (float)linebreak, size.x, fonttype);
 									i = -1;
-									MakeExtra = true;
+									keepindex = true;
 								}
 
 								break;
@@ -2831,15 +2831,15 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Additemtoss:
 							{
 								int numberammount = 0;
-								int sectionitem = System.Convert.ToInt32(ThIngy[1]);
+								int sectionitem = System.Convert.ToInt32(commandargs[1]);
 
-								if (ThIngy[2].Contains("var"))
+								if (commandargs[2].Contains("var"))
 								{
-									numberammount = instance.flagvar[System.Convert.ToInt32(ThIngy[3])];
+									numberammount = instance.flagvar[System.Convert.ToInt32(commandargs[3])];
 								}
 								else
 								{
-									numberammount = System.Convert.ToInt32(ThIngy[2]);
+									numberammount = System.Convert.ToInt32(commandargs[2]);
 								}
 
 								// Only section 0 has a size limit. Badges (2) go to the badge
@@ -2887,7 +2887,7 @@ public partial class MainManager : MonoBehaviour
 						
 									instance.blinker.enabled = false;
 									i = -1;
-									MakeExtra = true;
+									keepindex = true;
 
 									break;
 								}
@@ -2897,37 +2897,37 @@ public partial class MainManager : MonoBehaviour
 							{
 								int numberammount = 0;
 
-								if (ThIngy[2].Contains("var"))
+								if (commandargs[2].Contains("var"))
 								{
-									numberammount = instance.flagvar[System.Convert.ToInt32(ThIngy[3])];
+									numberammount = instance.flagvar[System.Convert.ToInt32(commandargs[3])];
 								}
 								else
 								{
-									numberammount = System.Convert.ToInt32(ThIngy[2]);
+									numberammount = System.Convert.ToInt32(commandargs[2]);
 								}
 
-								instance.items[System.Convert.ToInt32(ThIngy[1])].Add(numberammount);
+								instance.items[System.Convert.ToInt32(commandargs[1])].Add(numberammount);
 								break;
 							}
 					
 							case Commands.Money:
 							{
-								if (ThIngy[1] == "var")
+								if (commandargs[1] == "var")
 								{
-									if(ThIngy[2][0] == '-')
+									if(commandargs[2][0] == '-')
 									{
 										// "var,-,n" subtracts flagvar[n] and "var,n" adds it. The
 										// result is clamped to 0–999.
-										instance.money -= instance.flagvar[System.Convert.ToInt32(ThIngy[3])];
+										instance.money -= instance.flagvar[System.Convert.ToInt32(commandargs[3])];
 									}
 									else
 									{
-										instance.money += instance.flagvar[System.Convert.ToInt32(ThIngy[2])];
+										instance.money += instance.flagvar[System.Convert.ToInt32(commandargs[2])];
 									}
 								}
 								else
 								{
-									instance.money += System.Convert.ToInt32(ThIngy[1]);
+									instance.money += System.Convert.ToInt32(commandargs[1]);
 								}
 								instance.money = Mathf.Clamp(instance.money, 0, 999);
 
@@ -2936,7 +2936,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Heal:
 							{
-								if (ThIngy.Length > 1 && ThIngy[1] == "tp")
+								if (commandargs.Length > 1 && commandargs[1] == "tp")
 								{
 									Heal(new Healing[] { Healing.TPOnly }, instance.partyorder, true, true);
 								}
@@ -2944,7 +2944,7 @@ public partial class MainManager : MonoBehaviour
 								{
 									Heal();
 									
-									if (ThIngy.Length > 1)
+									if (commandargs.Length > 1)
 									{
 										instance.hudcooldown = 0;
 									}
@@ -2957,8 +2957,8 @@ public partial class MainManager : MonoBehaviour
 							{
 								// Beating both high scores goes to arg 2. Beating one goes to arg
 								// 1.
-								if (instance.flagvar[28] > mkhs && instance.flagvar[29] > beehs) { ThIngy = new string[]{string.Empty, ThIngy[2]}; goto case Commands.Goto; }
-								else if (instance.flagvar[28] > mkhs || instance.flagvar[29] > beehs) {ThIngy = new string[]{string.Empty, ThIngy[1]}; goto case Commands.Goto; }
+								if (instance.flagvar[28] > mkhs && instance.flagvar[29] > beehs) { commandargs = new string[]{string.Empty, commandargs[2]}; goto case Commands.Goto; }
+								else if (instance.flagvar[28] > mkhs || instance.flagvar[29] > beehs) {commandargs = new string[]{string.Empty, commandargs[1]}; goto case Commands.Goto; }
 							
 								break;
 							}
@@ -2968,7 +2968,7 @@ public partial class MainManager : MonoBehaviour
 								if (PrizeBadges(true).Length > 1)
 								{
 									// "keep" carries on in the same box without clearing it.
-									ThIngy = new string[] { string.Empty, ThIngy[1], "keep" };
+									commandargs = new string[] { string.Empty, commandargs[1], "keep" };
 									goto case Commands.Goto;
 								}
 								else
@@ -2979,10 +2979,10 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Goto:
 							{
-								if (ThIngy[1] == "random")
+								if (commandargs[1] == "random")
 								{
 									// "random" picks one of the dialogue ids from arg 2 onward.
-									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[UnityEngine.Random.Range(2, ThIngy.Length)])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[UnityEngine.Random.Range(2, commandargs.Length)])), (float)linebreak, size.x, fonttype);
 
 									if (currentdialogue == diagstring.Count && !backtracking)
 									{
@@ -2995,18 +2995,18 @@ public partial class MainManager : MonoBehaviour
 								{
 									string nextextra = string.Empty;
 
-									if (ThIngy.Length > 2)
+									if (commandargs.Length > 2)
 									{
-										for (int k = 2; k < ThIngy.Length; k++)
+										for (int k = 2; k < commandargs.Length; k++)
 										{
-											nextextra = nextextra + "|" + ThIngy[k] + "|";
+											nextextra = nextextra + "|" + commandargs[k] + "|";
 										}
 									}
 
 									// Extra arguments are added as commands after the target text.
 									// A single "keep" stops the blank.
 									string nextextratext = nextextra == "|keep|" ? string.Empty : "|blank|";
-									text = nextextratext + OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[1])) + nextextra, (float)linebreak, size.x, fonttype);
+									text = nextextratext + OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[1])) + nextextra, (float)linebreak, size.x, fonttype);
 
 									if (currentdialogue == diagstring.Count && !backtracking)
 									{
@@ -3020,7 +3020,7 @@ public partial class MainManager : MonoBehaviour
 								// i=-1 restarts reading.
 								GlobalCommand(ref text);
 								i = -1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
@@ -3033,53 +3033,53 @@ public partial class MainManager : MonoBehaviour
 
 								if (command == Commands.Call)
 								{
-									newstring = GetDialogueText(System.Convert.ToInt32(ThIngy[1]));
+									newstring = GetDialogueText(System.Convert.ToInt32(commandargs[1]));
 								}
 								else if (command == Commands.Menu)
 								{
-									newstring = menutext[System.Convert.ToInt32(ThIngy[1])];
+									newstring = menutext[System.Convert.ToInt32(commandargs[1])];
 								}
 								else
 								{
-									newstring = instance.flagstring[System.Convert.ToInt32(ThIngy[1])];
+									newstring = instance.flagstring[System.Convert.ToInt32(commandargs[1])];
 								}
 
 								newstring = newstring.Replace("\r\n", "\n");
-								text = text.Replace("|" + thingy + "|", newstring);
+								text = text.Replace("|" + commandtext + "|", newstring);
 
 								// "true" re-wraps the text after the insertion.
-								if (ThIngy.Length > 2 && ThIngy[2] == "true")
+								if (commandargs.Length > 2 && commandargs[2] == "true")
 								{
 									text = OrganizeLines(text, (float)linebreak, size.x, fonttype);
 								}
 
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
 							case Commands.Anstring:
 							{
-								int itemid = ThIngy[1].Contains("var") ? instance.flagvar[System.Convert.ToInt32(ThIngy[1].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[1]);
-								int itemtype = ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : 0;
-								text = text.Replace("|" + thingy + "|", itemtype == 0 ? itemdata[0, itemid, 3] : badgedata[itemid, 6]);
+								int itemid = commandargs[1].Contains("var") ? instance.flagvar[System.Convert.ToInt32(commandargs[1].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[1]);
+								int itemtype = commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : 0;
+								text = text.Replace("|" + commandtext + "|", itemtype == 0 ? itemdata[0, itemid, 3] : badgedata[itemid, 6]);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
 							case Commands.Var:
 							{
-								if (ThIngy.Length == 2)
+								if (commandargs.Length == 2)
 								{
-									string value = instance.flagvar[System.Convert.ToInt32(ThIngy[1])].ToString();
-									text = text.Replace("|" + thingy + "|", value);
+									string value = instance.flagvar[System.Convert.ToInt32(commandargs[1])].ToString();
+									text = text.Replace("|" + commandtext + "|", value);
 									i = i - 1;
-									MakeExtra = true;
+									keepindex = true;
 								}
 								else
 								{
-									instance.flagvar[System.Convert.ToInt32(ThIngy[1])] = GetValueFromString(ThIngy[2]);
+									instance.flagvar[System.Convert.ToInt32(commandargs[1])] = GetValueFromString(commandargs[2]);
 								}
 								break;
 							}
@@ -3088,9 +3088,9 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Medaltotal:
 							{
 								string total = command == Commands.Cberrytotal ? CrystalBerryAmmount().ToString() : instance.badges.Count.ToString();
-								text = text.Replace("|" + thingy + "|", total);
+								text = text.Replace("|" + commandtext + "|", total);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
@@ -3098,18 +3098,18 @@ public partial class MainManager : MonoBehaviour
 							{
 								string value = string.Empty;
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									value = instance.flags[instance.flagvar[System.Convert.ToInt32(ThIngy[2])]].ToString();
+									value = instance.flags[instance.flagvar[System.Convert.ToInt32(commandargs[2])]].ToString();
 								}
 								else
 								{
-									value = instance.flags[System.Convert.ToInt32(ThIngy[1])].ToString();
+									value = instance.flags[System.Convert.ToInt32(commandargs[1])].ToString();
 								}
 
-								text = text.Replace("|" + thingy + "|", value);
+								text = text.Replace("|" + commandtext + "|", value);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
@@ -3117,27 +3117,27 @@ public partial class MainManager : MonoBehaviour
 							{
 								string value = string.Empty;
 
-								if (ThIngy[1] == "var")
+								if (commandargs[1] == "var")
 								{
-									value = instance.flagvar[System.Convert.ToInt32(ThIngy[2])].ToString();
+									value = instance.flagvar[System.Convert.ToInt32(commandargs[2])].ToString();
 								}
 								else
 								{
-									value = ThIngy[1];
+									value = commandargs[1];
 								}
 
 								// Amounts equal to 1 use the singular currency word from menu text
 								// 0. Others use the plural from menu text 1.
 								value = value + " " + menutext[System.Convert.ToInt32(value) == 1 ? 0 : 1];
-								text = text.Replace("|" + thingy + "|", value);
+								text = text.Replace("|" + commandtext + "|", value);
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
 							case Commands.Kill:
 							{
-								EntityControl entity = GetEntity(ThIngy[1], caller.entity);
+								EntityControl entity = GetEntity(commandargs[1], caller.entity);
 
 								if (entity.npcdata != null)
 								{
@@ -3173,13 +3173,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Position:
 							{
-								textholder.transform.localPosition = new Vector3(textholder.transform.localPosition.x, (float)System.Convert.ToDouble(ThIngy[1]), textholder.transform.localPosition.z);
+								textholder.transform.localPosition = new Vector3(textholder.transform.localPosition.x, (float)System.Convert.ToDouble(commandargs[1]), textholder.transform.localPosition.z);
 								break;
 							}
 
 							case Commands.Boxstyle:
 							{
-								if (ThIngy[1] == "-1")
+								if (commandargs[1] == "-1")
 								{
 									// -1 hides the box and its tail.
 									containerholder.GetComponent<SpriteRenderer>().enabled = false;
@@ -3187,14 +3187,14 @@ public partial class MainManager : MonoBehaviour
 								}
 								else if (containeranimator != null)
 								{
-									containeranimator.Play(ThIngy[1]);
+									containeranimator.Play(commandargs[1]);
 								}
 								break;
 							}
 
 							case Commands.Boxspeed:
 							{
-								containerholder.GetComponent<DialogueAnim>().shrinkspeed = (float)System.Convert.ToDouble(ThIngy[1]);
+								containerholder.GetComponent<DialogueAnim>().shrinkspeed = (float)System.Convert.ToDouble(commandargs[1]);
 								break;
 							}
 
@@ -3204,34 +3204,34 @@ public partial class MainManager : MonoBehaviour
 
 								// The short form (type, redirect, cancel) shows 5 rows with
 								// descriptions and no selling.
-								if (ThIngy.Length == 4)
+								if (commandargs.Length == 4)
 								{
 									storeid = 0;
-									listtype = System.Convert.ToInt32(ThIngy[1]);
+									listtype = System.Convert.ToInt32(commandargs[1]);
 									listammount = 5;
-									listcancel = System.Convert.ToInt32(ThIngy[3]);
-									listredirect = System.Convert.ToInt32(ThIngy[2]);
+									listcancel = System.Convert.ToInt32(commandargs[3]);
+									listredirect = System.Convert.ToInt32(commandargs[2]);
 									listdesc = true;
 									listsell = false;
 								}
 								else
 								{
-									storeid = System.Convert.ToInt32(ThIngy[2]);
-									listcancel = System.Convert.ToInt32(ThIngy[6]);
-									listredirect = System.Convert.ToInt32(ThIngy[5]);
+									storeid = System.Convert.ToInt32(commandargs[2]);
+									listcancel = System.Convert.ToInt32(commandargs[6]);
+									listredirect = System.Convert.ToInt32(commandargs[5]);
 
-									if (ThIngy.Length < 8)
+									if (commandargs.Length < 8)
 									{
 										listammount = 5;
 									}
 									else
 									{
-										listammount = System.Convert.ToInt32(ThIngy[7]);
+										listammount = System.Convert.ToInt32(commandargs[7]);
 									}
 
-									listtype = System.Convert.ToInt32(ThIngy[1]);
-									listdesc = System.Convert.ToBoolean(ThIngy[3]);
-									listsell = System.Convert.ToBoolean(ThIngy[4]);
+									listtype = System.Convert.ToInt32(commandargs[1]);
+									listdesc = System.Convert.ToBoolean(commandargs[3]);
+									listsell = System.Convert.ToBoolean(commandargs[4]);
 								}
 
 								ShowItemList(listtype, defaultlistpos, listdesc, listsell);
@@ -3240,17 +3240,17 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Clonestring:
 							{
-								instance.flagstring[System.Convert.ToInt32(ThIngy[2])] = instance.flagstring[System.Convert.ToInt32(ThIngy[1])];
+								instance.flagstring[System.Convert.ToInt32(commandargs[2])] = instance.flagstring[System.Convert.ToInt32(commandargs[1])];
 								break;
 							}
 
 							case Commands.Checkmapflag:
 							{
-								if (map.mapflags[System.Convert.ToInt32(ThIngy[1])])
+								if (map.mapflags[System.Convert.ToInt32(commandargs[1])])
 								{
-									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[2])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[2])), (float)linebreak, size.x, fonttype);
 									instance.skiptext = false;
-									MakeExtra = true;
+									keepindex = true;
 									i = -1;
 								}
 								break;
@@ -3262,26 +3262,26 @@ public partial class MainManager : MonoBehaviour
 								{
 									bool passed = false;
 
-									switch (ThIngy[1])
+									switch (commandargs[1])
 									{
 										case "x":
-										passed = player.transform.position.x >= (float)System.Convert.ToDouble(ThIngy[2]);
+										passed = player.transform.position.x >= (float)System.Convert.ToDouble(commandargs[2]);
 										break;
 
 										case "y":
-										passed = player.transform.position.y >= (float)System.Convert.ToDouble(ThIngy[2]);
+										passed = player.transform.position.y >= (float)System.Convert.ToDouble(commandargs[2]);
 										break;
 
 										case "z":
-										passed = player.transform.position.z >= (float)System.Convert.ToDouble(ThIngy[2]);
+										passed = player.transform.position.z >= (float)System.Convert.ToDouble(commandargs[2]);
 										break;
 									}
 
 									if (!passed)
 									{
-										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[3])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[3])), (float)linebreak, size.x, fonttype);
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 										i = -1;
 									}
 								}
@@ -3292,9 +3292,9 @@ public partial class MainManager : MonoBehaviour
 							{
 								if (FindObjectsOfType<MiniBubble>().Length > 0)
 								{
-									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[1])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[1])), (float)linebreak, size.x, fonttype);
 									instance.skiptext = false;
-									MakeExtra = true;
+									keepindex = true;
 									i = -1;
 								}
 								break;
@@ -3304,15 +3304,15 @@ public partial class MainManager : MonoBehaviour
 							{
 								if (caller != null)
 								{
-									EntityControl entity = GetEntity(ThIngy[1], caller.entity);
-									bool negate = ThIngy[2][0] == '!';
-									int animid = System.Convert.ToInt32(ThIngy[2].Replace("!", string.Empty));
+									EntityControl entity = GetEntity(commandargs[1], caller.entity);
+									bool negate = commandargs[2][0] == '!';
+									int animid = System.Convert.ToInt32(commandargs[2].Replace("!", string.Empty));
 
 									if (negate ? entity.animstate != animid : entity.animstate == animid)
 									{
-										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[3])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[3])), (float)linebreak, size.x, fonttype);
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 										i = -1;
 									}
 								}
@@ -3323,20 +3323,20 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Checkflag:
 							case Commands.Battlewon:
 							{
-								if (ThIngy[1] == "var")
+								if (commandargs[1] == "var")
 								{
-									if (instance.flagvar[System.Convert.ToInt32(ThIngy[2])] != System.Convert.ToInt32(ThIngy[3]))
+									if (instance.flagvar[System.Convert.ToInt32(commandargs[2])] != System.Convert.ToInt32(commandargs[3]))
 									{
-										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[4])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[4])), (float)linebreak, size.x, fonttype);
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 										i = -1;
 									}
 								}
 								else
 								{
 									bool allchecked = false;
-									string[] flaglist = ThIngy[1].Split(new char[] { '@' });
+									string[] flaglist = commandargs[1].Split(new char[] { '@' });
 
 									if (flaglist.Length > 1)
 									{
@@ -3352,11 +3352,11 @@ public partial class MainManager : MonoBehaviour
 
 									if (allchecked || (flaglist.Length == 1 && 
 										((command == Commands.Battlewon && !battleresult) || 
-										(command != Commands.Battlewon && instance.flags[System.Convert.ToInt32(ThIngy[1])] == (command != Commands.Checkflag)))))
+										(command != Commands.Battlewon && instance.flags[System.Convert.ToInt32(commandargs[1])] == (command != Commands.Checkflag)))))
 									{
-										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[command == Commands.Battlewon ? 1 : 2])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[command == Commands.Battlewon ? 1 : 2])), (float)linebreak, size.x, fonttype);
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 										i = -1;
 									}
 								}
@@ -3365,13 +3365,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Entityalive:
 							{
-								EntityControl entity = GetEntity(System.Convert.ToInt32(ThIngy[1]));
+								EntityControl entity = GetEntity(System.Convert.ToInt32(commandargs[1]));
 
 								if (entity != null && entity.gameObject.activeInHierarchy)
 								{
-									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(ThIngy[2])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines(GetDialogueText(System.Convert.ToInt32(commandargs[2])), (float)linebreak, size.x, fonttype);
 									instance.skiptext = false;
-									MakeExtra = true;
+									keepindex = true;
 									i = -1;
 								}
 								break;
@@ -3381,20 +3381,20 @@ public partial class MainManager : MonoBehaviour
 							{
 								// With no index or "opt", the option last picked in the list is
 								// removed.
-								instance.items[IntFromString(ThIngy[1])].RemoveAt(ThIngy.Length == 2 || ThIngy[2] == "opt" ? listoption : IntFromString(ThIngy[2]));
+								instance.items[IntFromString(commandargs[1])].RemoveAt(commandargs.Length == 2 || commandargs[2] == "opt" ? listoption : IntFromString(commandargs[2]));
 								break;
 							}
 
 							case Commands.Removeitem:
 							{
-								if (ThIngy[1] == "3")
+								if (commandargs[1] == "3")
 								{
 									int[][] badgelist = instance.badges.ToArray();
 
 									// Removes only the first badge with a matching id.
 									for (int k = 0; k < instance.badges.Count; k++)
 									{
-										if (badgelist[k][0] == (ThIngy[2] == "var" ? instance.flagvar[System.Convert.ToInt32(ThIngy[3])] : System.Convert.ToInt32(ThIngy[2])))
+										if (badgelist[k][0] == (commandargs[2] == "var" ? instance.flagvar[System.Convert.ToInt32(commandargs[3])] : System.Convert.ToInt32(commandargs[2])))
 										{
 											instance.badges.RemoveAt(k);
 											break;
@@ -3403,19 +3403,19 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									int[] values = new int[ThIngy.Length - 1];
+									int[] values = new int[commandargs.Length - 1];
 
-									for (int k = 1; k < ThIngy.Length; k++)
+									for (int k = 1; k < commandargs.Length; k++)
 									{
-										if (ThIngy[k].Contains("var"))
+										if (commandargs[k].Contains("var"))
 										{
 											// A "var" argument reads flagvar from the next
 											// argument.
-											values[k - 1] = instance.flagvar[System.Convert.ToInt32(ThIngy[k + 1])];
+											values[k - 1] = instance.flagvar[System.Convert.ToInt32(commandargs[k + 1])];
 										}
 										else
 										{
-											values[k - 1] = System.Convert.ToInt32(ThIngy[k]);
+											values[k - 1] = System.Convert.ToInt32(commandargs[k]);
 										}
 									}
 
@@ -3426,30 +3426,30 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Getstorage:
 							{
-								text = text.Replace("|" + thingy + "|", (instance.maxstorage - instance.items[2].ToArray().Length).ToString());
+								text = text.Replace("|" + commandtext + "|", (instance.maxstorage - instance.items[2].ToArray().Length).ToString());
 								i = i - 1;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
 							case Commands.Button:
 							{
-								ButtonSprite control = new GameObject(thingy).AddComponent<ButtonSprite>();
+								ButtonSprite control = new GameObject(commandtext).AddComponent<ButtonSprite>();
 								int controltype = -1;
 							
-								if (ThIngy.Length >= 3)
+								if (commandargs.Length >= 3)
 								{
-									controltype = System.Convert.ToInt32(ThIngy[2]);
+									controltype = System.Convert.ToInt32(commandargs[2]);
 								}
 
 								string extratext = null;
 								
-								if (ThIngy.Length >= 4)
+								if (commandargs.Length >= 4)
 								{
-									extratext = ThIngy[3];
+									extratext = commandargs[3];
 								}
 									
-								int buton = System.Convert.ToInt32(ThIngy[1]);
+								int buton = System.Convert.ToInt32(commandargs[1]);
 								float extraspace = 0.25f;
 								bool longbutton = false;
 
@@ -3492,7 +3492,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Movewait:
 							{
-								EntityControl entity = GetEntity(ThIngy[1], (caller!= null ? caller.entity : null));
+								EntityControl entity = GetEntity(commandargs[1], (caller!= null ? caller.entity : null));
 
 								while(true)
 								{
@@ -3512,15 +3512,15 @@ public partial class MainManager : MonoBehaviour
 							case Commands.Move:
 							case Commands.Moveahead:
 							{
-								EntityControl entity = GetEntity(caller, ThIngy[1]);
+								EntityControl entity = GetEntity(caller, commandargs[1]);
 								entity.backsprite = false;
 								float stoppos = 0;
 
 								// "null" keeps the current Y height. Moveahead adds the target to
 								// the current position.
-								if (ThIngy[3] != "null")
+								if (commandargs[3] != "null")
 								{
-									stoppos = (float)System.Convert.ToDouble(ThIngy[3]);
+									stoppos = (float)System.Convert.ToDouble(commandargs[3]);
 								}
 								else
 								{
@@ -3531,26 +3531,26 @@ public partial class MainManager : MonoBehaviour
 								int followmove = 1;
 								int animaoverride = 0;
 							
-								if (ThIngy.Length > 5)
+								if (commandargs.Length > 5)
 								{
-									movespeed = (float)System.Convert.ToDouble(ThIngy[5]);
+									movespeed = (float)System.Convert.ToDouble(commandargs[5]);
 								}
 
-								if (ThIngy.Length > 6)
+								if (commandargs.Length > 6)
 								{
-									followmove = System.Convert.ToInt32(ThIngy[6]);
+									followmove = System.Convert.ToInt32(commandargs[6]);
 								}
 
-								if (ThIngy.Length > 7)
+								if (commandargs.Length > 7)
 								{
-									animaoverride = System.Convert.ToInt32(ThIngy[7]);
+									animaoverride = System.Convert.ToInt32(commandargs[7]);
 								}
 
 								entity.MoveTowards(
 									new Vector3(
-										(float)System.Convert.ToDouble(ThIngy[2]), 
+										(float)System.Convert.ToDouble(commandargs[2]), 
 										command == Commands.Move ? stoppos : 0,
-										(float)System.Convert.ToDouble(ThIngy[4])
+										(float)System.Convert.ToDouble(commandargs[4])
 									) + (command == Commands.Move ? Vector3.zero : entity.transform.position), 
 									movespeed, followmove, animaoverride
 								);
@@ -3563,7 +3563,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								if (pausemenu == null)
 								{
-									yield return new WaitForSeconds((float)System.Convert.ToDouble(ThIngy[1]));
+									yield return new WaitForSeconds((float)System.Convert.ToDouble(commandargs[1]));
 									instance.skiptext = false;
 								}
 
@@ -3575,24 +3575,24 @@ public partial class MainManager : MonoBehaviour
 								// Skipping cuts waits short, except inside minibubbles.
 								if (!instance.skiptext || minibubbleexit)
 								{
-									yield return new WaitForSeconds((float)System.Convert.ToDouble(ThIngy[1]));
+									yield return new WaitForSeconds((float)System.Convert.ToDouble(commandargs[1]));
 								}
 								break;
 							}
 
 							case Commands.Face:
 							{
-								if (ThIngy[1] == "party")
+								if (commandargs[1] == "party")
 								{
 									for (int k = 0; k < instance.playerdata.Length; k++)
 									{
 										if (caller != null)
 										{
-											instance.playerdata[k].entity.FaceTowards(GetEntity(caller, ThIngy[2]).transform.position);
+											instance.playerdata[k].entity.FaceTowards(GetEntity(caller, commandargs[2]).transform.position);
 										}
 										else
 										{
-											instance.playerdata[k].entity.FaceTowards(GetEntity(ThIngy[2]).transform.position);
+											instance.playerdata[k].entity.FaceTowards(GetEntity(commandargs[2]).transform.position);
 										}
 									}
 								}
@@ -3603,18 +3603,18 @@ public partial class MainManager : MonoBehaviour
 
 									if (caller != null)
 									{
-										maincall = GetEntity(ThIngy[1], caller.entity);
-										target = GetEntity(ThIngy[2], caller.entity);
+										maincall = GetEntity(commandargs[1], caller.entity);
+										target = GetEntity(commandargs[2], caller.entity);
 									}
 									else
 									{
-										maincall = GetEntity(ThIngy[1]);
-										target = GetEntity(ThIngy[2]);
+										maincall = GetEntity(commandargs[1]);
+										target = GetEntity(commandargs[2]);
 									}
 
 									maincall.flip = target.transform.position.x > maincall.transform.position.x;
 
-									if (ThIngy.Length > 3 && ThIngy[3] == "true")
+									if (commandargs.Length > 3 && commandargs[3] == "true")
 									{
 										target.FaceTowards(maincall.transform.position);
 									}
@@ -3625,19 +3625,19 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Camangle:
 							{
-								MainManager.instance.camangleoffset = new Vector3((float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[2]), (float)System.Convert.ToDouble(ThIngy[3]));
+								MainManager.instance.camangleoffset = new Vector3((float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[2]), (float)System.Convert.ToDouble(commandargs[3]));
 								break;
 							}
 
 							case Commands.Camoffset:
 							{
-								MainManager.instance.camoffset = new Vector3((float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[2]), (float)System.Convert.ToDouble(ThIngy[3]));
+								MainManager.instance.camoffset = new Vector3((float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[2]), (float)System.Convert.ToDouble(commandargs[3]));
 								break;
 							}
 
 							case Commands.Camspeed:
 							{
-								float newspeed = (float)System.Convert.ToDouble(ThIngy[1]);
+								float newspeed = (float)System.Convert.ToDouble(commandargs[1]);
 
 								// Zero or negative values fall back to 0.1.
 								if (newspeed > 0)
@@ -3654,12 +3654,12 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Camtarget:
 							{
-								if(ThIngy.Length > 2)
+								if(commandargs.Length > 2)
 								{
 									MainManager.instance.camtarget = null;
-									instance.camtargetpos = new Vector3((float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[2]), (float)System.Convert.ToDouble(ThIngy[3]));
+									instance.camtargetpos = new Vector3((float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[2]), (float)System.Convert.ToDouble(commandargs[3]));
 								}
-								else if(ThIngy[1] == "null")
+								else if(commandargs[1] == "null")
 								{
 									MainManager.instance.camtargetpos = null;
 									MainManager.instance.camtarget = null;
@@ -3667,7 +3667,7 @@ public partial class MainManager : MonoBehaviour
 								else
 								{
 									MainManager.instance.camtargetpos = null;
-									MainManager.instance.camtarget = GetEntity(ThIngy[1], caller != null ? caller.entity : null).transform;
+									MainManager.instance.camtarget = GetEntity(commandargs[1], caller != null ? caller.entity : null).transform;
 								}
 
 								break;
@@ -3687,13 +3687,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Flip:
 							{
-								if (ThIngy[1] == "party")
+								if (commandargs[1] == "party")
 								{
 									bool? state = null;
 
-									if (ThIngy.Length > 2)
+									if (commandargs.Length > 2)
 									{
-										state = System.Convert.ToBoolean(ThIngy[2]);
+										state = System.Convert.ToBoolean(commandargs[2]);
 									}
 
 									for (int k = 0; k < instance.playerdata.Length; k++)
@@ -3714,20 +3714,20 @@ public partial class MainManager : MonoBehaviour
 
 									if (caller != null)
 									{
-										entity = GetEntity(ThIngy[1], caller.entity);
+										entity = GetEntity(commandargs[1], caller.entity);
 									}
 									else
 									{
-										entity = GetEntity(ThIngy[1]);
+										entity = GetEntity(commandargs[1]);
 									}
 
-									if (ThIngy.Length == 2)
+									if (commandargs.Length == 2)
 									{
 										entity.flip = !entity.flip;
 									}
 									else
 									{
-										entity.flip = System.Convert.ToBoolean(ThIngy[2]);
+										entity.flip = System.Convert.ToBoolean(commandargs[2]);
 									}
 								}
 
@@ -3739,13 +3739,13 @@ public partial class MainManager : MonoBehaviour
 							{
 								exitonly = true;
 
-								if (ThIngy[1].Contains("var"))
+								if (commandargs[1].Contains("var"))
 								{
-									newmap = instance.flagvar[System.Convert.ToInt32(ThIngy[1].Replace("var", string.Empty))];
+									newmap = instance.flagvar[System.Convert.ToInt32(commandargs[1].Replace("var", string.Empty))];
 								}
 								else
 								{
-									newmap = System.Convert.ToInt32(ThIngy[1]);
+									newmap = System.Convert.ToInt32(commandargs[1]);
 								}
 							
 								// An id out of range is replaced with map 1.
@@ -3754,9 +3754,9 @@ public partial class MainManager : MonoBehaviour
 									newmap = 1;
 								}
 							
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									tempteleport = new Vector3((float)System.Convert.ToDouble(ThIngy[2]), (float)System.Convert.ToDouble(ThIngy[3]), (float)System.Convert.ToDouble(ThIngy[4]));							
+									tempteleport = new Vector3((float)System.Convert.ToDouble(commandargs[2]), (float)System.Convert.ToDouble(commandargs[3]), (float)System.Convert.ToDouble(commandargs[4]));							
 								}
 								else
 								{
@@ -3767,13 +3767,13 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Loadmap:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									LoadMap();
 								}
 								else
 								{
-									LoadMap(System.Convert.ToInt32(ThIngy[1]));
+									LoadMap(System.Convert.ToInt32(commandargs[1]));
 								}
 						
 								yield return null;
@@ -3785,10 +3785,10 @@ public partial class MainManager : MonoBehaviour
 								// 60 finished board quests counts as all of them.
 								if (instance.boardquests[2].Count >= 60)
 								{
-									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[1])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[1])), (float)linebreak, size.x, fonttype);
 									i = -1;
 									instance.skiptext = false;
-									MakeExtra = true;
+									keepindex = true;
 								}
 
 								break;
@@ -3796,39 +3796,39 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Checkvar:
 							{
-								if (ThIngy[1] == "atleast")
+								if (commandargs[1] == "atleast")
 								{
 									// "atleast" goes to arg 4 when less. "moreand" goes when
 									// greater or equal. A plain form goes when equal.
-									if (instance.flagvar[System.Convert.ToInt32(ThIngy[2])] < (ThIngy[3].Contains("var") ? 
-										instance.flagvar[System.Convert.ToInt32(ThIngy[3].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[3])))
+									if (instance.flagvar[System.Convert.ToInt32(commandargs[2])] < (commandargs[3].Contains("var") ? 
+										instance.flagvar[System.Convert.ToInt32(commandargs[3].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[3])))
 									{
-										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[4])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[4])), (float)linebreak, size.x, fonttype);
 										i = -1;
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 									}
 								}
-								else if (ThIngy[1] == "moreand")
+								else if (commandargs[1] == "moreand")
 								{
 
-									if (instance.flagvar[System.Convert.ToInt32(ThIngy[2])] >= (ThIngy[3].Contains("var") ? 
-										instance.flagvar[System.Convert.ToInt32(ThIngy[3].Replace("var", string.Empty))] : System.Convert.ToInt32(ThIngy[3])))
+									if (instance.flagvar[System.Convert.ToInt32(commandargs[2])] >= (commandargs[3].Contains("var") ? 
+										instance.flagvar[System.Convert.ToInt32(commandargs[3].Replace("var", string.Empty))] : System.Convert.ToInt32(commandargs[3])))
 									{
-										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[4])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[4])), (float)linebreak, size.x, fonttype);
 										i = -1;
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 									}
 								}
 								else
 								{
-									if (instance.flagvar[System.Convert.ToInt32(ThIngy[1])] == System.Convert.ToInt32(ThIngy[2]))
+									if (instance.flagvar[System.Convert.ToInt32(commandargs[1])] == System.Convert.ToInt32(commandargs[2]))
 									{
-										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[3])), (float)linebreak, size.x, fonttype);
+										text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[3])), (float)linebreak, size.x, fonttype);
 										i = -1;
 										instance.skiptext = false;
-										MakeExtra = true;
+										keepindex = true;
 									}
 								}
 
@@ -3837,22 +3837,22 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Common:
 							{
-								text = OrganizeLines("|blank|" + commondialogue[System.Convert.ToInt32(ThIngy[1])], (float)linebreak, size.x, fonttype);
+								text = OrganizeLines("|blank|" + commondialogue[System.Convert.ToInt32(commandargs[1])], (float)linebreak, size.x, fonttype);
 								i = -1;
 								instance.skiptext = false;
-								MakeExtra = true;
+								keepindex = true;
 								break;
 							}
 
 							case Commands.Fademusic:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									FadeMusic(0.025f);
 								}
 								else
 								{
-									FadeMusic((float)System.Convert.ToDouble(ThIngy[1]));
+									FadeMusic((float)System.Convert.ToDouble(commandargs[1]));
 								}
 
 								break;
@@ -3865,28 +3865,28 @@ public partial class MainManager : MonoBehaviour
 								int fadecolor = 0;
 								int overrider = 0;
 
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									fadespeed = (float)System.Convert.ToDouble(ThIngy[1]);
+									fadespeed = (float)System.Convert.ToDouble(commandargs[1]);
 								}
 
-								if (ThIngy.Length > 2)
+								if (commandargs.Length > 2)
 								{
-									fadecolor = System.Convert.ToInt32(ThIngy[2]);
+									fadecolor = System.Convert.ToInt32(commandargs[2]);
 								}
 
-								if (ThIngy.Length > 3 && char.IsNumber(ThIngy[3][0]))
+								if (commandargs.Length > 3 && char.IsNumber(commandargs[3][0]))
 								{
-									overrider = System.Convert.ToInt32(ThIngy[3]);
+									overrider = System.Convert.ToInt32(commandargs[3]);
 								}
 
 								PlayTransition(
-									(int)Enum.Parse(typeof(Transitions), ThIngy[0], true), fadecolor, fadespeed,
+									(int)Enum.Parse(typeof(Transitions), commandargs[0], true), fadecolor, fadespeed,
 									overrider == 0 ? Color.black : instance.textcolors[overrider]);
 
 								// "kill" removes the caller while the screen is faded out, then
 								// fades back in.
-								if (command == Commands.FadeIn && ThIngy.Length > 3 && ThIngy[3] == "kill" && caller != null)
+								if (command == Commands.FadeIn && commandargs.Length > 3 && commandargs[3] == "kill" && caller != null)
 								{
 									caller.entity.talking = false;
 									// Waits longer for slower fades. For example, speed 0.1 waits
@@ -3905,7 +3905,7 @@ public partial class MainManager : MonoBehaviour
 								if (caller != null)
 								{
 									EntityControl oldfollowing = map.chompy != null ? map.chompy.following : null;
-									bool togglebox = ThIngy[2] == "true";
+									bool togglebox = commandargs[2] == "true";
 									bool oldoverride = instance.overridefollower;
 									bool facecaller = false;
 									instance.overridefollower = true;
@@ -3914,15 +3914,15 @@ public partial class MainManager : MonoBehaviour
 									// of the caller.
 									float distance = caller.entity.ccol.radius * 3f + 0.1f;
 
-									if (ThIngy.Length >= 4)
+									if (commandargs.Length >= 4)
 									{
-										if (char.IsNumber(ThIngy[3][0]))
+										if (char.IsNumber(commandargs[3][0]))
 										{
-											distance = (float)System.Convert.ToDouble(ThIngy[3]);
+											distance = (float)System.Convert.ToDouble(commandargs[3]);
 										}
 										else
 										{
-											facecaller = System.Convert.ToBoolean(ThIngy[3]);
+											facecaller = System.Convert.ToBoolean(commandargs[3]);
 										}
 									}
 
@@ -3931,7 +3931,7 @@ public partial class MainManager : MonoBehaviour
 									Vector3 alignpos = caller.transform.position + instance.globalcamdir.right.normalized * distance;
 									Vector3 aligndir = instance.globalcamdir.right.normalized;
 
-									switch (ThIngy[1])
+									switch (commandargs[1])
 									{
 										case "left":
 										alignpos = caller.transform.position - instance.globalcamdir.right.normalized * distance;
@@ -4072,44 +4072,44 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Ignorenext:
 							{
-								ignorecommands = System.Convert.ToInt32(ThIngy[1]);
+								ignorecommands = System.Convert.ToInt32(commandargs[1]);
 								break;
 							}
 
 							case Commands.Sizemulti:
 							{
 								// Multiplies the current size and then goes through Size.
-								ThIngy = new string[]{string.Empty, string.Empty + (size.x * ((float)System.Convert.ToDouble(ThIngy[1]))), 
-									string.Empty + (size.y * ((float)System.Convert.ToDouble(ThIngy[2])))};
+								commandargs = new string[]{string.Empty, string.Empty + (size.x * ((float)System.Convert.ToDouble(commandargs[1]))), 
+									string.Empty + (size.y * ((float)System.Convert.ToDouble(commandargs[2])))};
 								goto case Commands.Size;
 							}
 
 							case Commands.Size:
 							{
-								if (!sizelock || (ThIngy.Length > 3 && ThIngy[3] == "force"))
+								if (!sizelock || (commandargs.Length > 3 && commandargs[3] == "force"))
 								{
 									// "unpause" only applies when an item list is open outside the
 									// pause menu.
-									if (ThIngy[1] == "unpause" && pausemenu == null && instance.inlist)
+									if (commandargs[1] == "unpause" && pausemenu == null && instance.inlist)
 									{
 										size = new Vector2(
-																ThIngy[2] == "x" ? size.x : (float)System.Convert.ToDouble(ThIngy[2]), 
-																ThIngy[3] == "y" ? size.y : (float)System.Convert.ToDouble(ThIngy[ThIngy.Length == 3 ? 2 : 3]));
+																commandargs[2] == "x" ? size.x : (float)System.Convert.ToDouble(commandargs[2]), 
+																commandargs[3] == "y" ? size.y : (float)System.Convert.ToDouble(commandargs[commandargs.Length == 3 ? 2 : 3]));
 									}
-									else if (ThIngy[1] != "unpause")
+									else if (commandargs[1] != "unpause")
 									{
-										if (ThIngy.Length > 2)
+										if (commandargs.Length > 2)
 										{
 											// "x" keeps the size but reads size.y, not size.x.
-											size = new Vector2(ThIngy[1] == "x" ? size.y : (float)System.Convert.ToDouble(ThIngy[1]), 
-																ThIngy[2] == "y" ? size.y : (float)System.Convert.ToDouble(ThIngy[2]));
+											size = new Vector2(commandargs[1] == "x" ? size.y : (float)System.Convert.ToDouble(commandargs[1]), 
+																commandargs[2] == "y" ? size.y : (float)System.Convert.ToDouble(commandargs[2]));
 										}
 										else
 										{
-											size = new Vector2((float)System.Convert.ToDouble(ThIngy[1]), (float)System.Convert.ToDouble(ThIngy[1]));
+											size = new Vector2((float)System.Convert.ToDouble(commandargs[1]), (float)System.Convert.ToDouble(commandargs[1]));
 										}
 
-										if (ThIngy.Length > 3 && ThIngy[3] == "lock")
+										if (commandargs.Length > 3 && commandargs[3] == "lock")
 										{
 											sizelock = true;
 										}
@@ -4122,12 +4122,12 @@ public partial class MainManager : MonoBehaviour
 
 									if (!backtracking && dialogue)
 									{
-										tempdiag = (tempdiag + "|" + thingy + "|").ToString ();
+										tempdiag = (tempdiag + "|" + commandtext + "|").ToString ();
 									}
 
 									bleepvolume = size.magnitude;
 								}
-								else if (ThIngy.Length > 3 && ThIngy[3] == "unlock")
+								else if (commandargs.Length > 3 && commandargs[3] == "unlock")
 								{
 									sizelock = false;
 									goto case Commands.Size;
@@ -4139,7 +4139,7 @@ public partial class MainManager : MonoBehaviour
 							{
 								string bubbletext = string.Empty;
 
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									minibubbleexit = true;
 									// No arguments marks this text as a minibubble itself. It
@@ -4149,13 +4149,13 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									if (ThIngy[1][0] == '@')
+									if (commandargs[1][0] == '@')
 									{
-										bubbletext = ThIngy[1].Replace("}", ",").Replace("{", "|").Remove(0, 1);
+										bubbletext = commandargs[1].Replace("}", ",").Replace("{", "|").Remove(0, 1);
 									}
 									else
 									{
-										bubbletext = GetDialogueText(System.Convert.ToInt32(ThIngy[1]));
+										bubbletext = GetDialogueText(System.Convert.ToInt32(commandargs[1]));
 									}
 
 									Vector3 catchbubble = new Vector3(0, 1.0f, 10);
@@ -4167,27 +4167,27 @@ public partial class MainManager : MonoBehaviour
 									}
 									else if (caller != null)
 									{
-										action = GetEntity(ThIngy[2], caller.entity);
+										action = GetEntity(commandargs[2], caller.entity);
 									}
 									else
 									{
-										action = GetEntity(ThIngy[2]);
+										action = GetEntity(commandargs[2]);
 									}
 
 									if (action != null)
 									{
-										if(ThIngy.Length > 4)
+										if(commandargs.Length > 4)
 										{
-											catchbubble = new Vector3((float)System.Convert.ToDouble(ThIngy[3]), (float)System.Convert.ToDouble(ThIngy[4]), 10);
+											catchbubble = new Vector3((float)System.Convert.ToDouble(commandargs[3]), (float)System.Convert.ToDouble(commandargs[4]), 10);
 										}
 										else
 										{
 											float getentitypos = MainCamera.WorldToViewportPoint(action.transform.position).x - 0.5f;
 											float entityoffset = 0.85f;
 											
-											if (ThIngy.Length == 4)
+											if (commandargs.Length == 4)
 											{
-												entityoffset = (float)System.Convert.ToDouble(ThIngy[3]);
+												entityoffset = (float)System.Convert.ToDouble(commandargs[3]);
 											}
 
 											catchbubble = GetMinibubblePos(getentitypos, entityoffset);
@@ -4203,7 +4203,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Destroyminibubble:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									for (int k = 0; k < onlybubbles.ToArray().Length; k++)
 									{
@@ -4215,7 +4215,7 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									int index = System.Convert.ToInt32(ThIngy[1]);
+									int index = System.Convert.ToInt32(commandargs[1]);
 
 									if (index < onlybubbles.ToArray().Length)
 									{
@@ -4237,7 +4237,7 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Waitminibubble:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									while(true)
 									{
@@ -4263,7 +4263,7 @@ public partial class MainManager : MonoBehaviour
 								}
 								else
 								{
-									int index = System.Convert.ToInt32(ThIngy[1]);
+									int index = System.Convert.ToInt32(commandargs[1]);
 									
 									while(true)
 									{
@@ -4294,18 +4294,18 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Event:
 							{
-								if (char.IsNumber(ThIngy[1][0]))
+								if (char.IsNumber(commandargs[1][0]))
 								{
 									// A numeric id starts an event and closes the box without
 									// giving control back.
-									events.StartEvent(System.Convert.ToInt32(ThIngy[1]), caller);	
+									events.StartEvent(System.Convert.ToInt32(commandargs[1]), caller);	
 									keepfollower = true;
 									insidemessage = true;
 									exitonly = true;
 								}
 								else
 								{
-									instance.inevent = System.Convert.ToBoolean(ThIngy[1]);
+									instance.inevent = System.Convert.ToBoolean(commandargs[1]);
 								}
 
 								break;
@@ -4313,8 +4313,8 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Camlimit:
 							{
-								map.camlimitneg = VectorFromString(new string[]{ThIngy[1], ThIngy[2], ThIngy[3]});
-								map.camlimitpos = VectorFromString(new string[]{ThIngy[4], ThIngy[5], ThIngy[6]});
+								map.camlimitneg = VectorFromString(new string[]{commandargs[1], commandargs[2], commandargs[3]});
+								map.camlimitpos = VectorFromString(new string[]{commandargs[4], commandargs[5], commandargs[6]});
 								break;
 							}
 
@@ -4329,18 +4329,18 @@ public partial class MainManager : MonoBehaviour
 								Vector3? newpos = null;
 								Vector3? newcam = null;
 								
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									oldpos = VectorFromString(new string[]{ThIngy[1], ThIngy[2], ThIngy[3]});
+									oldpos = VectorFromString(new string[]{commandargs[1], commandargs[2], commandargs[3]});
 								}
 
-								if (ThIngy.Length > 5)
+								if (commandargs.Length > 5)
 								{
-									newpos = VectorFromString(new string[]{ThIngy[5], ThIngy[6], ThIngy[7]});
-									newcam = VectorFromString(new string[] {ThIngy[8], ThIngy[9], ThIngy[10]});
+									newpos = VectorFromString(new string[]{commandargs[5], commandargs[6], commandargs[7]});
+									newcam = VectorFromString(new string[] {commandargs[8], commandargs[9], commandargs[10]});
 								}
 
-								chaptername = instance.StartCoroutine(InnSleep(caller, oldpos, ThIngy.Length > 4 && ThIngy[4] == "true", false, newpos, newcam));
+								chaptername = instance.StartCoroutine(InnSleep(caller, oldpos, commandargs.Length > 4 && commandargs[4] == "true", false, newpos, newcam));
 								
 								while (true)
 								{
@@ -4363,7 +4363,7 @@ public partial class MainManager : MonoBehaviour
 								// Loads lore line flagvar[0], takes the text after '@', and adds
 								// commands that switch the box style and go to dialogue 1.
 								instance.flagstring[0] = Resources.Load<TextAsset>("Data/Dialogues" + languageid + "/LoreText").ToString().Split(new char[] { '\n' })[instance.flagvar[0]].Split(new char[] { '@' })[1] + "|break||hide||fwait,0.05||boxstyle,3||fwait,0.05||hide||goto,1|";
-								ThIngy = new string[]{"string", "0", "true"};
+								commandargs = new string[]{"string", "0", "true"};
 								goto case Commands.String;
 							}
 					
@@ -4385,21 +4385,21 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Addquest:
 							{
-								if (ThIngy.Length == 2)
+								if (commandargs.Length == 2)
 								{
 									AddQuest(
-										System.Convert.ToInt32(ThIngy[1]));
+										System.Convert.ToInt32(commandargs[1]));
 								}
 								else
 								{
-									int newboard = System.Convert.ToInt32(ThIngy[2]);
+									int newboard = System.Convert.ToInt32(commandargs[2]);
 
 									if (newboard > 0)
 									{
 										UpdateJounal();
 									}
 
-									ChangeBoardQuest(System.Convert.ToInt32(ThIngy[1]), newboard);
+									ChangeBoardQuest(System.Convert.ToInt32(commandargs[1]), newboard);
 								}
 								break;
 							}
@@ -4410,7 +4410,7 @@ public partial class MainManager : MonoBehaviour
 
 								if (spr != null)
 								{
-									spr.sortingOrder = System.Convert.ToInt32(ThIngy[1]);
+									spr.sortingOrder = System.Convert.ToInt32(commandargs[1]);
 								}
 								break;
 							}
@@ -4419,13 +4419,13 @@ public partial class MainManager : MonoBehaviour
 							{
 								// With 3 arguments this goes when the flag is false. With 4 it
 								// goes when the flag equals arg 3.
-								if (ThIngy.Length < 4 && !instance.regionalflags[System.Convert.ToInt32(ThIngy[1])] ||
-									ThIngy.Length == 4 && instance.regionalflags[System.Convert.ToInt32(ThIngy[1])] == System.Convert.ToBoolean(ThIngy[3]))
+								if (commandargs.Length < 4 && !instance.regionalflags[System.Convert.ToInt32(commandargs[1])] ||
+									commandargs.Length == 4 && instance.regionalflags[System.Convert.ToInt32(commandargs[1])] == System.Convert.ToBoolean(commandargs[3]))
 								{
-									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(ThIngy[2])), (float)linebreak, size.x, fonttype);
+									text = OrganizeLines("|blank|" + GetDialogueText(System.Convert.ToInt32(commandargs[2])), (float)linebreak, size.x, fonttype);
 									i = -1;
 									instance.skiptext = false;
-									MakeExtra = true;
+									keepindex = true;
 								}
 
 								break;
@@ -4433,13 +4433,13 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Limit:
 							{
-								if (ThIngy[1] == "null")
+								if (commandargs[1] == "null")
 								{
 									linebreak = null;
 								}
 								else
 								{
-									linebreak = (float)System.Convert.ToDouble(ThIngy[1]);
+									linebreak = (float)System.Convert.ToDouble(commandargs[1]);
 								}
 
 								break;
@@ -4447,39 +4447,39 @@ public partial class MainManager : MonoBehaviour
 					
 							case Commands.Addprize:
 							{
-								AddPrizeMedal(System.Convert.ToInt32(ThIngy[1]));
+								AddPrizeMedal(System.Convert.ToInt32(commandargs[1]));
 								break;
 							}
 
 							case Commands.Itemname:
 							{
-								if (ThIngy.Length >= 3 && ThIngy[2] == "1")
+								if (commandargs.Length >= 3 && commandargs[2] == "1")
 								{
-									instance.flagstring[ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : 0] = badgedata[IntFromString(ThIngy[1]), 0];
+									instance.flagstring[commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : 0] = badgedata[IntFromString(commandargs[1]), 0];
 								}
 								else
 								{
-									instance.flagstring[ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : 0] = itemdata[0, IntFromString(ThIngy[1]), 0];
+									instance.flagstring[commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : 0] = itemdata[0, IntFromString(commandargs[1]), 0];
 								}
 								break;
 							}
 
 							case Commands.Itemvalue:
 							{
-								if (ThIngy.Length >= 3 && ThIngy[2] == "1")
+								if (commandargs.Length >= 3 && commandargs[2] == "1")
 								{
-									instance.flagvar[ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : 0] = System.Convert.ToInt32(badgedata[IntFromString(ThIngy[1]), 5]);
+									instance.flagvar[commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : 0] = System.Convert.ToInt32(badgedata[IntFromString(commandargs[1]), 5]);
 								}
 								else
 								{
-									instance.flagvar[ThIngy.Length > 2 ? System.Convert.ToInt32(ThIngy[2]) : 0] = System.Convert.ToInt32(itemdata[0, IntFromString(ThIngy[1]), 4]);
+									instance.flagvar[commandargs.Length > 2 ? System.Convert.ToInt32(commandargs[2]) : 0] = System.Convert.ToInt32(itemdata[0, IntFromString(commandargs[1]), 4]);
 								}
 								break;
 							}
 
 							case Commands.Particle:
 							{
-								PlayParticle(ThIngy[1], (GetEntity(caller, ThIngy[2])).transform.position + VectorFromString(new string[]{ThIngy[3], ThIngy[4], ThIngy[5]}));
+								PlayParticle(commandargs[1], (GetEntity(caller, commandargs[2])).transform.position + VectorFromString(new string[]{commandargs[3], commandargs[4], commandargs[5]}));
 								break;
 							}
 
@@ -4488,20 +4488,20 @@ public partial class MainManager : MonoBehaviour
 								Vector3 newpos = player.transform.position;
 								int extraspawn = 300;
 
-								if (ThIngy.Length > 3)
+								if (commandargs.Length > 3)
 								{
-									newpos = new Vector3((float)System.Convert.ToDouble(ThIngy[3]), (float)System.Convert.ToDouble(ThIngy[4]), (float)System.Convert.ToDouble(ThIngy[5]));
+									newpos = new Vector3((float)System.Convert.ToDouble(commandargs[3]), (float)System.Convert.ToDouble(commandargs[4]), (float)System.Convert.ToDouble(commandargs[5]));
 								}
 
-								if (ThIngy.Length > 6)
+								if (commandargs.Length > 6)
 								{
-									extraspawn = System.Convert.ToInt32(ThIngy[6]);
+									extraspawn = System.Convert.ToInt32(commandargs[6]);
 								}
 
 								NPCControl obj = EntityControl.CreateItem(
 									newpos, 
-									System.Convert.ToInt32(ThIngy[1]),
-									System.Convert.ToInt32(ThIngy[2]),
+									System.Convert.ToInt32(commandargs[1]),
+									System.Convert.ToInt32(commandargs[2]),
 									Vector3.zero,
 									extraspawn
 								);
@@ -4513,28 +4513,28 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Alwaysactive:
 							{
-								GetEntity(ThIngy[1], caller.entity).alwaysactive = System.Convert.ToBoolean(ThIngy[2]);
+								GetEntity(commandargs[1], caller.entity).alwaysactive = System.Convert.ToBoolean(commandargs[2]);
 								break;
 							}
 					
 							case Commands.Updateanim:
 							{
-								GetEntity(ThIngy[1], caller.entity).UpdateAnimSpecific();
+								GetEntity(commandargs[1], caller.entity).UpdateAnimSpecific();
 								break;
 							}
 
 							case Commands.Removebadgeshop:
 							{
-								int shopid = System.Convert.ToInt32(ThIngy[1]);
+								int shopid = System.Convert.ToInt32(commandargs[1]);
 								int badgeid = 0;
 
-								if (ThIngy[2] == "var")
+								if (commandargs[2] == "var")
 								{
-									badgeid = instance.flagvar[System.Convert.ToInt32(ThIngy[3])];
+									badgeid = instance.flagvar[System.Convert.ToInt32(commandargs[3])];
 								}
 								else
 								{
-									badgeid = System.Convert.ToInt32(ThIngy[2]);
+									badgeid = System.Convert.ToInt32(commandargs[2]);
 								}
 
 								int[] badgepool = instance.avaliablebadgepool[shopid].ToArray();
@@ -4556,17 +4556,17 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Deathsmoke:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									DeathSmoke(parent.transform.position);
 								}
-								else if  (ThIngy.Length == 2)
+								else if  (commandargs.Length == 2)
 								{
-									DeathSmoke(GetEntity(ThIngy[1], caller.entity).transform.position);
+									DeathSmoke(GetEntity(commandargs[1], caller.entity).transform.position);
 								}
-								else if  (ThIngy.Length == 3)
+								else if  (commandargs.Length == 3)
 								{
-									DeathSmoke(GetEntity(ThIngy[1], caller.entity).transform.position, Vector3.one * (float)System.Convert.ToDouble(ThIngy[2]));
+									DeathSmoke(GetEntity(commandargs[1], caller.entity).transform.position, Vector3.one * (float)System.Convert.ToDouble(commandargs[2]));
 								}
 								break;
 							}
@@ -4575,13 +4575,13 @@ public partial class MainManager : MonoBehaviour
 							{
 								int newboard = 0;
 
-								if (char.IsNumber(ThIngy[1][0]))
+								if (char.IsNumber(commandargs[1][0]))
 								{
-									newboard = System.Convert.ToInt32(ThIngy[1]);
+									newboard = System.Convert.ToInt32(commandargs[1]);
 								}
 								else
 								{
-									newboard = (int)Enum.Parse(typeof(BoardQuests), ThIngy[1]);
+									newboard = (int)Enum.Parse(typeof(BoardQuests), commandargs[1]);
 								}
 
 								ChangeBoardQuest(newboard);
@@ -4590,21 +4590,21 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Textangle:
 							{
-								if (ThIngy.Length == 1)
+								if (commandargs.Length == 1)
 								{
 									textholder.transform.localEulerAngles = Vector3.zero;
 								}
 								else
 								{
 									textholder.transform.localEulerAngles = VectorFromString(new string[]{
-												ThIngy[1], ThIngy[2], ThIngy[3]});
+												commandargs[1], commandargs[2], commandargs[3]});
 								}
 								break;
 							}
 
 							case Commands.Completequest:
 							{
-								CompleteQuest(System.Convert.ToInt32(ThIngy[1]));
+								CompleteQuest(System.Convert.ToInt32(commandargs[1]));
 								break;
 							}
 
@@ -4665,9 +4665,9 @@ public partial class MainManager : MonoBehaviour
 
 							case Commands.Activateselectedquest:
 							{
-								if (ThIngy.Length > 1)
+								if (commandargs.Length > 1)
 								{
-									instance.flagvar[0] = GetValueFromString(ThIngy[1]);
+									instance.flagvar[0] = GetValueFromString(commandargs[1]);
 								}
 
 								instance.boardquests[0].Remove(instance.flagvar[0]);
@@ -4702,13 +4702,13 @@ public partial class MainManager : MonoBehaviour
 						ignorecommands--;
 					}
 
-					if(!MakeExtra)
+					if(!keepindex)
 					{
 						// Skips past the command body and its closing bar.
-						i = i + (thingy.Length + 1);
+						i = i + (commandtext.Length + 1);
 					}
 
-					MakeExtra = false;
+					keepindex = false;
 				}
 				else
 				{
@@ -4769,38 +4769,38 @@ public partial class MainManager : MonoBehaviour
 								tempdiag = tempdiag + text[i];
 							}
 
-							TextMesh cache = GetEmptyLetter();
+							TextMesh letterobj = GetEmptyLetter();
 
-							if (cache != null)
+							if (letterobj != null)
 							{
 								if (MakeTri)
 								{
-									cache.gameObject.layer = 15;
+									letterobj.gameObject.layer = 15;
 								}
 								else if (!tridimensional)
 								{
-									cache.gameObject.layer = 5;
+									letterobj.gameObject.layer = 5;
 								}
 								else
 								{
-									cache.gameObject.layer = 0;
+									letterobj.gameObject.layer = 0;
 								}
 									
-								cache.tag = "Letter";
-								SetLetter(ref cache, temperaryfonttype, string.Empty + text[i], 
+								letterobj.tag = "Letter";
+								SetLetter(ref letterobj, temperaryfonttype, string.Empty + text[i], 
 											textholder.transform, (new Vector2(xextra, linecount - 0.1f) + letteroffset),
 											instance.textcolors[color], sort, 
 											new Vector3(size.x, size.y, 1) * letterfixer);
 								
 								if (shadow != null)
 								{
-									MeshRenderer attach = cache.GetComponent<MeshRenderer>();
+									MeshRenderer attach = letterobj.GetComponent<MeshRenderer>();
 									lettershadow = GetEmptyLetter();
-									lettershadow.gameObject.layer = cache.gameObject.layer;
-									SetLetter(ref lettershadow, temperaryfonttype, cache.text, textholder.transform,
-															cache.transform.localPosition + (Vector3)shadow.Value, 
+									lettershadow.gameObject.layer = letterobj.gameObject.layer;
+									SetLetter(ref lettershadow, temperaryfonttype, letterobj.text, textholder.transform,
+															letterobj.transform.localPosition + (Vector3)shadow.Value, 
 															noletterfade ? Color.clear : new Color(0, 0, 0, 0.5f), 
-															attach.sortingOrder, cache.transform.localScale);	
+															attach.sortingOrder, letterobj.transform.localScale);	
 
 									if (noletterfade)
 									{
@@ -4812,7 +4812,7 @@ public partial class MainManager : MonoBehaviour
 
 								if (MakeRainbow || wavy || MakeGlitch || shaky || noletterfade)
 								{
-									cache.gameObject.AddComponent<FontEffects>().SetEffects(shaky, wavy, MakeRainbow, MakeGlitch, noletterfade, fonttype, i);
+									letterobj.gameObject.AddComponent<FontEffects>().SetEffects(shaky, wavy, MakeRainbow, MakeGlitch, noletterfade, fonttype, i);
 								}
 
 								xextra += GetLetterOffset(text[i], temperaryfonttype, size.x);
