@@ -186,11 +186,11 @@ public partial class BattleControl : MonoBehaviour {
 
         AudioClip tune = Resources.Load<AudioClip>("Audio/Music/LevelUp");
         AudioClip gameovermusic = Resources.Load<AudioClip>("Audio/Sounds/Gameover");
-        Sprite[] wskater = Resources.LoadAll<Sprite>("Sprites/Entities/defiantrootcitizens1");
+        Sprite[] charmdancesheet = Resources.LoadAll<Sprite>("Sprites/Entities/defiantrootcitizens1");
 
         MainManager.battle.damcounters = new List<Transform>();
 
-        MainManager.battle.charmdance = new Sprite[] { wskater[35], wskater[36] };
+        MainManager.battle.charmdance = new Sprite[] { charmdancesheet[35], charmdancesheet[36] };
 
         MainManager.battle.scopeequipped = MainManager.BadgeIsEquipped(17);
         MainManager.battle.dimmer = MainManager.NewSolidColor("MainDimmer", Color.black, 1, Vector3.zero, Vector2.one * 0.5f);

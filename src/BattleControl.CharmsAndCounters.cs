@@ -41,25 +41,25 @@ public partial class BattleControl : MonoBehaviour
                                 {
                                     intensity[a] = light[a].intensity;
                                 }
-                                float dan = 0;
+                                float fadetimer = 0;
                                 // Both fades last 40 framerate-tied ticks.
-                                float danm = 40;
+                                float fadeframes = 40;
                                 do
                                 {
-                                    dancer.color = new Color(1, 1, 1, Mathf.Lerp(0, 0.6f, dan / danm));
-                                    s.itself = new Vector3(0, Mathf.Lerp(0, 15, dan / danm));
+                                    dancer.color = new Color(1, 1, 1, Mathf.Lerp(0, 0.6f, fadetimer / fadeframes));
+                                    s.itself = new Vector3(0, Mathf.Lerp(0, 15, fadetimer / fadeframes));
                                     for (int a = 0; a < light.Length; a++)
                                     {
                                         if (light[a].enabled)
                                         {
                                             // Only enabled lights are dimmed, down to half their
                                             // saved intensity.
-                                            light[a].intensity = Mathf.Lerp(intensity[a], intensity[a] / 2, dan / danm);
+                                            light[a].intensity = Mathf.Lerp(intensity[a], intensity[a] / 2, fadetimer / fadeframes);
                                         }
                                     }
-                                    dan += MainManager.TieFramerate(1);
+                                    fadetimer += MainManager.TieFramerate(1);
                                     yield return null;
-                                } while (dan < danm);
+                                } while (fadetimer < fadeframes);
                                 yield return EventControl.halfsec;
                                 dancer.sprite = charmdance[1];
                                 Destroy(s);
@@ -113,20 +113,20 @@ public partial class BattleControl : MonoBehaviour
                                         break;
                                 }
                                 yield return EventControl.sec;
-                                dan = 0;
+                                fadetimer = 0;
                                 do
                                 {
-                                    dancer.color = new Color(1, 1, 1, Mathf.Lerp(0.6f, 0, dan / danm));
+                                    dancer.color = new Color(1, 1, 1, Mathf.Lerp(0.6f, 0, fadetimer / fadeframes));
                                     for (int a = 0; a < light.Length; a++)
                                     {
                                         if (light[a].enabled)
                                         {
-                                            light[a].intensity = Mathf.Lerp(intensity[a] / 2, intensity[a], dan / danm);
+                                            light[a].intensity = Mathf.Lerp(intensity[a] / 2, intensity[a], fadetimer / fadeframes);
                                         }
                                     }
-                                    dan += MainManager.TieFramerate(1);
+                                    fadetimer += MainManager.TieFramerate(1);
                                     yield return null;
-                                } while (dan < danm);
+                                } while (fadetimer < fadeframes);
                                 // Restores the saved values, since the last fade step can stop
                                 // just short of full brightness.
                                 for (int a = 0; a < light.Length; a++)
@@ -321,21 +321,21 @@ public partial class BattleControl : MonoBehaviour
         t = new Vector3(-15, 0);
         a = 0;
         b = speed;
-        bool dam = false;
+        bool hitdone = false;
         MainManager.PlaySound("FastWoosh");
         do
         {
             entity.transform.position = Vector3.Lerp(p, t, a / b);
-            if (!dam)
+            if (!hitdone)
             {
-                // Damage fires on the first frame past x = -4.5, and dam keeps it from firing
+                // Damage fires on the first frame past x = -4.5, and hitdone keeps it from firing
                 // again during the rest of the dash.
                 if (entity.transform.position.x < -4.5f)
                 {
                     MainManager.ShakeScreen(new Vector3(0.25f, 0), 0.65f, true);
                     MainManager.PlaySound("HugeHit");
                     PartyDamage(actionid, damage,AttackProperty.Flip,commandsuccess);
-                    dam = true;
+                    hitdone = true;
                 }
             }
             a += MainManager.TieFramerate(1);

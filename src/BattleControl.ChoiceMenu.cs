@@ -484,11 +484,11 @@ public partial class BattleControl : MonoBehaviour
                             {
 								// Column 10 allows living targets and column 12 allows downed
 								// ones; when both are false, any target is accepted.
-								bool valid1 = System.Convert.ToBoolean(MainManager.skilldata[tempskill, 10]);
-								bool valid2 = System.Convert.ToBoolean(MainManager.skilldata[tempskill, 12]);
-								if((valid1 && MainManager.instance.playerdata[target].hp > 0)
-									||(valid2 && MainManager.instance.playerdata[target].hp <= 0)
-									|| (!valid1 && !valid2))
+								bool allowsalive = System.Convert.ToBoolean(MainManager.skilldata[tempskill, 10]);
+								bool allowsdowned = System.Convert.ToBoolean(MainManager.skilldata[tempskill, 12]);
+								if((allowsalive && MainManager.instance.playerdata[target].hp > 0)
+									||(allowsdowned && MainManager.instance.playerdata[target].hp <= 0)
+									|| (!allowsalive && !allowsdowned))
 								{
 									// A member who is eaten can never receive a skill; the Cancel
 									// sound below plays for every rejected target.
@@ -728,7 +728,7 @@ public partial class BattleControl : MonoBehaviour
 			// to the receiver with its remaining turns, and those three stay on the giver.
 			int[][] temparray = MainManager.instance.playerdata[currentturn].condition.ToArray();
 			List<int[]> tempc = new List<int[]>();
-			bool pushy = false;
+			bool movedanycondition = false;
 			for (int i = 0; i < temparray.Length; i++)
 			{
 				switch ((MainManager.BattleCondition)temparray[i][0])
@@ -744,11 +744,11 @@ public partial class BattleControl : MonoBehaviour
 						break;
 					default:
 						MainManager.SetCondition((MainManager.BattleCondition)temparray[i][0], MainManager.instance.playerdata[option], temparray[i][1]);
-						if (!pushy)
+						if (!movedanycondition)
 						{
 							MainManager.PlaySound("Charge10");
 						}
-						pushy = true;
+						movedanycondition = true;
 						break;
 				}
 			}

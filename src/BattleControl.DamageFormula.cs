@@ -81,15 +81,15 @@ public partial class BattleControl : MonoBehaviour {
 	}
 
 	private int CalculateBaseDamage(MainManager.BattleData? attacker, ref MainManager.BattleData target, int basevalue, bool block, BattleControl.AttackProperty? property, ref bool weaknesshit, ref bool superguarded, BattleControl.DamageOverride[] overrides) {
-		bool flag = target.battleentity.CompareTag("Player");
+		bool targetisplayer = target.battleentity.CompareTag("Player");
 		// Damage pipeline order matters: attacker bonuses, then freeze break, then property
 		// effects and defense, then fall, then condition modifiers, then block, then caps. Each
 		// step adjusts basevalue that later steps read, so reordering changes results.
-		bool flag2 = false;
-		bool flag3 = false;
+		bool nofall = false;
+		bool noicebreak = false;
 		// Piercing only counts when the target lacks the AntiPierce weakness; when it counts,
 		// defense-based adjustments below are skipped.
-		bool flag4 = !HasWeakness(target, BattleControl.AttackProperty.AntiPierce) && property != null && (property == BattleControl.AttackProperty.Atleast1pierce || property == BattleControl.AttackProperty.Pierce);
+		bool piercing = !HasWeakness(target, BattleControl.AttackProperty.AntiPierce) && property != null && (property == BattleControl.AttackProperty.Atleast1pierce || property == BattleControl.AttackProperty.Pierce);
 		// pid is the attacking player's animid, or -1 for enemy or missing attackers; badge checks
 		// below key off it.
 		int pid = (attacker != null && attacker.Value.battleentity.CompareTag("Player")) ? attacker.Value.battleentity.animid : -1;
@@ -97,10 +97,10 @@ public partial class BattleControl : MonoBehaviour {
 			for (int i = 0; i < overrides.Length; i++) {
 				switch (overrides[i]) {
 				case BattleControl.DamageOverride.NoFall:
-					flag2 = true;
+					nofall = true;
 					break;
 				case BattleControl.DamageOverride.NoIceBreak:
-					flag3 = true;
+					noicebreak = true;
 					break;
 				}
 			}
@@ -134,8 +134,8 @@ public partial class BattleControl : MonoBehaviour {
 		}
 		// Hitting a frozen target always thaws it. Normally that adds +1 damage; with badge 46 on
 		// a player target the hit is halved instead.
-		if (MainManager.HasCondition(MainManager.BattleCondition.Freeze, target) > -1 && !flag3) {
-			if (attacker != null && flag && MainManager.BadgeIsEquipped(46, pid)) {
+		if (MainManager.HasCondition(MainManager.BattleCondition.Freeze, target) > -1 && !noicebreak) {
+			if (attacker != null && targetisplayer && MainManager.BadgeIsEquipped(46, pid)) {
 				// Only physical attacks pass the freeze back to the attacker; x stays 0 if the
 				// attacker is not found among enemydata, so enemy 0 would receive it then.
 				if (!nonphyscal) {
@@ -156,7 +156,7 @@ public partial class BattleControl : MonoBehaviour {
 			MainManager.RemoveCondition(MainManager.BattleCondition.Freeze, target);
 			target.battleentity.BreakIce();
 			// Thawing enemies may act again at once; thawed players lose one more turn.
-			if (!flag) {
+			if (!targetisplayer) {
 				target.cantmove = 0;
 			}
 			else {
@@ -165,25 +165,25 @@ public partial class BattleControl : MonoBehaviour {
 		}
 		// Numb reduces damage by 1 unless DefenseDown is active past index 0, the hit is a Flip,
 		// or it pierces.
-		if (MainManager.HasCondition(MainManager.BattleCondition.Numb, target) > -1 && MainManager.HasCondition(MainManager.BattleCondition.DefenseDown, target) <= 0 && (property == null || property != BattleControl.AttackProperty.Flip) && !flag4) {
+		if (MainManager.HasCondition(MainManager.BattleCondition.Numb, target) > -1 && MainManager.HasCondition(MainManager.BattleCondition.DefenseDown, target) <= 0 && (property == null || property != BattleControl.AttackProperty.Flip) && !piercing) {
 			basevalue--;
 		}
-		bool flag5 = MainManager.HasCondition(MainManager.BattleCondition.Sturdy, target) > -1;
-		bool flag6 = flag && MainManager.HasCondition(MainManager.BattleCondition.Sleep, target) > -1;
-		if (!flag && target.noexpatstart && !MainManager.instance.flags[162]) {
+		bool sturdy = MainManager.HasCondition(MainManager.BattleCondition.Sturdy, target) > -1;
+		bool playerasleep = targetisplayer && MainManager.HasCondition(MainManager.BattleCondition.Sleep, target) > -1;
+		if (!targetisplayer && target.noexpatstart && !MainManager.instance.flags[162]) {
 			basevalue++;
 		}
 		if (property != null) {
 			// Badge 43 lowers the status resistance roll by 15 points when a player hits an enemy.
 			// Example: poisonres 40 gives a 75% chance instead of 60%.
-			float x = attacker != null && !flag && MainManager.BadgeIsEquipped(43, MainManager.instance.playerdata[currentturn].trueid) ? 15f : 0f;
+			float x = attacker != null && !targetisplayer && MainManager.BadgeIsEquipped(43, MainManager.instance.playerdata[currentturn].trueid) ? 15f : 0f;
 			bool skipcalc = false;
 			switch (property) {
 			case BattleControl.AttackProperty.Poison:
 				// A status lands when a 0..99 roll is at least the (reduced) resistance;
 				// resistance 100 or more is full immunity, and blocking or Sturdy also prevents
 				// it.
-				if (!block && target.poisonres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.poisonres - x) && !flag5) {
+				if (!block && target.poisonres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.poisonres - x) && !sturdy) {
 					if (MainManager.SoundIsPlaying("Poison") == -1) {
 						MainManager.PlaySound("Poison");
 					}
@@ -191,24 +191,24 @@ public partial class BattleControl : MonoBehaviour {
 					MainManager.SetCondition(MainManager.BattleCondition.Poison, target, 2, pid);
 					// Badge 75 also inflicts the status back on the enemy attacker, if it is not
 					// immune.
-					if (flag && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.poisonres < 100) {
+					if (targetisplayer && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.poisonres < 100) {
 						MainManager.SetCondition(MainManager.BattleCondition.Poison, enemydata[GetEnemyID(attacker.Value.battleentity.transform)], 2);
 					}
 				}
 				break;
 			case AttackProperty.Numb:
-				if (!flag5 && target.numbres < 100 && !block && UnityEngine.Random.Range(0, 100) >= (int)(target.numbres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
+				if (!sturdy && target.numbres < 100 && !block && UnityEngine.Random.Range(0, 100) >= (int)(target.numbres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
 					if (MainManager.SoundIsPlaying("Numb") == -1) {
 						MainManager.PlaySound("Numb");
 					}
 					MainManager.RemoveCondition(MainManager.BattleCondition.Sleep, target);
 					MainManager.SetCondition(MainManager.BattleCondition.Numb, target, 2, pid);
 					target.isnumb = true;
-					if (!target.actimmobile && !flag) {
+					if (!target.actimmobile && !targetisplayer) {
 						target.cantmove = 1;
 					}
 					StatusFall(ref target);
-					if (flag) {
+					if (targetisplayer) {
 						if (attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.numbres < 100) {
 							AddDelayedCondition(GetEnemyID(attacker.Value.battleentity.transform), MainManager.BattleCondition.Numb);
 						}
@@ -221,12 +221,12 @@ public partial class BattleControl : MonoBehaviour {
 				}
 				break;
 			case AttackProperty.Sleep:
-				if (!flag5 && !block && target.sleepres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.sleepres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
+				if (!sturdy && !block && target.sleepres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.sleepres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
 					if (MainManager.SoundIsPlaying("Sleep") == -1) {
 						MainManager.PlaySound("Sleep");
 					}
 					// Sleep lasts 3 turns on a player who is already asleep, 2 otherwise.
-					MainManager.SetCondition(MainManager.BattleCondition.Sleep, target, flag6 ? 3 : 2, pid);
+					MainManager.SetCondition(MainManager.BattleCondition.Sleep, target, playerasleep ? 3 : 2, pid);
 					target.isasleep = true;
 					// Animation 25 is used for a flipped sleeper and 14 for an upright one.
 					if (MainManager.HasCondition(MainManager.BattleCondition.Flipped, target) > -1) {
@@ -236,7 +236,7 @@ public partial class BattleControl : MonoBehaviour {
 						target.battleentity.animstate = 14;
 					}
 					StatusFall(ref target);
-					if (flag) {
+					if (targetisplayer) {
 						if (attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.sleepres < 100) {
 							AddDelayedCondition(GetEnemyID(attacker.Value.battleentity.transform), MainManager.BattleCondition.Sleep);
 						}
@@ -247,12 +247,12 @@ public partial class BattleControl : MonoBehaviour {
 				}
 				break;
 			case BattleControl.AttackProperty.Freeze:
-				if (!flag5 && !block && target.freezeres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.freezeres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
+				if (!sturdy && !block && target.freezeres < 100 && UnityEngine.Random.Range(0, 100) >= (int)(target.freezeres - x) && (!CanBeToppled(target) || MainManager.HasCondition(MainManager.BattleCondition.Topple, target) == -1)) {
 					MainManager.RemoveCondition(MainManager.BattleCondition.Sleep, target);
 					MainManager.RemoveCondition(MainManager.BattleCondition.Topple, target);
 					// Enemies stay frozen one turn, players two.
-					MainManager.SetCondition(MainManager.BattleCondition.Freeze, target, flag ? 2 : 1, pid);
-					if (!flag) {
+					MainManager.SetCondition(MainManager.BattleCondition.Freeze, target, targetisplayer ? 2 : 1, pid);
+					if (!targetisplayer) {
 						// Enemies with an ice animation become encased: +70 freeze resistance and
 						// their weaknesses are replaced with only HornExtraDamage. The same area
 						// check as in CanBeOnFire applies.
@@ -265,7 +265,7 @@ public partial class BattleControl : MonoBehaviour {
 							target.freezeres += HardMode() ? 18 : 13;
 						}
 					}
-					if (flag && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.freezeres < 100) {
+					if (targetisplayer && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.freezeres < 100) {
 						AddDelayedCondition(GetEnemyID(attacker.Value.battleentity.transform), MainManager.BattleCondition.Freeze);
 					}
 					target.battleentity.Freeze();
@@ -273,7 +273,7 @@ public partial class BattleControl : MonoBehaviour {
 				}
 				break;
 			case BattleControl.AttackProperty.Fire:
-				if (!flag5 && !block && CanBeOnFire(target)) {
+				if (!sturdy && !block && CanBeOnFire(target)) {
 					if (MainManager.SoundIsPlaying("Flame") == -1) {
 						MainManager.PlaySound("Flame");
 					}
@@ -281,13 +281,13 @@ public partial class BattleControl : MonoBehaviour {
 					MainManager.SetCondition(MainManager.BattleCondition.Fire, target, 2, pid);
 					// Reflected fire checks the attacker's poison resistance, not a fire
 					// resistance.
-					if (flag && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.poisonres < 100) {
+					if (targetisplayer && attacker != null && MainManager.BadgeIsEquipped(75, pid) && attacker.Value.poisonres < 100) {
 						MainManager.SetCondition(MainManager.BattleCondition.Fire, enemydata[GetEnemyID(attacker.Value.battleentity.transform)], 2);
 					}
 				}
 				break;
 			case AttackProperty.Flip:
-				bool flag7 = false;
+				bool alreadyflipped = false;
 				// A Flip on an upright target ignores all but one point of defense and skips the
 				// normal damage calculation; on an already flipped target the normal calculation
 				// runs.
@@ -295,7 +295,7 @@ public partial class BattleControl : MonoBehaviour {
 					basevalue -= Mathf.Clamp(target.def - 1, 0, 99);
 				}
 				else {
-					flag7 = true;
+					alreadyflipped = true;
 				}
 				if (MainManager.HasWeakness(BattleControl.AttackProperty.Flip, target) && MainManager.HasCondition(MainManager.BattleCondition.Flipped, target) == -1) {
 					weaknesshit = true;
@@ -322,7 +322,7 @@ public partial class BattleControl : MonoBehaviour {
 					basevalue++;
 					weaknesshit = true;
 				}
-				if (!flag) {
+				if (!targetisplayer) {
 					// Flipping an enemy knocks out its held item into the item list and ends its
 					// defending stance.
 					if (target.holditem != -1) {
@@ -332,7 +332,7 @@ public partial class BattleControl : MonoBehaviour {
 						target.isdefending = false;
 					}
 				}
-				if (!flag7) {
+				if (!alreadyflipped) {
 					skipcalc = true;
 				}
 				break;
@@ -341,7 +341,7 @@ public partial class BattleControl : MonoBehaviour {
 				// NoExceptions skips the default defense step but still allows the magic weakness
 				// bonus.
 				if (property != BattleControl.AttackProperty.NoExceptions) {
-					DefaultDamageCalc(target, ref basevalue, property != null && flag4, block, target.def);
+					DefaultDamageCalc(target, ref basevalue, property != null && piercing, block, target.def);
 				}
 				// Magic weakness adds +1; it only counts as a weakness hit for display when the
 				// action command succeeded.
@@ -354,11 +354,11 @@ public partial class BattleControl : MonoBehaviour {
 			}
 		}
 		else {
-			DefaultDamageCalc(target, ref basevalue, property != null && flag4, block, target.def);
+			DefaultDamageCalc(target, ref basevalue, property != null && piercing, block, target.def);
 		}
 		// A hit on an airborne flyer either topples it (if it can be toppled) or drops it to the
 		// ground, unless it cannot fall, is position-locked, or NoFall was passed.
-		if (target.battleentity.height > 0f && !target.cantfall && target.position == BattleControl.BattlePosition.Flying && !target.lockposition && !flag2) {
+		if (target.battleentity.height > 0f && !target.cantfall && target.position == BattleControl.BattlePosition.Flying && !target.lockposition && !nofall) {
 			if (CanBeToppled(target)) {
 				target.condition.Add(new int[] { 8, 1 });
 				target.battleentity.basestate = 21;
@@ -383,18 +383,18 @@ public partial class BattleControl : MonoBehaviour {
 			}
 		}
 		if (property == null || property != BattleControl.AttackProperty.NoExceptions) {
-			bool flag8 = false;
+			bool defupabsorbed = false;
 			if (MainManager.HasCondition(MainManager.BattleCondition.DefenseUp, target) > -1) {
-				// DefenseUp absorbs 1 point except against piercing or Flip; flag8 records that it
+				// DefenseUp absorbs 1 point except against piercing or Flip; defupabsorbed records that it
 				// applied so DefenseDown can offset it even at zero defense.
-				if (property == null || (!flag4 && property != BattleControl.AttackProperty.Flip)) {
+				if (property == null || (!piercing && property != BattleControl.AttackProperty.Flip)) {
 					basevalue--;
-					flag8 = true;
+					defupabsorbed = true;
 				}
 			}
 			// DefenseDown only adds damage when there is defense to lower or DefenseUp was just
 			// applied.
-			if (MainManager.HasCondition(MainManager.BattleCondition.DefenseDown, target) > -1 && !flag4 && (GetDefense(target) > 0 || flag8)) {
+			if (MainManager.HasCondition(MainManager.BattleCondition.DefenseDown, target) > -1 && !piercing && (GetDefense(target) > 0 || defupabsorbed)) {
 				basevalue++;
 			}
 			if (attacker != null) {
@@ -407,14 +407,14 @@ public partial class BattleControl : MonoBehaviour {
 			}
 		}
 		if (attacker != null) {
-			if (flag && MainManager.BadgeIsEquipped(30)) {
+			if (targetisplayer && MainManager.BadgeIsEquipped(30)) {
 				// With badge 30, hits on players are scaled by 1.25 and then +1. Example: 4
 				// becomes floor(5.0)+1 = 6; 7 becomes floor(8.75)+1 = 9.
 				basevalue = Mathf.FloorToInt((float)basevalue * 1.25f) + 1;
 			}
 			// Badge 63 gives +1 to a plain player Attack against an enemy that has defense, unless
 			// the hit pierces.
-			if (!flag4 && !flag && pid > -1 && actionid <= 0 && MainManager.BadgeIsEquipped(63, MainManager.instance.playerdata[currentturn].trueid) && (GetDefense(target) > 0 || MainManager.HasCondition(MainManager.BattleCondition.DefenseUp, target) > -1) && currentchoice == Actions.Attack) {
+			if (!piercing && !targetisplayer && pid > -1 && actionid <= 0 && MainManager.BadgeIsEquipped(63, MainManager.instance.playerdata[currentturn].trueid) && (GetDefense(target) > 0 || MainManager.HasCondition(MainManager.BattleCondition.DefenseUp, target) > -1) && currentchoice == Actions.Attack) {
 				basevalue++;
 			}
 		}
@@ -433,17 +433,17 @@ public partial class BattleControl : MonoBehaviour {
 		if (HasWeakness(target, BattleControl.AttackProperty.DefDownOnFlyHard) && target.position == BattleControl.BattlePosition.Flying && HardMode()) {
 			basevalue++;
 		}
-		if (flag5) {
+		if (sturdy) {
 			basevalue -= 2;
 		}
-		bool flag9 = HasWeakness(target, BattleControl.AttackProperty.LimitX10);
-		bool flag10 = property != null && (property == BattleControl.AttackProperty.Atleast1 || property == BattleControl.AttackProperty.Atleast1pierce);
+		bool limitx10 = HasWeakness(target, BattleControl.AttackProperty.LimitX10);
+		bool atleast1 = property != null && (property == BattleControl.AttackProperty.Atleast1 || property == BattleControl.AttackProperty.Atleast1pierce);
 		// Atleast1 properties ensure at least 1 damage, except against LimitX10 targets.
-		if (!flag9 && flag10) {
+		if (!limitx10 && atleast1) {
 			basevalue = Mathf.Clamp(basevalue, 1, 99);
 		}
-		if (flag9) {
-			if (flag10) {
+		if (limitx10) {
+			if (atleast1) {
 				basevalue -= 10;
 			}
 			// LimitX10 divides damage by ten, rounding up, with 1 or less becoming 0. Example: 23
@@ -453,7 +453,7 @@ public partial class BattleControl : MonoBehaviour {
 		caninputcooldown = 0f;
 		blockcooldown = 0f;
 		// Final damage is capped at 99; players hit without blocking always take at least 1.
-		return Mathf.Clamp(basevalue, (flag && !block) ? 1 : 0, 99);
+		return Mathf.Clamp(basevalue, (targetisplayer && !block) ? 1 : 0, 99);
 	}
 
 	private int GetDefense(MainManager.BattleData en) { 
@@ -583,12 +583,12 @@ public partial class BattleControl : MonoBehaviour {
 		MainManager.instance.camspeed = 0.05f;
 		float t = 0f;
 		float end = 100f;
-		Vector3 tvplz = entity.transform.position;
+		Vector3 movestart = entity.transform.position;
 		MainManager.PlaySound("Digging", 9, 1.1f, 0.75f, true);
 		do {
 			// The enemy moves under the target over 100 frame-rate-scaled steps, wobbling in depth
 			// with a sine.
-			entity.transform.position = Vector3.Lerp(tvplz, playertargetentity.transform.position + new Vector3(0f, 0f, -0.25f), t / end) + new Vector3(0f, 0f, Mathf.Sin(Time.time * 10f));
+			entity.transform.position = Vector3.Lerp(movestart, playertargetentity.transform.position + new Vector3(0f, 0f, -0.25f), t / end) + new Vector3(0f, 0f, Mathf.Sin(Time.time * 10f));
 			t += MainManager.TieFramerate(1f);
 			yield return null;
 		} 
@@ -619,9 +619,9 @@ public partial class BattleControl : MonoBehaviour {
 		entity.LockRigid(true);
 		MainManager.PlayParticle("DirtExplodeLight", entity.transform.position);
 		MainManager.ShakeScreen(0.15f, 0.2f);
-		tvplz = playertargetentity.transform.position;
+		movestart = playertargetentity.transform.position;
 		do {
-			entity.transform.position = MainManager.BeizierCurve3(tvplz, tvplz + new Vector3(2f, 0f, 0f), 6f, t / end);
+			entity.transform.position = MainManager.BeizierCurve3(movestart, movestart + new Vector3(2f, 0f, 0f), 6f, t / end);
 			t += MainManager.TieFramerate(1f);
 			yield return null;
 		}

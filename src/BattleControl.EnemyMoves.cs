@@ -582,14 +582,14 @@ public partial class BattleControl : MonoBehaviour
     System.Collections.IEnumerator BounceEnemy(MainManager.BattleData target, int routineid, int bounce, float multiplier)
     {
         target.battleentity.overrideanim = true;
-        var tan = target.battleentity.animstate;
+        var restoreanim = target.battleentity.animstate;
         var ipos = target.battleentity.transform.position;
         var isflipped = MainManager.HasCondition(MainManager.BattleCondition.Flipped, target) > -1;
         if (isflipped)
             target.battleentity.animstate = (int)NPCControl.AnimStates.Hurt;
         else
             target.battleentity.animstate = (int)NPCControl.AnimStates.Shocked;
-        bool oj = target.battleentity.overrridejump;
+        bool oldoverridejump = target.battleentity.overrridejump;
         target.battleentity.overrridejump = true;
         // Heavier targets bounce lower: weight 40 gives 6 times the multiplier, and weight 100 or
         // more gives 0.
@@ -651,11 +651,11 @@ public partial class BattleControl : MonoBehaviour
         
         // A flipped target lands on its back. A target with 0 HP stays in the shocked pose.
         if (isflipped)
-            tan = (int)NPCControl.AnimStates.OnBack;
-        target.battleentity.animstate = target.hp > 0 ? tan : (int)NPCControl.AnimStates.Shocked;
+            restoreanim = (int)NPCControl.AnimStates.OnBack;
+        target.battleentity.animstate = target.hp > 0 ? restoreanim : (int)NPCControl.AnimStates.Shocked;
         target.battleentity.oldstate = -1;
         target.battleentity.overrideanim = false;
-        target.battleentity.overrridejump = oj;
+        target.battleentity.overrridejump = oldoverridejump;
 
         // Frees this routine's slot so a new bounce can start for it.
         if (routineid > -1)

@@ -314,41 +314,41 @@ public partial class BattleControl : MonoBehaviour
 			Destroy(h.gameObject);
 
 			//UI vines
-			SpriteRenderer[,] tv = new SpriteRenderer[3, 2];
-			DialogueAnim[] tda = new DialogueAnim[3];
+			SpriteRenderer[,] statvines = new SpriteRenderer[3, 2];
+			DialogueAnim[] vineanims = new DialogueAnim[3];
 			// Sprite indices for the three stat icons, in the same order as options 0, 1 and 2.
 			int[] ti = new int[]{24, 28, 61};
 			for (int i = 0; i < 3; i++)
 			{
 				GameObject s = Instantiate(Resources.Load("Prefabs/Objects/Vine")) as GameObject;
 				s.transform.localScale = Vector3.one * 2;
-				tv[i, 0] = s.GetComponentInChildren<SpriteRenderer>();
-				tv[i, 0].sprite = MainManager.guisprites[42];
-				tv[i, 0].transform.localEulerAngles = new Vector3(180, 90);
-				tv[i, 0].transform.localScale = Vector3.one;
-				tv[i, 0].gameObject.layer = 15;
-				tv[i, 1] = new GameObject("Overicon").AddComponent<SpriteRenderer>();
-				tv[i, 1].sprite = MainManager.guisprites[ti[i]];
-				tv[i, 1].transform.parent = s.transform;
-				tv[i, 1].transform.localPosition = tv[i, 0].transform.localPosition + tv[i, 0].transform.forward.normalized * .1f; 
-				tv[i, 1].transform.localEulerAngles = new Vector3(180, 90);
+				statvines[i, 0] = s.GetComponentInChildren<SpriteRenderer>();
+				statvines[i, 0].sprite = MainManager.guisprites[42];
+				statvines[i, 0].transform.localEulerAngles = new Vector3(180, 90);
+				statvines[i, 0].transform.localScale = Vector3.one;
+				statvines[i, 0].gameObject.layer = 15;
+				statvines[i, 1] = new GameObject("Overicon").AddComponent<SpriteRenderer>();
+				statvines[i, 1].sprite = MainManager.guisprites[ti[i]];
+				statvines[i, 1].transform.parent = s.transform;
+				statvines[i, 1].transform.localPosition = statvines[i, 0].transform.localPosition + statvines[i, 0].transform.forward.normalized * .1f; 
+				statvines[i, 1].transform.localEulerAngles = new Vector3(180, 90);
 				// Assigning the material gives the icon its own instance, so setting its colour
 				// and queue does not affect the vine.
-				tv[i, 1].material = tv[i, 0].material;
+				statvines[i, 1].material = statvines[i, 0].material;
 				// The icon renders one queue step after its vine so it always draws on top.
-				tv[i, 1].material.renderQueue = 6001;
-				tv[i, 0].material.renderQueue = 6000;
-				tv[i, 0].material.color = Color.yellow;
-				tv[i, 1].material.color = Color.white;
-				tv[i, 1].gameObject.layer = 15;
+				statvines[i, 1].material.renderQueue = 6001;
+				statvines[i, 0].material.renderQueue = 6000;
+				statvines[i, 0].material.color = Color.yellow;
+				statvines[i, 1].material.color = Color.white;
+				statvines[i, 1].gameObject.layer = 15;
 				if(i == 1)
-					tv[i, 1].transform.localScale = Vector3.one * .75f;
+					statvines[i, 1].transform.localScale = Vector3.one * .75f;
 				s.transform.localScale = new Vector3(1, .25f, 1);
 				s.transform.parent = battlemap.transform;
 				s.transform.localEulerAngles = new Vector3(-180, -90);
 				s.transform.localPosition = new Vector3(MiddlePos(i, 3).x, 9.25f, 0);
-				tda[i] = s.AddComponent<DialogueAnim>();
-				tda[i].SetUp(Vector3.one * 2, Vector3.zero, 1/50f);
+				vineanims[i] = s.AddComponent<DialogueAnim>();
+				vineanims[i].SetUp(Vector3.one * 2, Vector3.zero, 1/50f);
 			}
 
 			//Stat changes
@@ -423,13 +423,13 @@ public partial class BattleControl : MonoBehaviour
 					{
 						if (i == MainManager.instance.option)
 						{
-							tv[i, 0].transform.localEulerAngles += new Vector3(0, 0, MainManager.TieFramerate(5));
-							tv[i, 0].transform.localScale = Vector3.Lerp(tv[i, 0].transform.localScale, Vector3.one * 1.25f, MainManager.TieFramerate(.1f));
+							statvines[i, 0].transform.localEulerAngles += new Vector3(0, 0, MainManager.TieFramerate(5));
+							statvines[i, 0].transform.localScale = Vector3.Lerp(statvines[i, 0].transform.localScale, Vector3.one * 1.25f, MainManager.TieFramerate(.1f));
 						}
 						else
 						{
-							tv[i, 0].transform.localEulerAngles = new Vector3(180, 90);
-							tv[i, 0].transform.localScale = Vector3.Lerp(tv[i, 0].transform.localScale, Vector3.one, MainManager.TieFramerate(.1f));
+							statvines[i, 0].transform.localEulerAngles = new Vector3(180, 90);
+							statvines[i, 0].transform.localScale = Vector3.Lerp(statvines[i, 0].transform.localScale, Vector3.one, MainManager.TieFramerate(.1f));
 						}
 					}
 				yield return null;
@@ -439,8 +439,8 @@ public partial class BattleControl : MonoBehaviour
 			{
 				for (int i = 0; i < 3; i++)
 					if (i != MainManager.instance.option)
-						tv[i, 0].transform.parent.localPosition = Vector3.Lerp(tv[i, 0].transform.parent.localPosition, new Vector3(tv[i, 0].transform.parent.localPosition.x, 20, 0), a);
-				tv[MainManager.instance.option, 0].transform.localEulerAngles = new Vector3(180, 90);
+						statvines[i, 0].transform.parent.localPosition = Vector3.Lerp(statvines[i, 0].transform.parent.localPosition, new Vector3(statvines[i, 0].transform.parent.localPosition.x, 20, 0), a);
+				statvines[MainManager.instance.option, 0].transform.localEulerAngles = new Vector3(180, 90);
 				a += MainManager.TieFramerate(.025f);
 				yield return null;
 			}

@@ -365,26 +365,26 @@ public partial class BattleControl : MonoBehaviour
         MainManager.instance.playerdata[this.currentturn].battleentity.animstate = 4;
 
         // Enemy 40 in the field intercepts every item, whatever its target.
-        int enf = this.EnemyInField(new int[] { 40 });
+        int thiefslot = this.EnemyInField(new int[] { 40 });
 
         // an enemy in the field steals the item
-        if (enf > -1)
+        if (thiefslot > -1)
         {
             yield return EventControl.quartersec;
             // Saved so the thief returns to its previous animation after the steal.
-            int stateholder = this.enemydata[enf].battleentity.animstate;
-            switch (this.enemydata[enf].animid)
+            int stateholder = this.enemydata[thiefslot].battleentity.animstate;
+            switch (this.enemydata[thiefslot].animid)
             {
                 case 40: // steals the item and heals its conditions
-                    HealConditions(ref this.enemydata[enf]);
-                    this.enemydata[enf].battleentity.animstate = 103; // steal anim
+                    HealConditions(ref this.enemydata[thiefslot]);
+                    this.enemydata[thiefslot].battleentity.animstate = 103; // steal anim
                     MainManager.PlaySound("Slash2");
                     yield return EventControl.halfsec;
 
-                    this.Gleam(this.enemydata[enf].battleentity, new Vector3(-0.4f, 2.35f, -0.1f));
+                    this.Gleam(this.enemydata[thiefslot].battleentity, new Vector3(-0.4f, 2.35f, -0.1f));
                     yield return EventControl.halfsec;
                     MainManager.PlaySound("Slash");
-                    this.enemydata[enf].battleentity.animstate = 107; // used item consume anim
+                    this.enemydata[thiefslot].battleentity.animstate = 107; // used item consume anim
                     MainManager.FadeIn(1f);
                     yield return EventControl.quartersec;
                     ItemDrop(temp.transform);
@@ -396,7 +396,7 @@ public partial class BattleControl : MonoBehaviour
             MainManager.PlaySound("ItemStolen");
             yield return new WaitForSeconds(0.65f);
 
-            this.enemydata[enf].battleentity.animstate = stateholder;
+            this.enemydata[thiefslot].battleentity.animstate = stateholder;
             // The stolen item is still spent from the inventory and the turn ends with no effect.
             MainManager.instance.items[0].Remove(id);
             this.CancelList();

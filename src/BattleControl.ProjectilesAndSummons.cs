@@ -201,14 +201,14 @@ public partial class BattleControl:MonoBehaviour
 							// The atkdown setting does nothing at all while the target has Shield.
 							if (MainManager.HasCondition(MainManager.BattleCondition.Shield, MainManager.instance.playerdata[playertarget]) == -1)
 							{
-								bool doit = commandsuccess;
+								bool skipdebuff = commandsuccess;
 								int range = Convert.ToInt32(settings[1]);
 								// A failpercent of "2" applies the debuff in every case. It uses
 								// the first value when the command failed and the third value when
 								// it succeeded.
 								if(settings[2] == "2")
                                 {
-									doit = false;
+									skipdebuff = false;
 									if (!commandsuccess)
 									{
 										range = Convert.ToInt32(settings[1]);
@@ -223,9 +223,9 @@ public partial class BattleControl:MonoBehaviour
 								// value.
 								if (settings[2] != "1")
 								{
-									doit = false;
+									skipdebuff = false;
 								}
-								if (!doit)
+								if (!skipdebuff)
 								{
 									StatusEffect(MainManager.instance.playerdata[playertarget], MainManager.BattleCondition.AttackDown, range, true);
 								}

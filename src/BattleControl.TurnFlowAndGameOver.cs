@@ -390,8 +390,8 @@ public partial class BattleControl:MonoBehaviour
                     #region enemy turn
                     else
                     {
-                        var freee = GetFreeEnemies();
-                        if (freee > 0)
+                        var freeenemies = GetFreeEnemies();
+                        if (freeenemies > 0)
                         {
                             for (int i = 0; i < enemydata.Length; i++)
                             {

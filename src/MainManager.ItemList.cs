@@ -606,24 +606,24 @@ public partial class MainManager : MonoBehaviour
                             add = boardquestdata[Mathf.Abs(listvar[i]), 0];
                             // The tab width is picked by languageid, so there must be one entry
                             // for each language (0 to 3).
-                            float[] shems = { 6, 6, 6, 3 };
+                            float[] tabwidths = { 6, 6, 6, 3 };
                             if (listvar[i] < 0)
                             {
                                 if (Mathf.Abs(listvar[i]) >= 11 && Mathf.Abs(listvar[i]) <= 17)
                                 {
                                     NewUIObject("icon", bar.transform, new Vector3(-0.3f, 0.2f), Vector3.one * 0.75f, guisprites[StartMenu.psprite[Mathf.Abs(listvar[i]) - 11]], 5);
-                                    add = "\t" + add + "|tab," + shems[languageid] + "|";
+                                    add = "\t" + add + "|tab," + tabwidths[languageid] + "|";
                                 }
                                 else
                                 {
                                     NewUIObject("check", bar.transform, new Vector3(-0.3f, 0.2f), Vector3.one, guisprites[113], 5).GetComponent<SpriteRenderer>().color = Color.green;
-                                    add = "\t" + add + "|tab," + (shems[languageid] * 0.85f) + "|";
+                                    add = "\t" + add + "|tab," + (tabwidths[languageid] * 0.85f) + "|";
                                 }
                             }
                             else if (Mathf.Abs(listvar[i]) >= 11 && Mathf.Abs(listvar[i]) <= 17)
                             {
                                 NewUIObject("icon", bar.transform, new Vector3(-0.3f, 0.25f), Vector3.one * 0.75f, guisprites[StartMenu.psprite[Mathf.Abs(listvar[i]) - 11]], 5).GetComponent<SpriteRenderer>().color = Color.black;
-                                add = "\t" + add + "|tab," + shems[languageid] + "|";
+                                add = "\t" + add + "|tab," + tabwidths[languageid] + "|";
                             }
                         }
                         else

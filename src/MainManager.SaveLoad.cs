@@ -393,7 +393,7 @@ public partial class MainManager : MonoBehaviour
     /// </summary>
     public static bool BadgeIsEquipped(int id, int playerid)
     {
-        bool boss = false;
+        bool equipped = false;
         for (int i = 0; i < instance.badges.ToArray().Length; i++)
         {
             if (instance.badges.ToArray()[i][0] == id && instance.badges.ToArray()[i][1] > -2)
@@ -404,11 +404,11 @@ public partial class MainManager : MonoBehaviour
                 }
                 if (playerid == instance.badges.ToArray()[i][1])
                 {
-                    boss = true;
+                    equipped = true;
                 }
             }
         }
-        return boss;
+        return equipped;
     }
     public static void ReloadSave()
     {

@@ -13,7 +13,7 @@ public partial class MainManager : MonoBehaviour
 		// Camera offset, camera angle and camera limits taken from the caller's vectordata 3 to 6;
 		// applied after the new map loads only when the matching data flag is 1.
 		Vector3[] tdata = null;
-		int[] tdataa = null;
+		int[] callerdata = null;
 		float jump = 0;
 
 		if (caller != null)
@@ -21,7 +21,7 @@ public partial class MainManager : MonoBehaviour
 			if (caller.data.Length > 1)
 			{
 				tdata = new Vector3[] { caller.vectordata[3], caller.vectordata[4], caller.vectordata[5], caller.vectordata[6] };
-				tdataa = caller.data;
+				callerdata = caller.data;
 			}
 			// The caller's emoticonoffset.x doubles as the jump height into the new map; a value
 			// above 0.1 makes the party jump instead of walk.
@@ -135,15 +135,15 @@ public partial class MainManager : MonoBehaviour
 		}
 		instance.camtarget = player.transform;
 
-		// tdataa is set only when the caller had more than one data entry; indices 1 to 3 are read
+		// callerdata is set only when the caller had more than one data entry; indices 1 to 3 are read
 		// here, so such a caller's data needs at least four entries.
-		if (tdataa != null && tdataa.Length > 1)
+		if (callerdata != null && callerdata.Length > 1)
 		{
-			if (tdataa[1] == 1)
+			if (callerdata[1] == 1)
 				instance.camoffset = tdata[0];
-			if (tdataa[2] == 1)
+			if (callerdata[2] == 1)
 				instance.camangleoffset = tdata[1];
-			if (tdataa[3] == 1)
+			if (callerdata[3] == 1)
 			{
 				map.camlimitpos = tdata[2];
 				map.camlimitneg = tdata[3];
@@ -608,9 +608,9 @@ public partial class MainManager : MonoBehaviour
 
 		for (int i = 0; i < itemuse.Length; i++)
 		{
-			string[] itemstuff = itemuse[i].Split(',');
-			item.usetype[i] = (ItemUsage)Enum.Parse(typeof(ItemUsage), itemstuff[0]);
-			item.values[i] = Convert.ToInt32(itemstuff[1]);
+			string[] useparts = itemuse[i].Split(',');
+			item.usetype[i] = (ItemUsage)Enum.Parse(typeof(ItemUsage), useparts[0]);
+			item.values[i] = Convert.ToInt32(useparts[1]);
 		}
 		return item;
 	}
