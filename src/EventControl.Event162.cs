@@ -261,21 +261,21 @@ public partial class EventControl : MonoBehaviour
                     yield return new WaitForSeconds(0.75f);
                     // The two curtain halves are taken by child index under mainmesh, so the map
                     // hierarchy order must not change.
-                    Transform[] tt = new Transform[] { MainManager.map.mainmesh.GetChild(1).GetChild(0), MainManager.map.mainmesh.GetChild(1).GetChild(1) };
+                    Transform[] curtains = new Transform[] { MainManager.map.mainmesh.GetChild(1).GetChild(0), MainManager.map.mainmesh.GetChild(1).GetChild(1) };
                     float t = 0f;
                     // tmax is in frame units at TieFramerate's rate, not seconds. Each frame t
                     // grows by about 1, so the opening takes about 150 ticks.
                     float tmax = 150f;
-                    float[] tstart = new float[] { tt[0].localPosition.x, tt[1].localPosition.x };
+                    float[] tstart = new float[] { curtains[0].localPosition.x, curtains[1].localPosition.x };
                     MainManager.PlaySound("CurtainOpen");
                     do
                     {
-                        for (int i = 0; i < tt.Length; i++)
+                        for (int i = 0; i < curtains.Length; i++)
                         {
                             // Half 1 slides to x 4.45 and half 0 to x -2, while both shrink in x
                             // from 1 to 0.2. For example, at t = 75 each is halfway, width 0.6.
-                            tt[i].transform.localPosition = new Vector3(Mathf.Lerp(tstart[i], (i == 1 ? 4.45f : -2f), t / tmax), tt[i].transform.localPosition.y, tt[i].transform.localPosition.z);
-                            tt[i].localScale = new Vector3(Mathf.Lerp(1f, 0.2f, t / tmax), 1f, 1f);
+                            curtains[i].transform.localPosition = new Vector3(Mathf.Lerp(tstart[i], (i == 1 ? 4.45f : -2f), t / tmax), curtains[i].transform.localPosition.y, curtains[i].transform.localPosition.z);
+                            curtains[i].localScale = new Vector3(Mathf.Lerp(1f, 0.2f, t / tmax), 1f, 1f);
                         }
                         t += MainManager.TieFramerate(1f);
                         yield return null;

@@ -13,7 +13,7 @@ public partial class EventControl : MonoBehaviour
 		yield return null;
 		// Fog distance and field of view are stored here and restored after the free-look, because
 		// the full map needs its own values of 100 and 30.
-		float fed = RenderSettings.fogEndDistance;
+		float fogend = RenderSettings.fogEndDistance;
 		SpriteRenderer trans = MainManager.GetTransitionSprite();
 		while(trans.color.a < 0.95f){yield return null;}
 		yield return halfsec;
@@ -54,7 +54,7 @@ public partial class EventControl : MonoBehaviour
 
 		MainManager.instance.camspeed = 0.05f;
 
-		GameObject but = new GameObject().AddComponent<ButtonSprite>().SetUp(5, -1, "|color,4|" + MainManager.menutext[44], new Vector3(5.25f, -4.3f, 0.5f), Vector3.one * 0.5f, 1500, MainManager.GUICamera.transform).gameObject;
+		GameObject exitbutton = new GameObject().AddComponent<ButtonSprite>().SetUp(5, -1, "|color,4|" + MainManager.menutext[44], new Vector3(5.25f, -4.3f, 0.5f), Vector3.one * 0.5f, 1500, MainManager.GUICamera.transform).gameObject;
 		while(!MainManager.GetKey(5))
 		{
 			float framestep = MainManager.TieFramerate(1f);
@@ -83,7 +83,7 @@ public partial class EventControl : MonoBehaviour
 			MainManager.instance.camangleoffset = new Vector3(Mathf.Clamp(MainManager.instance.camangleoffset.x, -10, 50), Mathf.Clamp(MainManager.instance.camangleoffset.y, 30, 155), MainManager.instance.camangleoffset.z);
 			yield return null;
 		}
-		Destroy(but);
+		Destroy(exitbutton);
 		// The fade-out loop runs from t = 0 up to 40 inclusive, so the last frame writes exactly 0
 		// to the cutoff before the round transition is destroyed.
 		for (float t = 0; t < 40 + 1; t += MainManager.TieFramerate(1))
@@ -103,7 +103,7 @@ public partial class EventControl : MonoBehaviour
 		{
 			MainManager.instance.playerdata[i].entity.gameObject.SetActive(true);
 		}
-		RenderSettings.fogEndDistance = fed;
+		RenderSettings.fogEndDistance = fogend;
 		MainManager.MainCamera.fieldOfView = fov;
 
 		ReturnMapLimits(maplimit);
@@ -392,10 +392,10 @@ public partial class EventControl : MonoBehaviour
 		MainManager.PlaySound("WaterSplash", -1, 0.6f);
 		MainManager.PlaySound("WaterOut", -1, 0.5f);
 		part[3].Stop();
-		GameObject ws = Instantiate(Resources.Load("Prefabs/Objects/WaterSplash"), new Vector3(47.3f, -2, -5.85f), Quaternion.identity) as GameObject;
-		ws.transform.localScale = Vector3.one * 4.5f;
+		GameObject splash = Instantiate(Resources.Load("Prefabs/Objects/WaterSplash"), new Vector3(47.3f, -2, -5.85f), Quaternion.identity) as GameObject;
+		splash.transform.localScale = Vector3.one * 4.5f;
 		// The splash object destroys itself after 0.75 s, so the event never has to clean it up.
-		Destroy(ws, 0.75f);
+		Destroy(splash, 0.75f);
 		MainManager.ShakeScreen(0.2f);
 		yield return new WaitForSeconds(1.55f);
 

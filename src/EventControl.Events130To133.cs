@@ -172,9 +172,9 @@ public partial class EventControl : MonoBehaviour
         yield return halfsec;
         // The projectile is spawned far off-screen at y = -99. The lerp below moves it into place
         // on the first frame, so it never shows at the origin.
-        GameObject ar = MainManager.NewSpriteObject(new Vector3(0, -99), null, MainManager.instance.projectilepsrites[12]).gameObject;
-        ar.transform.localScale = Vector3.one * 0.65f;
-        ar.transform.localEulerAngles = new Vector3(0, 0, 260);
+        GameObject ropeshot = MainManager.NewSpriteObject(new Vector3(0, -99), null, MainManager.instance.projectilepsrites[12]).gameObject;
+        ropeshot.transform.localScale = Vector3.one * 0.65f;
+        ropeshot.transform.localEulerAngles = new Vector3(0, 0, 260);
         en[1].animstate = 102;
         MainManager.PlaySound("Toss6");
         a = 0;
@@ -183,12 +183,12 @@ public partial class EventControl : MonoBehaviour
         {
             // The lerp start is re-read from en[2] every frame, so the shot follows the thrower if
             // it moves.
-            ar.transform.position = Vector3.Lerp(en[2].transform.position + new Vector3(-1, 0, -0.1f), p[0].transform.position + Vector3.up, a / maxa);
+            ropeshot.transform.position = Vector3.Lerp(en[2].transform.position + new Vector3(-1, 0, -0.1f), p[0].transform.position + Vector3.up, a / maxa);
             a += MainManager.TieFramerate();
             yield return null;
         } while (a < (maxa + 1));
-        MainManager.HitPart(ar.transform.position);
-        Destroy(ar.gameObject);
+        MainManager.HitPart(ropeshot.transform.position);
+        Destroy(ropeshot.gameObject);
         a = 0;
         maxa = 90;
         MainManager.PlaySound("Damage0");

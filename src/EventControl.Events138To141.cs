@@ -54,14 +54,14 @@ public partial class EventControl : MonoBehaviour
         // Offsets are indexed by party member id, not by slot, so each member keeps a fixed side
         // relative to lastpos: member 0 centre, 1 at x - 1, 2 at x + 1. Only three entries exist,
         // so this assumes ids 0 to 2.
-        float[] xof = { 0, -1, 1 };
+        float[] xoffsets = { 0, -1, 1 };
         for (int i = 0; i < MainManager.instance.playerdata.Length; i++)
         {
             MainManager.instance.playerdata[MainManager.instance.partyorder[i]].entity.overrideanim = false;
             MainManager.instance.playerdata[MainManager.instance.partyorder[i]].entity.animstate = 0;
             // The member in follow slot 1 is pushed back by 0.1 on z, presumably to keep sprites
             // that share a spot from z-fighting.
-            MainManager.instance.playerdata[MainManager.instance.partyorder[i]].entity.transform.position = MainManager.player.lastpos +new Vector3(xof[MainManager.instance.partyorder[i]],0,(i == 1) ? -0.1f : 0);
+            MainManager.instance.playerdata[MainManager.instance.partyorder[i]].entity.transform.position = MainManager.player.lastpos +new Vector3(xoffsets[MainManager.instance.partyorder[i]],0,(i == 1) ? -0.1f : 0);
             MainManager.instance.playerdata[MainManager.instance.partyorder[i]].entity.backsprite = false;
         }
         if(MainManager.map.chompy != null)
@@ -264,11 +264,11 @@ public partial class EventControl : MonoBehaviour
             MainManager.SetCamera(null, new Vector3(0,0,8.7f), 0.075f);
             // LockRigid stops physics from fighting the hand-set Bezier positions.
             wasps[0].LockRigid(true);
-            Vector3 pp = wasps[0].transform.position;
+            Vector3 waspstart = wasps[0].transform.position;
             MainManager.PlaySound("Jump");
             do
             {
-                wasps[0].transform.position = MainManager.BeizierCurve3(pp, new Vector3(3.25f, 0, 8.15f), 4, t / t2);
+                wasps[0].transform.position = MainManager.BeizierCurve3(waspstart, new Vector3(3.25f, 0, 8.15f), 4, t / t2);
                 // TieFramerate scales the step so the arc takes the same time at any frame rate.
                 t += MainManager.TieFramerate(1);
                 yield return null;
@@ -334,13 +334,13 @@ public partial class EventControl : MonoBehaviour
             {
                 yield return null;
             }
-            Vector3 ppp = ps[1].transform.position;
+            Vector3 memberstart = ps[1].transform.position;
             MainManager.PlaySound("Spin4");
             ps[1].ForceMove(wasps[0].transform.position + new Vector3(-0.5f, 0, -0.1f),35,116,116);
             while(ps[1].forcemoving != null) { yield return null; }
             MainManager.HitPart(wasps[0].transform.position);
             MainManager.ShakeScreen(0.1f,0.5f);
-            // Knock-back lasts t2 = 50 units. Member 1 arcs back to ppp, where it stood before the
+            // Knock-back lasts t2 = 50 units. Member 1 arcs back to memberstart, where it stood before the
             // dash, while the wasp flies to its startpos.
             t = 0;
             t2 = 50;
@@ -349,14 +349,14 @@ public partial class EventControl : MonoBehaviour
             wasps[0].overrideanim = true;
             wasps[0].overrridejump = true;
             wasps[0].spin = new Vector3(0, 30, 0);
-            pp = wasps[0].transform.position;
+            waspstart = wasps[0].transform.position;
             MainManager.PlaySound("Death3");
             do
             {
-                ps[1].transform.position = MainManager.BeizierCurve3(pp + new Vector3(-0.5f, 0, -0.1f), ppp, 2, t / t2);
+                ps[1].transform.position = MainManager.BeizierCurve3(waspstart + new Vector3(-0.5f, 0, -0.1f), memberstart, 2, t / t2);
                 // startpos.Value throws if startpos has no value, so entity 3 must have a start
                 // position on this map.
-                wasps[0].transform.position = MainManager.BeizierCurve3(pp, wasps[0].startpos.Value, 5, t / t2);
+                wasps[0].transform.position = MainManager.BeizierCurve3(waspstart, wasps[0].startpos.Value, 5, t / t2);
                 t += MainManager.TieFramerate(1);
                 yield return null;
             }

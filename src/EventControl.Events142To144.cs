@@ -14,10 +14,10 @@ public partial class EventControl : MonoBehaviour
         MainManager.FadeIn();
         MainManager.FadeMusic(0.035f);
         yield return null;
-        SpriteRenderer bharr = MainManager.GetTransitionSprite();
+        SpriteRenderer fade = MainManager.GetTransitionSprite();
         MainManager.player.entity.MoveTowards(0f, 36.5f);
         MainManager.instance.overridefollower = false;
-        while (MainManager.player.entity.forcemove || bharr.color.a < 0.95f || MainManager.musiccoroutine != null) yield return null;
+        while (MainManager.player.entity.forcemove || fade.color.a < 0.95f || MainManager.musiccoroutine != null) yield return null;
         yield return halfsec;
         MainManager.LoadMap(32);
         yield return null;

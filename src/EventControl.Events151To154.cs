@@ -377,12 +377,12 @@ public partial class EventControl : MonoBehaviour{
 				for(int i = 1; i < MainManager.instance.playerdata.Length;i++){
 					MainManager.instance.playerdata[i].entity.gameObject.SetActive(true);
 				}
-				bool rpfev = false;
+				bool startevent185 = false;
 				switch(calledfrom){
 					case 0: MainManager.player.transform.position = new Vector3(35.5f, -3, 7.2f); MainManager.LoadMap(177);break;
 					case 1: MainManager.player.transform.position = new Vector3(-13.5f, -0.5f, -38.65f); MainManager.LoadMap(94);break;
 					case 2: MainManager.player.transform.position = new Vector3(20.8f, 0, -5.25f); MainManager.instance.flags[448] = true; MainManager.LoadMap(54);break;
-					case 3: MainManager.player.transform.position = new Vector3(0, 0, -2.85f); if(!MainManager.instance.librarystuff[4,14]){ rpfev = true; } MainManager.LoadMap(218);break;
+					case 3: MainManager.player.transform.position = new Vector3(0, 0, -2.85f); if(!MainManager.instance.librarystuff[4,14]){ startevent185 = true; } MainManager.LoadMap(218);break;
 					case 4: MainManager.player.transform.position = new Vector3(5f, 0, -15.5f); MainManager.LoadMap(144);break;
 					case 5: MainManager.player.transform.position = new Vector3(-24.45f, -.3f, -29.45f); MainManager.LoadMap(206);break;
 				}
@@ -391,7 +391,7 @@ public partial class EventControl : MonoBehaviour{
 				yield return null;
 				// Both hand-offs wait for the music change to finish first, because the next event
 				// would otherwise start while the music is still switching.
-				if(rpfev){
+				if(startevent185){
 					while(MainManager.musiccoroutine!=null){
 						yield return null;
 					}

@@ -58,9 +58,9 @@ public partial class EventControl : MonoBehaviour
             }
             if (available > 0)
             {
-                // red is the final giveitem field: 58 while more keys remain after this purchase,
+                // afterline is the final giveitem field: 58 while more keys remain after this purchase,
                 // 60 when this is the last one on offer.
-                int red = available > 1 ? 58 : 60;
+                int afterline = available > 1 ? 58 : 60;
                 // Only the first unbought key in this order is offered per talk. The last two
                 // repeat the first two items with prices of 100.
                 if (!MainManager.instance.flags[153])
@@ -78,7 +78,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[153] = true;
                             MainManager.instance.money -= 100;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 83 + "," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 83 + "," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -99,7 +99,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[154] = true;
                             MainManager.instance.money -= 100;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 84 + "," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 84 + "," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -120,7 +120,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[155] = true;
                             MainManager.instance.money -= 150;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1,4," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1,4," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -141,7 +141,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[156] = true;
                             MainManager.instance.money -= 180;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1,5," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1,5," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -162,7 +162,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[399] = true;
                             MainManager.instance.money -= 100;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 83 + "," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 83 + "," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -183,7 +183,7 @@ public partial class EventControl : MonoBehaviour
                         {
                             MainManager.instance.flags[406] = true;
                             MainManager.instance.money -= 100;
-                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 84 + "," + (red) + "|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText(MainManager.map.dialogues[55] + "|break||giveitem,1," + 84 + "," + (afterline) + "|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -436,7 +436,7 @@ public partial class EventControl : MonoBehaviour
                 int stop = -1;
                 int streak = 0;
                 int heal = 2;
-                int thisdecimal = 0;
+                int checkpoint = 0;
                 // These three arrays run in parallel, one entry per checkpoint reached every 10
                 // wins, so the trial supports at most five checkpoints. An itemtype of 0 means the
                 // reward is an entity already placed in the map, not a given item.
@@ -566,30 +566,30 @@ public partial class EventControl : MonoBehaviour
                             // Each checkpoint reward is given only once. Repeats pay a giveitem of
                             // type -1 with 10 times the checkpoint number, e.g. 30 at the third
                             // checkpoint.
-                            if (!MainManager.instance.flags[rewardflags[thisdecimal]])
+                            if (!MainManager.instance.flags[rewardflags[checkpoint]])
                             {
-                                MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[itemtype[thisdecimal] == 0 ? 40 : 31], true, Vector3.zero, call.transform, call));
+                                MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[itemtype[checkpoint] == 0 ? 40 : 31], true, Vector3.zero, call.transform, call));
                                 while (MainManager.instance.message)
                                 {
                                     yield return null;
                                 }
-                                if (itemtype[thisdecimal] == 0)
+                                if (itemtype[checkpoint] == 0)
                                 {
                                     // Entity reward objects are stored at ids 10 and up, one per
                                     // checkpoint, and are revealed by dropping them to ground
                                     // level.
-                                    EntityControl no = MainManager.GetEntity(10 + thisdecimal);
-                                    no.SetPosition(new Vector3(no.transform.position.x, 0, no.transform.position.z));
+                                    EntityControl rewardnpc = MainManager.GetEntity(10 + checkpoint);
+                                    rewardnpc.SetPosition(new Vector3(rewardnpc.transform.position.x, 0, rewardnpc.transform.position.z));
                                 }
                                 else
                                 {
-                                    GiveItem(itemtype[thisdecimal], rewards[thisdecimal]);
+                                    GiveItem(itemtype[checkpoint], rewards[checkpoint]);
                                 }
-                                MainManager.instance.flags[rewardflags[thisdecimal]] = true;
+                                MainManager.instance.flags[rewardflags[checkpoint]] = true;
                             }
                             else
                             {
-                                MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[31] + "|break||giveitem,-1,"+(10*(thisdecimal+1))+",-11|", true, Vector3.zero, call.transform, call));
+                                MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[31] + "|break||giveitem,-1,"+(10*(checkpoint+1))+",-11|", true, Vector3.zero, call.transform, call));
                             }
                             while (MainManager.instance.message)
                             {
@@ -614,7 +614,7 @@ public partial class EventControl : MonoBehaviour
                                 yield return sec;
                             }
                         }
-                        thisdecimal++;
+                        checkpoint++;
                     }
                     else
                     {
@@ -649,9 +649,9 @@ public partial class EventControl : MonoBehaviour
                         }
                         break;
                     case 3:
-                        if (!MainManager.instance.flags[rewardflags[thisdecimal]])
+                        if (!MainManager.instance.flags[rewardflags[checkpoint]])
                         {
-                            MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[41] + "|break||giveitem," + itemtype[itemtype.Length - 1] + "," + rewards[thisdecimal] + ",42|", true, Vector3.zero, call.transform, call));
+                            MainManager.instance.StartCoroutine(MainManager.SetText("|call,9|" + MainManager.map.dialogues[41] + "|break||giveitem," + itemtype[itemtype.Length - 1] + "," + rewards[checkpoint] + ",42|", true, Vector3.zero, call.transform, call));
                         }
                         else
                         {
@@ -675,7 +675,7 @@ public partial class EventControl : MonoBehaviour
                         // stops 1 and 2 reset the latter to 0.
                         MainManager.instance.flagvar[39]++;
                         MainManager.instance.flagvar[38]++;
-                        MainManager.instance.flags[rewardflags[thisdecimal]] = true;
+                        MainManager.instance.flags[rewardflags[checkpoint]] = true;
                         break;
                 }
                 // Quitting or losing pays only past 10 wins: streak * 5.5 on quitting and streak *

@@ -109,7 +109,7 @@ public partial class EventControl : MonoBehaviour
                 Renderer glass = pieces[1].GetComponent<Renderer>();
                 // The glass colour is saved first so the same 40-step fade can return it to its
                 // starting tint afterwards.
-                Color gc = glass.material.color;
+                Color glasscolor = glass.material.color;
                 StartCoroutine(MainManager.GradualColor(glass, new Color(1f, 0f, 0f, 0.5f), 40));
                 int result = MainManager.MixIngredients(ids[0], ids[1]);
                 // The recipe journal is marked from the raw mix result, before the remap to 8, so
@@ -208,7 +208,7 @@ public partial class EventControl : MonoBehaviour
                 }
                 MainManager.PlaySound("Ding");
                 pieces[0].localScale = ss;
-                StartCoroutine(MainManager.GradualColor(glass, gc, 40));
+                StartCoroutine(MainManager.GradualColor(glass, glasscolor, 40));
                 yield return quartersec;
                 f = 0f;
                 fm = 20f;

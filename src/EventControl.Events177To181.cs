@@ -158,7 +158,7 @@ public partial class EventControl : MonoBehaviour
 				
 				// The layer is read from ents[0] alone and later restored onto both actors, so
 				// they are assumed to share a layer.
-				int bank = ents[0].gameObject.layer;
+				int oldlayer = ents[0].gameObject.layer;
 				for(int i = 0; i < ents.Length; i++)
 				{
 					ents[i].gameObject.layer = 9;
@@ -240,7 +240,7 @@ public partial class EventControl : MonoBehaviour
 				
 				for(int i = 0; i < ents.Length; i++)
 				{
-					ents[i].gameObject.layer = bank;
+					ents[i].gameObject.layer = oldlayer;
 					ents[i].alwaysactive = false;
 				}
 				ReturnMapLimits(ml);
@@ -606,8 +606,8 @@ public partial class EventControl : MonoBehaviour
 		MainManager.PlaySound("OverworldIce");
 		UnityEngine.Object.Destroy(but.gameObject);
 		
-		GameObject icecle = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/icecle")) as GameObject;
-		icecle.transform.position = party[2].transform.position + new Vector3(-2.5f, 3);
+		GameObject icicle = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/icecle")) as GameObject;
+		icicle.transform.position = party[2].transform.position + new Vector3(-2.5f, 3);
 		party[2].animstate = 108;
 		
 		float l = 0;
@@ -617,20 +617,20 @@ public partial class EventControl : MonoBehaviour
 			float framestep = MainManager.TieFramerate();
 			// Over about 30 steps the icicle grows from zero to full scale while spinning 5
 			// degrees per step.
-			icecle.transform.localScale = Vector3.Lerp(Vector3.zero, Vector3.one, l / length);
-			icecle.transform.eulerAngles += new Vector3(0, 5 * framestep);
+			icicle.transform.localScale = Vector3.Lerp(Vector3.zero, Vector3.one, l / length);
+			icicle.transform.eulerAngles += new Vector3(0, 5 * framestep);
 			l += framestep;
 			yield return null;
 		}
 		while(l < length + 1);
 		// The rigidbody with frozen rotation and the trigger box hand the icicle over to physics.
 		// The scene then waits until something else destroys it.
-		icecle.gameObject.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
-		BoxCollider box = icecle.gameObject.AddComponent<BoxCollider>();
+		icicle.gameObject.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
+		BoxCollider box = icicle.gameObject.AddComponent<BoxCollider>();
 		box.size = new Vector3(1, 1.5f, 1);
 		box.isTrigger = true;
 		
-		while(icecle != null)
+		while(icicle != null)
 		{
 			yield return null;
 		}

@@ -255,9 +255,9 @@ public partial class EventControl : MonoBehaviour
 
             // goop party approaches Tod
             Vector3 pos = new Vector3(-2f, 0.6f, 4.25f);
-            // A y of -999 puts Orglo far below the map, so moving between pos and hid makes it
+            // A y of -999 puts Orglo far below the map, so moving between pos and hiddenpos makes it
             // flicker like a hologram.
-            Vector3 hid = new Vector3(0, -999);
+            Vector3 hiddenpos = new Vector3(0, -999);
             for (int a = 0; a < p.Length; a++)
             {
                 p[a].FaceTowards(pos);
@@ -265,11 +265,11 @@ public partial class EventControl : MonoBehaviour
             }
 
             // Ten swaps of a tenth of a second each (about one second); even indices show pos, so
-            // the last swap (a = 9) lands on hid, and the line after the loop sets the final
+            // the last swap (a = 9) lands on hiddenpos, and the line after the loop sets the final
             // position on purpose.
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
             e[0].transform.position = pos;
@@ -313,10 +313,10 @@ public partial class EventControl : MonoBehaviour
 
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
-            e[0].transform.position = hid;
+            e[0].transform.position = hiddenpos;
 
             yield return halfsec;
 
@@ -339,7 +339,7 @@ public partial class EventControl : MonoBehaviour
 
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
             e[0].transform.position = pos;
@@ -363,10 +363,10 @@ public partial class EventControl : MonoBehaviour
             e[1].transform.parent = e[0].transform;
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
-            e[0].transform.position = hid;
+            e[0].transform.position = hiddenpos;
             // e[1] is destroyed here; after this point only e[0] may be used.
             Destroy(e[1].gameObject);
 
@@ -380,7 +380,7 @@ public partial class EventControl : MonoBehaviour
 
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
             e[0].transform.position = pos;
@@ -398,10 +398,10 @@ public partial class EventControl : MonoBehaviour
             // Orglo disappears
             for (int a = 0; a < 10; a++)
             {
-                e[0].transform.position = a % 2 == 0 ? pos : hid;
+                e[0].transform.position = a % 2 == 0 ? pos : hiddenpos;
                 yield return tenthsec;
             }
-            e[0].transform.position = hid;
+            e[0].transform.position = hiddenpos;
 
             yield return sec;
 
@@ -648,15 +648,15 @@ public partial class EventControl : MonoBehaviour
             en = MainManager.map.tempfollowers == null ? null : MainManager.map.tempfollowers.ToArray();
             if (en != null)
             {
-                Vector3 ppp = new Vector3(-5, 6, 15.75f);
+                Vector3 followerpos = new Vector3(-5, 6, 15.75f);
                 for (int a = 0; a < en.Length; a++)
                 {
                     if ((chompy == null || en[a].transform != chompy.transform))
                     {
-                        en[a].transform.position = ppp;
+                        en[a].transform.position = followerpos;
                         // latepos is set along with position so the follower does not trail back
                         // from its old spot.
-                        en[a].latepos = ppp;
+                        en[a].latepos = followerpos;
                     }
                 }
                 yield return null;

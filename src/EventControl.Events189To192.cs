@@ -214,7 +214,7 @@ public partial class EventControl : MonoBehaviour
 	/// </summary>
 	private IEnumerator Event191()
 	{
-		var bo = new List<int>();
+		var placeditems = new List<int>();
 		if (MainManager.instance.items[1].Contains(163) || MainManager.instance.items[1].Contains(164) || MainManager.instance.items[1].Contains(165) || MainManager.instance.items[1].Contains(166))
 		{
 			// Index 0 of this array is the parent transform itself, the moving wall. Indices 1-4
@@ -242,12 +242,12 @@ public partial class EventControl : MonoBehaviour
 				// sequence.
 				if (MainManager.instance.flagvar[0] >= 163 && MainManager.instance.flagvar[0] <= 166)
 				{
-					bo.Add(MainManager.instance.flagvar[0]);
-					int bid = Mathf.Abs(MainManager.instance.flagvar[0] - 163);
+					placeditems.Add(MainManager.instance.flagvar[0]);
+					int propindex = Mathf.Abs(MainManager.instance.flagvar[0] - 163);
 					if (MainManager.instance.items[1].Contains(163) || MainManager.instance.items[1].Contains(164) || MainManager.instance.items[1].Contains(165) || MainManager.instance.items[1].Contains(166))
 					{
-						obj[bid + 1].gameObject.SetActive(true);
-						obj[bid + 1].localPosition = bpos[i];
+						obj[propindex + 1].gameObject.SetActive(true);
+						obj[propindex + 1].localPosition = bpos[i];
 						yield return quartersec;
 					}
 					else
@@ -261,15 +261,15 @@ public partial class EventControl : MonoBehaviour
 					break;
 				}
 			}
-			int[] bs = bo.ToArray();
+			int[] placedorder = placeditems.ToArray();
 			bool success = false;
-			if (bs.Length == 4)
+			if (placedorder.Length == 4)
 			{
 				for (int i = 0; i < 4; i++)
 				{
-					// Success requires bs[k] == 163+k at every step. A break ends the loop before
+					// Success requires placedorder[k] == 163+k at every step. A break ends the loop before
 					// i reaches 3, so success stays false.
-					if (bs[i] != 163 + i)
+					if (placedorder[i] != 163 + i)
 					{
 						break;
 					}
@@ -279,7 +279,7 @@ public partial class EventControl : MonoBehaviour
 					}
 				}
 			}
-			if (!(success) && bo.Count > 0)
+			if (!(success) && placeditems.Count > 0)
 			{
 				yield return halfsec;
 				MainManager.DialogueText("|bleep,2,1,1||boxstyle,4|" + MainManager.map.dialogues[3] + (MainManager.instance.flags[659]? string.Empty: "|next,-4,Angry||boxstyle,0||flag,659,true|" + MainManager.map.dialogues[5]), null, null);
@@ -327,11 +327,11 @@ public partial class EventControl : MonoBehaviour
 				Destroy(call.gameObject);
 				yield return sec;
 			}
-			else if (bo.Count > 0)
+			else if (placeditems.Count > 0)
 			{
 				// Gives back every item consumed in a failed attempt, including a partial one,
-				// because bo holds exactly what was removed.
-				MainManager.instance.items[1].AddRange(bo.ToArray());
+				// because placeditems holds exactly what was removed.
+				MainManager.instance.items[1].AddRange(placeditems.ToArray());
 			}
 		}
 		else

@@ -109,9 +109,9 @@ public partial class EventControl : MonoBehaviour
 					tpos = f;
 				}
 				MainManager.SetCamera(null);
-				// top is in framestep units; with framestep near 1 per frame the ride lasts about
-				// 100 frames, and the loop runs until toi exceeds 101 so the lerp reaches its end.
-				float toi = 0f, top = 100f;
+				// ridelength is in framestep units; with framestep near 1 per frame the ride lasts about
+				// 100 frames, and the loop runs until ridetime exceeds 101 so the lerp reaches its end.
+				float ridetime = 0f, ridelength = 100f;
 				bool half = false;
 				do
 				{
@@ -120,20 +120,20 @@ public partial class EventControl : MonoBehaviour
 						extras[0].Rotate(new Vector3(0f, 0f, 10f * MainManager.framestep));
 						extras[1].Rotate(new Vector3(0f, 0f, 10f * MainManager.framestep));
 						extras[2].Rotate(new Vector3(0f, 10f * MainManager.framestep));
-						extras[1].localScale = Vector3.Lerp(ev[0], ev[1], (type == 0 ? toi/top : 1f - (toi/top)));
+						extras[1].localScale = Vector3.Lerp(ev[0], ev[1], (type == 0 ? ridetime/ridelength : 1f - (ridetime/ridelength)));
 					}
-					elobj.localPosition = Vector3.Lerp(sp, tpos, toi/top);
+					elobj.localPosition = Vector3.Lerp(sp, tpos, ridetime/ridelength);
 					// The fade starts halfway through a departure so the screen is dark by the
 					// time the map loads.
-					if(type == 0 && !half && toi/top > .5f)
+					if(type == 0 && !half && ridetime/ridelength > .5f)
 					{
 						half = true;
 						MainManager.FadeIn();
 					}
-					toi+=MainManager.framestep;
+					ridetime+=MainManager.framestep;
 					yield return null;
 				}
-				while(toi < top + 1f);
+				while(ridetime < ridelength + 1f);
 				//Land
 				for(int j = 0; j < MainManager.instance.playerdata.Length; j+=1)
 				{
@@ -238,17 +238,17 @@ public partial class EventControl : MonoBehaviour
 		MainManager.SaveCameraPosition();
 		while(MainManager.instance.message) { yield return null; }
 		EntityControl[] p = MainManager.GetPartyEntities(true);
-		EntityControl eld = MainManager.GetEntity(33);
-		EntityControl gard = MainManager.GetEntity(37);
+		EntityControl elder = MainManager.GetEntity(33);
+		EntityControl guard = MainManager.GetEntity(37);
 		// The guard is kept active because it walks in from off screen during the scene.
-		gard.alwaysactive = true;
+		guard.alwaysactive = true;
 		string define = "|define,33,elder|" +
 			"|define,32,elizant|" +
 			"|define,31,maki|" +
 			"|define,37,guard|";
 		//Enter
 		MainManager.SetCamera(new Vector3(-10.2f, 8.15f, 9.325f), MainManager.instance.camangleoffset, .035f);
-		MainManager.DialogueText(define + "|flip,elizant,true||flip,maki,true||flip,elder,false||align,left,true|" + MainManager.map.dialogues[35], null, eld.npcdata);
+		MainManager.DialogueText(define + "|flip,elizant,true||flip,maki,true||flip,elder,false||align,left,true|" + MainManager.map.dialogues[35], null, elder.npcdata);
 		while(MainManager.instance.message){ yield return null; }
 		MainManager.FadeMusic(.05f);
 		// Only the first two party members face forward; p[2] turns back and forth as a
@@ -277,18 +277,18 @@ public partial class EventControl : MonoBehaviour
 		{
 			p[i].flip = true;
 		}
-		gard.transform.position = new Vector3(-17.1f, 8.25f, 4.75f);
-		gard.MoveTowards(new Vector3(-9.8f, 8.25f, 4.65f));
-		while(gard.forcemove){ yield return null; }
-		gard.flip = false;
-		eld.flip = true;
+		guard.transform.position = new Vector3(-17.1f, 8.25f, 4.75f);
+		guard.MoveTowards(new Vector3(-9.8f, 8.25f, 4.65f));
+		while(guard.forcemove){ yield return null; }
+		guard.flip = false;
+		elder.flip = true;
 		yield return null;
 		MainManager.DialogueText(define + MainManager.map.dialogues[40], null, null);
 		while(MainManager.instance.message){ yield return null; }
-		gard.MoveTowards(new Vector3(-17.1f, 8.25f, 4.75f));
-		while(gard.forcemove){ yield return null; }
+		guard.MoveTowards(new Vector3(-17.1f, 8.25f, 4.75f));
+		while(guard.forcemove){ yield return null; }
 		// Entity 35 is removed along with the guard, and flag 595 marks this talk as done.
-		Destroy(gard.gameObject);
+		Destroy(guard.gameObject);
 		Destroy(MainManager.GetEntity(35).gameObject);
 		MainManager.instance.flags[595] = true;
 		MainManager.ChangeMusic();
@@ -347,11 +347,11 @@ public partial class EventControl : MonoBehaviour
 			p[i].transform.position = new Vector3(-33f + i * -1.5f, 0f, -12.75f);
 			p[i].flip = true;
 		}
-		int[] ttt = new int[] { 47, 43, 42, 44, 45 };
-		for(int i = 0; i < ttt.Length; i+=1)
+		int[] removedids = new int[] { 47, 43, 42, 44, 45 };
+		for(int i = 0; i < removedids.Length; i+=1)
 		{
 			// These NPCs are removed so they do not stand in the staged scene.
-			Destroy(MainManager.GetEntity(ttt[i]).gameObject);
+			Destroy(MainManager.GetEntity(removedids[i]).gameObject);
 		}
 		if(MainManager.map.chompy != null)
 		{

@@ -47,9 +47,9 @@ public partial class EventControl : MonoBehaviour
         float max = 9000f;
 
         var back = new[] {credits[3].GetComponent<Renderer>(), credits[4].GetComponent<Renderer>()};
-        Texture[] gtex = Resources.LoadAll<Texture>("Sprites/Objects/creditground/");
-        back[0].material.mainTexture = gtex[0];
-        back[1].material.mainTexture = gtex[1];
+        Texture[] groundtex = Resources.LoadAll<Texture>("Sprites/Objects/creditground/");
+        back[0].material.mainTexture = groundtex[0];
+        back[1].material.mainTexture = groundtex[1];
         var clouds = credits[5].GetComponentsInChildren<Renderer>();
 
 
@@ -66,24 +66,24 @@ public partial class EventControl : MonoBehaviour
         MainManager.enableoutline = 1;
         MainManager.UpdateOutlines();
         var charactersmodels = credits[6].GetChild(0).GetComponentsInChildren<SpriteRenderer>();
-        List<SpriteRenderer> lsmod = new List<SpriteRenderer>();
-        lsmod.AddRange(charactersmodels);
+        List<SpriteRenderer> sortedmodels = new List<SpriteRenderer>();
+        sortedmodels.AddRange(charactersmodels);
         // The first four sprites are the fixed party slots. They are removed, the rest are sorted
         // left to right by x, then the four are put back in front in their original order. Indices
         // 0-3 stay the party and 4+ are the crowd in screen order.
         for (int i = 0; i < 4; i++)
         {
-            lsmod.RemoveAt(0);
+            sortedmodels.RemoveAt(0);
         }
-        lsmod = lsmod.OrderBy(x => x.transform.position.x).ToList();
+        sortedmodels = sortedmodels.OrderBy(x => x.transform.position.x).ToList();
         for (int i = 0; i < 4; i++)
         {
-            lsmod.Insert(0, charactersmodels[3-i]);
+            sortedmodels.Insert(0, charactersmodels[3-i]);
         }
-        charactersmodels = lsmod.ToArray();
+        charactersmodels = sortedmodels.ToArray();
 
 
-        Vector3[] csp = new Vector3[charactersmodels.Length];
+        Vector3[] modelstartpos = new Vector3[charactersmodels.Length];
         var party = credits[6].GetChild(0).GetChild(0);
         // The party group is re-parented out of credits[6] so it does not move with the scenery,
         // and can still be walked off-screen after the loop.
@@ -92,7 +92,7 @@ public partial class EventControl : MonoBehaviour
         charactersmodels[3].gameObject.SetActive(MainManager.map.chompy != null);
         for (int i = 0; i < charactersmodels.Length; i++)
         {
-            csp[i] = charactersmodels[i].transform.localPosition;
+            modelstartpos[i] = charactersmodels[i].transform.localPosition;
             // Crowd sprites (index 4 and up) are dimmed to 90% toward white so the party stands
             // out.
             if (i > 3)
@@ -169,17 +169,17 @@ public partial class EventControl : MonoBehaviour
         int area = 0;
         // Both prompts start at the off-screen position hpos[1]; prompt 0 is moved into view once
         // scrolling begins.
-        ButtonSprite[] bhelp = {new GameObject().AddComponent<ButtonSprite>(), new GameObject().AddComponent<ButtonSprite>()};
+        ButtonSprite[] helpprompts = {new GameObject().AddComponent<ButtonSprite>(), new GameObject().AddComponent<ButtonSprite>()};
         Vector3[] hpos = {new Vector3(-8f, 5.15f), 999f*Vector3.up};
-        for (int i = 0; i < bhelp.Length; i++)
+        for (int i = 0; i < helpprompts.Length; i++)
         {
-            bhelp[i].SetUp(8, -1, "|color,4||dropshadow,-0.075|"+MainManager.menutext[258+i], hpos[1], Vector3.one * 0.4f, 9999999, credits[0]);
-            bhelp[i].transform.parent = credits[0].transform;
+            helpprompts[i].SetUp(8, -1, "|color,4||dropshadow,-0.075|"+MainManager.menutext[258+i], hpos[1], Vector3.one * 0.4f, 9999999, credits[0]);
+            helpprompts[i].transform.parent = credits[0].transform;
         }
         bool button = false;
         bool speeded = false;
         
-        float overralspeed = 1.275f;
+        float overallspeed = 1.275f;
         do
         {
             // Party sprites always bob. Crowd sprites bob only while visible. Even and odd indices
@@ -190,12 +190,12 @@ public partial class EventControl : MonoBehaviour
                 {
                     if (i % 2 == 0)
                     {
-                        charactersmodels[i].transform.localPosition = csp[i] + new Vector3(0f,
+                        charactersmodels[i].transform.localPosition = modelstartpos[i] + new Vector3(0f,
                                                                           Mathf.Abs(Mathf.Cos(Time.time * 5f) * 0.25f));
                     }
                     else
                     {
-                        charactersmodels[i].transform.localPosition = csp[i] + new Vector3(0f,
+                        charactersmodels[i].transform.localPosition = modelstartpos[i] + new Vector3(0f,
                                                                           Mathf.Abs(Mathf.Sin(Time.time * 5f) * 0.25f));
                     }
                 }
@@ -223,11 +223,11 @@ public partial class EventControl : MonoBehaviour
             // leaving a short still lead-in.
             if (time / max >= 0.01f)
             {
-                credits[7].transform.position += Vector3.up * MainManager.framestep * 0.015f * speed*overralspeed;
+                credits[7].transform.position += Vector3.up * MainManager.framestep * 0.015f * speed*overallspeed;
                 
                 if (!button)
                 {
-                    bhelp[0].transform.localPosition = hpos[0];
+                    helpprompts[0].transform.localPosition = hpos[0];
                 }
 
                 
@@ -247,28 +247,28 @@ public partial class EventControl : MonoBehaviour
             if (area == 1 && time / max > 1f)
             {
                 area++;
-                back[0].material.mainTexture = gtex[2];
+                back[0].material.mainTexture = groundtex[2];
                 StartCoroutine(MainManager.GradualColor(back[0], Color.white, 30f));
                 StartCoroutine(MainManager.GradualColor(clouds[1], Color.clear, 30f));
             }
             if (area == 2 && time / max >= 1.65f)
             {
                 area++;
-                back[1].material.mainTexture = gtex[3];
+                back[1].material.mainTexture = groundtex[3];
                 StartCoroutine(MainManager.GradualColor(back[0], Color.clear, 30f));
                 StartCoroutine(MainManager.GradualColor(clouds[2], Color.clear, 30f));
             }
             if (area == 3 && time / max > 2f)
             {
                 area++;
-                back[0].material.mainTexture = gtex[4];
+                back[0].material.mainTexture = groundtex[4];
                 StartCoroutine(MainManager.GradualColor(back[0], Color.white, 30f));
                 StartCoroutine(MainManager.GradualColor(clouds[3], Color.clear, 30f));
             }
             if (area == 4 && time / max >= 2.3f)
             {
                 area++;
-                back[1].material.mainTexture = gtex[5];
+                back[1].material.mainTexture = groundtex[5];
                 StartCoroutine(MainManager.GradualColor(back[0], Color.clear, 30f));
                 StartCoroutine(MainManager.GradualColor(clouds[4], Color.clear, 30f));
             }
@@ -277,7 +277,7 @@ public partial class EventControl : MonoBehaviour
             if (area == 5 && time / max > 2.7f)
             {
                 area++;
-                back[0].material.mainTexture = gtex[0];
+                back[0].material.mainTexture = groundtex[0];
                 StartCoroutine(MainManager.GradualColor(back[0], Color.white, 30f));
                 StartCoroutine(MainManager.GradualColor(clouds[0], Color.white, 30f));
             }
@@ -292,21 +292,21 @@ public partial class EventControl : MonoBehaviour
                 speed = (int) speed == 1 ? 50 : 1;
                 // When skipping, the first help prompt is parked far off-screen and the second
                 // takes its spot; toggling back swaps them again.
-                bhelp[0].transform.localPosition = (int)speed == 1 ? hpos[0] : hpos[1];
-                bhelp[1].transform.localPosition = (int)speed == 1 ? hpos[1] : hpos[0];
+                helpprompts[0].transform.localPosition = (int)speed == 1 ? hpos[0] : hpos[1];
+                helpprompts[1].transform.localPosition = (int)speed == 1 ? hpos[1] : hpos[0];
             }
 
 
             // Game-time advance per frame is framestep * 0.6 * speed * 1.275. At speed 1 that is
             // about 0.765 per step, so reaching max*3 (27000) takes roughly 35,300 steps; at speed
             // 50 it is about 38.25 per step.
-            time += MainManager.framestep * multi * speed*overralspeed;
+            time += MainManager.framestep * multi * speed*overallspeed;
             yield return null;
         } while (time < max * 3f);
 
-        for (int i = 0; i < bhelp.Length; i++)
+        for (int i = 0; i < helpprompts.Length; i++)
         {
-            Destroy(bhelp[i].gameObject);
+            Destroy(helpprompts[i].gameObject);
         }
 
         for (int i = 0; i < animmods.Length; i++)
@@ -316,7 +316,7 @@ public partial class EventControl : MonoBehaviour
         
         // Walks the party off to the right. The coroutine is stopped after three seconds whether
         // or not it arrived, because the prefab it lives in is destroyed next.
-        var test = StartCoroutine(MainManager.MoveTowards(party, party.position + new Vector3(10f, 0), 600f));
+        var walkoff = StartCoroutine(MainManager.MoveTowards(party, party.position + new Vector3(10f, 0), 600f));
         yield return null;
         MainManager.FadeIn(0.025f);
         // Music is faded only if the player skipped; otherwise the non-looping track is left to
@@ -325,7 +325,7 @@ public partial class EventControl : MonoBehaviour
         yield return sec;
         yield return sec;
         yield return sec;
-        StopCoroutine(test);
+        StopCoroutine(walkoff);
         yield return null;
         Destroy(main.gameObject);
         var shadow = MainManager.GetTransitionSprite();

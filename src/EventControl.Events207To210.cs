@@ -617,14 +617,14 @@ public partial class EventControl : MonoBehaviour
         int[] cid = new int[] { 3, 138, 389, 388, 397, 387, 363, 32 };
         int[] order;
         {
-            List<int> ol = new List<int>();
-            ol.AddRange(new int[] { 1, 2, 3, 4, 5, 6, 7 });
-            MainManager.RandomSort(ref ol);
+            List<int> shuffledorder = new List<int>();
+            shuffledorder.AddRange(new int[] { 1, 2, 3, 4, 5, 6, 7 });
+            MainManager.RandomSort(ref shuffledorder);
             // Slot 0 is fixed at the front, so e[0] (map entity -6) always takes bracket slot 0
             // and the shuffled 1..7 fill slots 1..7. order[i] then indexes cid, e and the
             // per-opponent dialogue blocks (14+, 21+, 28+, 35+).
-            ol.Insert(0, 0);
-            order = ol.ToArray();
+            shuffledorder.Insert(0, 0);
+            order = shuffledorder.ToArray();
         }
         Vector3 cam = new Vector3(0, -1, 24), bp = new Vector3(-20, 0);
         SetPartyPos(Vector3.zero);
