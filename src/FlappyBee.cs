@@ -30,7 +30,7 @@ public class FlappyBee : MonoBehaviour
 	float inputcooldown;
 
 	bool antialias;
-	bool hive;
+	bool cloudwrapped;
 
 	public struct Player
 	{
@@ -346,11 +346,11 @@ public class FlappyBee : MonoBehaviour
 				for (int i = 0; i < clouds.Length; i++)
 				{
 					// Cloud 0 moves at full ground speed until any cloud first wraps and sets
-					// hive. After that every cloud drifts at 0.35 for parallax.
-					clouds[i].transform.localPosition += new Vector3(speed * framestep * (i == 0 && !hive ? 1 : 0.35f), 0);
+					// cloudwrapped. After that every cloud drifts at 0.35 for parallax.
+					clouds[i].transform.localPosition += new Vector3(speed * framestep * (i == 0 && !cloudwrapped ? 1 : 0.35f), 0);
 					if (clouds[i].transform.localPosition.x < -7)
 					{
-						hive = true;
+						cloudwrapped = true;
 						cloudid++;
 						if (cloudid >= clouds.Length)
 						{

@@ -407,16 +407,16 @@ public partial class MainManager : MonoBehaviour
                 data[i].freezeoffset = new Vector3((float)System.Convert.ToDouble(splitdata[16].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[17], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[18].Replace(")", string.Empty), CultureInfo.InvariantCulture));
                 // diaglimit is 20, so this reads column 20, the y value of freezeflipoffset.
                 data[i].freezeflipoffset = new Vector3((float)System.Convert.ToDouble(splitdata[19].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[diaglimit], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[21].Replace(")", string.Empty), CultureInfo.InvariantCulture));
-                string[] split2data = null;
+                string[] preloadentries = null;
                 // An empty column 22 leaves preloaddata null. Otherwise the column holds a list
                 // separated by '?'.
                 if (splitdata[22].Length > 0)
                 {
-                    split2data = splitdata[22].Split('?');
-                    data[i].preloaddata = new string[split2data.Length];
-                    for (int j = 0; j < split2data.Length; j++)
+                    preloadentries = splitdata[22].Split('?');
+                    data[i].preloaddata = new string[preloadentries.Length];
+                    for (int j = 0; j < preloadentries.Length; j++)
                     {
-                        data[i].preloaddata[j] = split2data[j];
+                        data[i].preloaddata[j] = preloadentries[j];
                     }
                 }
                 data[i].shakeondrop = System.Convert.ToBoolean(splitdata[23]);
