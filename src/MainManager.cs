@@ -396,17 +396,17 @@ public partial class MainManager : MonoBehaviour
                 //split the data
                 string[] splitdata = tempdata[i].Split(',');
 
-                data[i].shadowsize = (float)System.Convert.ToDouble(splitdata[0], CultureInfo.InvariantCulture);
-                data[i].startscale = new Vector3((float)System.Convert.ToDouble(splitdata[1].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[2], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[3].Replace(")", string.Empty), CultureInfo.InvariantCulture));
-                data[i].bleeppitch = (float)System.Convert.ToDouble(splitdata[4], CultureInfo.InvariantCulture);
+                data[i].shadowsize = (float)System.Convert.ToDouble(splitdata[0]);
+                data[i].startscale = new Vector3((float)System.Convert.ToDouble(splitdata[1].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[2]), (float)System.Convert.ToDouble(splitdata[3].Replace(")", string.Empty)));
+                data[i].bleeppitch = (float)System.Convert.ToDouble(splitdata[4]);
                 data[i].bleepid = System.Convert.ToInt32(splitdata[5]);
                 data[i].ismodel = System.Convert.ToBoolean(splitdata[6]);
-                data[i].modelscale = new Vector3((float)System.Convert.ToDouble(splitdata[7].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[8], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[9].Replace(")", string.Empty), CultureInfo.InvariantCulture));
-                data[i].modeloffset = new Vector3((float)System.Convert.ToDouble(splitdata[10].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[11], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[12].Replace(")", string.Empty), CultureInfo.InvariantCulture));
-                data[i].freezesize = new Vector3((float)System.Convert.ToDouble(splitdata[13].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[14], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[15].Replace(")", string.Empty), CultureInfo.InvariantCulture));
-                data[i].freezeoffset = new Vector3((float)System.Convert.ToDouble(splitdata[16].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[17], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[18].Replace(")", string.Empty), CultureInfo.InvariantCulture));
+                data[i].modelscale = new Vector3((float)System.Convert.ToDouble(splitdata[7].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[8]), (float)System.Convert.ToDouble(splitdata[9].Replace(")", string.Empty)));
+                data[i].modeloffset = new Vector3((float)System.Convert.ToDouble(splitdata[10].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[11]), (float)System.Convert.ToDouble(splitdata[12].Replace(")", string.Empty)));
+                data[i].freezesize = new Vector3((float)System.Convert.ToDouble(splitdata[13].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[14]), (float)System.Convert.ToDouble(splitdata[15].Replace(")", string.Empty)));
+                data[i].freezeoffset = new Vector3((float)System.Convert.ToDouble(splitdata[16].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[17]), (float)System.Convert.ToDouble(splitdata[18].Replace(")", string.Empty)));
                 // diaglimit is 20, so this reads column 20, the y value of freezeflipoffset.
-                data[i].freezeflipoffset = new Vector3((float)System.Convert.ToDouble(splitdata[19].Replace("(", string.Empty), CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[diaglimit], CultureInfo.InvariantCulture), (float)System.Convert.ToDouble(splitdata[21].Replace(")", string.Empty), CultureInfo.InvariantCulture));
+                data[i].freezeflipoffset = new Vector3((float)System.Convert.ToDouble(splitdata[19].Replace("(", string.Empty)), (float)System.Convert.ToDouble(splitdata[diaglimit]), (float)System.Convert.ToDouble(splitdata[21].Replace(")", string.Empty)));
                 string[] preloadentries = null;
                 // An empty column 22 leaves preloaddata null. Otherwise the column holds a list
                 // separated by '?'.
@@ -428,10 +428,10 @@ public partial class MainManager : MonoBehaviour
                 data[i].walktype = (EntityControl.WalkType)System.Convert.ToInt32(splitdata[28]);
                 data[i].basestate = System.Convert.ToInt32(splitdata[29]);
                 data[i].basewalk = System.Convert.ToInt32(splitdata[30]);
-                data[i].minheight = (float)System.Convert.ToDouble(splitdata[31], CultureInfo.InvariantCulture);
-                data[i].startheight = (float)System.Convert.ToDouble(splitdata[32], CultureInfo.InvariantCulture);
-                data[i].startbobspd = (float)System.Convert.ToDouble(splitdata[33], CultureInfo.InvariantCulture);
-                data[i].startbobfreq = (float)System.Convert.ToDouble(splitdata[34], CultureInfo.InvariantCulture);
+                data[i].minheight = (float)System.Convert.ToDouble(splitdata[31]);
+                data[i].startheight = (float)System.Convert.ToDouble(splitdata[32]);
+                data[i].startbobspd = (float)System.Convert.ToDouble(splitdata[33]);
+                data[i].startbobfreq = (float)System.Convert.ToDouble(splitdata[34]);
                 data[i].hasiceanim = System.Convert.ToBoolean(splitdata[35]);                
                 // Columns 36 to 38 are optional for shorter lines. When present, all three must be
                 // there, because only the length past 36 is checked.
